@@ -1,0 +1,18 @@
+using ConnectCore.Interfaces;
+
+namespace AlveRio.Core
+{
+    /// <summary>
+    /// A plain data holder. The virtual communicator fills only timeStamp, eventId, eventByte and
+    /// eventData.
+    /// </summary>
+    public class EventLogBinary : IEventLogBinary
+    {
+        public uint timeStamp { get; set; }
+        public byte eventId { get; set; }
+        public byte eventByte { get; set; }
+        public long eventData { get; set; }
+        public int DataWord1 { get; set; }
+        public int DataWord2 { get; set; }
+    }
+}

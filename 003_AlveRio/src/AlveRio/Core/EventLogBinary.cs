@@ -1,0 +1,22 @@
+using ConnectCore.Interfaces;
+
+namespace AlveRio.Core
+{
+    /// <summary>
+    /// One binary event entry with raw id, byte and data fields.
+    /// </summary>
+    public class EventLogBinary : IEventLogBinary
+    {
+        public uint timeStamp { get; set; }
+        public byte eventId { get; set; }
+        public byte eventByte { get; set; }
+        public long eventData { get; set; }
+        public int DataWord1 {get; set; }
+        public int DataWord2 {get ; set; }
+
+        public EventLogBinary()
+        {
+
+        }
+    }
+}

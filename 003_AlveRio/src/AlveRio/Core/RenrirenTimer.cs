@@ -1,0 +1,64 @@
+using System;
+using AlveRio.Interfaces;
+using System.Timers;
+using System.Threading.Tasks;
+using NLog;
+
+namespace AlveRio.Core
+{
+    /// <summary>
+    /// One-shot System.Timers wrapper; because AutoReset is false it fires once per Start.
+    /// </summary>
+    public class RenrirenTimer : ITimer
+    {
+        private System.Timers.Timer _renrirenTimer;
+        private Action _timeElapsedHandler;
+
+        private readonly Logger applicationLogger = LogManager.GetCurrentClassLogger();
+
+        public RenrirenTimer(int timePeriodMS = 5000)
+        {
+            _renrirenTimer = new System.Timers.Timer();
+            _renrirenTimer.Interval = timePeriodMS;
+            // The handler runs on a thread-pool thread, not on the caller's thread.
+            _renrirenTimer.Elapsed += async (object sender, ElapsedEventArgs e) => TimerTrigerred(sender, e);
+            _renrirenTimer.AutoReset = false;
+        }
+
+        public void RegisterHandler(Action timeElapsedHandler)
+        {
+            _timeElapsedHandler = timeElapsedHandler;
+        }
+
+        private async Task  TimerTrigerred(object sender, ElapsedEventArgs e)
+        {
+            applicationLogger.Debug($"Timer triggered at {e.SignalTime}. Running method {nameof(_timeElapsedHandler)}");
+            // If no handler is registered this throws a NullReferenceException on the timer
+            // thread.
+            _timeElapsedHandler();
+        }
+
+        public void Start()
+        {
+            _renrirenTimer.Start();
+        }
+
+        public void Stop()
+        {
+            _renrirenTimer.Stop();
+        }
+
+        /// <summary>
+        /// Throws always; a manual elapse is not supported by this timer.
+        /// </summary>
+        public void ElapseTime()
+        {
+            throw new NotImplementedException("Real timer doesn't allow externally triggering elapse");
+        }
+
+        public void SetInterval(int intervalMS)
+        {
+            _renrirenTimer.Interval = intervalMS;
+        }
+    }
+}
