@@ -78,6 +78,7 @@ namespace EvneLia.Helpers
                     applicationLogger.Debug("Settings file exists. Reading from file");
                     ReadSettingsFromFile();
                     ValidateSettings();
+                    CopyVirtualFiles();
                 }
                 catch (Exception exception)
                 {
@@ -101,6 +102,7 @@ namespace EvneLia.Helpers
                     CreateSettingsFile();
                     SetDefaultDemoDeviceSearchPath();
                     SettingsData.SetDefaults();
+                    CopyVirtualFiles();
                     WriteSettingsToFile();
                 }
                 catch (Exception exception)
@@ -349,16 +351,19 @@ namespace EvneLia.Helpers
                 SettingsData.CustomerId = appSettingsCopy.CustomerId;
 
                 // The live list is cleared and refilled, not replaced, so any reference to it
-                // stays valid.
-                SettingsData.SelectedCOMPortsToScan.Clear();
-                foreach (var p in appSettingsCopy.SelectedCOMPortsToScan)
+                // stays valid. An update from the live object itself keeps its lists as they are.
+                if (!ReferenceEquals(SettingsData, appSettingsCopy))
                 {
-                    SettingsData.SelectedCOMPortsToScan.Add(p);
-                }
-                SettingsData.SelectedBaudRates.Clear();
-                foreach (var s in appSettingsCopy.SelectedBaudRates)
-                {
-                    SettingsData.SelectedBaudRates.Add(s);
+                    SettingsData.SelectedCOMPortsToScan.Clear();
+                    foreach (var p in appSettingsCopy.SelectedCOMPortsToScan)
+                    {
+                        SettingsData.SelectedCOMPortsToScan.Add(p);
+                    }
+                    SettingsData.SelectedBaudRates.Clear();
+                    foreach (var s in appSettingsCopy.SelectedBaudRates)
+                    {
+                        SettingsData.SelectedBaudRates.Add(s);
+                    }
                 }
                 // Derived the same way as in SetDefaults: index 1 selects the V2 portal.
                 SettingsData.AppIsUsingV2Portal = appSettingsCopy.SelectedPortalURL == 1 ? true : false;

@@ -1,5 +1,4 @@
 using EvneLia.Helpers;
-using AlveRio.CommandLoad;
 using AlveRio.Devices;
 using ConnectCore;
 using ConnectCore.Interfaces;
@@ -11,7 +10,6 @@ using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
-using static AlveRio.ConnectHelper;
 using NLog;
 using System.Runtime.CompilerServices;
 
@@ -290,14 +288,14 @@ namespace AlveRio.Communicators
         public bool OpenDeviceHandle()
         {
             applicationLogger.Trace($"Trying to open device handle for usb ser port :{DeviceHandle}, Baud:{BaudRate}");
-            // Checks the name already on the port object, which the DeviceHandle setter writes.
+            // Checks the handle the DeviceHandle setter stored; a refused handle leaves none.
             // Only names beginning with COM pass.
-            if (string.IsNullOrEmpty(serialPort.PortName) || !serialPort.PortName.StartsWith("COM"))
+            if (string.IsNullOrEmpty(DeviceHandle) || !DeviceHandle.StartsWith("COM"))
             {
                 ArgumentException invalidComPortException = new ArgumentException("Invalid COMPort name.");
                 if (!invalidComPortException.Data.Contains("COMPortName"))
                 {
-                    invalidComPortException.Data.Add("COMPortName", serialPort.PortName);
+                    invalidComPortException.Data.Add("COMPortName", DeviceHandle);
                 }
                 throw invalidComPortException;
             }

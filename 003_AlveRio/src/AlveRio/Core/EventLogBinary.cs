@@ -4,6 +4,8 @@ namespace AlveRio.Core
 {
     /// <summary>
     /// One binary event entry with raw id, byte and data fields.
+    /// A plain data holder. The virtual communicator fills only timeStamp, eventId, eventByte and
+    /// eventData.
     /// </summary>
     public class EventLogBinary : IEventLogBinary
     {

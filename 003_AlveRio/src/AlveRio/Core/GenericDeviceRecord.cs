@@ -1,4 +1,3 @@
-using AlveRio.Infrastructure.Interfaces;
 using Microsoft.Identity.Client;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -1,15 +1,12 @@
 using ConnectCore;
 using ConnectCore.Interfaces;
-using EvneLia.Events;
 using EvneLia.Helpers;
 using NLog;
-using NLog.Fluent;
 using Prism.Commands;
 using Prism.Events;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Timers;
-using static AlveRio.ConnectHelper;
 
 namespace AlveRio.Core
 {

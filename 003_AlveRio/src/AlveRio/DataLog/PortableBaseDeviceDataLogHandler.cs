@@ -1,12 +1,9 @@
 using ConnectCore;
 using ConnectCore.Interfaces;
-using EvneLia.DataLog;
 using EvneLia.Helpers;
-using AlveRio.Alarm;
 using AlveRio.DataLog;
 using AlveRio.Devices;
 using AlveRio.DeviceConfig;
-using AlveRio.DeviceModel;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,7 @@
 using EvneLia;
 using EvneLia.Helpers;
-using EvneLia.Models;
 using AlveRio.DeviceConfig;
 using AlveRio.Devices;
-using AlveRio.Extensions;
 using ConnectCore;
 using ConnectCore.Interfaces;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ConnectCore;
-using ConnectCore.Entities;
 using ConnectCore.Interfaces;
 using AlveRio.DeviceConfig;
 using NLog;

@@ -2,10 +2,8 @@ using ConnectCore;
 using ConnectCore.Interfaces;
 using AlveRio.Devices;
 using NLog;
-using Prism.Logging;
 using System.Collections.Generic;
 using System;
-using static ConnectCore.GenericMethods;
 using System.Reflection;
 using System.Text;
 

@@ -1,4 +1,3 @@
-using EvneLia.Events;
 using EvneLia.Helpers;
 using AlveRio.Core;
 using AlveRio.WorkFlow;

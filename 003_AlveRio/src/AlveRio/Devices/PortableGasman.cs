@@ -1,12 +1,9 @@
-using EvneLia.Events;
 using NLog;
 using AlveRio.Core;
 using AlveRio.DataLog;
 using AlveRio.DeviceConfig;
 using ConnectCore;
-using ConnectCore.Events;
 using ConnectCore.Interfaces;
-using ConnectCore.Parsers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

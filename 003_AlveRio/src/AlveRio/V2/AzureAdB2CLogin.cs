@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GarleRexWpf.Amplifier;
 using NLog;
 using Prism.Events;
 

@@ -1,5 +1,4 @@
 using ConnectCore.Interfaces;
-using EvneLia.Interfaces;
 using System;
 using System.Collections.Generic;
 using AlveRio.DeviceConfig;

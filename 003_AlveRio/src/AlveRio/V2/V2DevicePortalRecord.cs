@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EvneLia.Interfaces;
 using ConnectCore.Interfaces;
 
 namespace AlveRio.V2

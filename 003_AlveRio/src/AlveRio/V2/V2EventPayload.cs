@@ -1,4 +1,3 @@
-using Connect.Web.Mobile.Portable.DataLog;
 using ConnectCore.Interfaces;
 using System;
 using System.Collections.Generic;

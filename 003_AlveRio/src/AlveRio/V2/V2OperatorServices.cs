@@ -1,6 +1,4 @@
-using Connect.Web.Mobile.Portable.DataLog;
 using ConnectCore.Interfaces;
-using GarleRexWpf.Amplifier;
 using AlveRio.DataLog;
 using AlveRio.V2;
 using NLog;
