@@ -21,6 +21,8 @@ namespace ConnectCore
         T4,
         Gasman,
         Gaspro,
+        Multi,
+        GasProBDM,
     }
 
     /// <summary>
@@ -124,6 +126,14 @@ namespace ConnectCore
         Completed,
         Failed,
         NotAttempted,
+        Error,
+        Unknown,
+        InProcess,
+        NoDataToUpdate,
+        UnknownError,
+        NoDataAvailable,
+        Success,
+        PortalOperationFailed,
     }
     public enum DataLogOperationStatus
     {
@@ -139,13 +149,16 @@ namespace ConnectCore
     {
         Physical,
         Virtual,
-        PendingFile
+        PendingFile,
+        DataDevice,
+        MultiColl_V1
     }
     public enum UIStatus
     {
         Added,
         RemovalInProgress,
-        Removed
+        Removed,
+        Normal
     }
     public enum DeviceConnectionStatusType
     {
@@ -172,6 +185,12 @@ namespace ConnectCore
         OnboardingInProgress,
         CompletedOnboarding,
         CompletedOnboardingSuccess,
-        CompletedOnboardingFailed
+        CompletedOnboardingFailed,
+        Active,
+        AwaitingConfirmation,
+        InProcess,
+        Completed,
+        WindowClosing,
+        Failed
     }
 }
