@@ -124,6 +124,9 @@ namespace ConnectCore
         Completed,
         Failed,
         NotAttempted,
+        Unknown,
+        Error,
+        InProcess,
     }
     public enum DataLogOperationStatus
     {

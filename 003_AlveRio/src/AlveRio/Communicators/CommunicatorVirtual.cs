@@ -162,10 +162,14 @@ namespace AlveRio.Communicators
                     if (register == ModbusMap?[ModbusRegisters.EventLogsBufferStart])
                     {
                         applicationLogger.Debug("Reading event log from virtual device {value1}, event log counter is {value2}",DeviceHandle,EventLogBufferCounter);
-                        // Reads up to ten records per request, starting at EventLogBufferCounter,
+                        // Gasman and Tetra3 records are 10 bytes, up to ten a request; the other
+                        // products take five 36-byte records a request.
+                        bool tenByteRecords = DeviceName.ToUpper() == PortableProductType.Gasman.ToString().ToUpper() || DeviceName.ToUpper() == PortableProductType.Tetra3.ToString().ToUpper();
+                        int recordsPerRequest = tenByteRecords ? Math.Min(10, (read_response_length - 5) / 10) : 5;
+                        // Reads the records of one request, starting at EventLogBufferCounter,
                         // and stops early at the end of EventLogMemory. Unfilled slots stay null.
                         IEventLogBinary[] bunchOfEventLogs = new IEventLogBinary[10];
-                        for(int BinaryEventLogIndex_i = 0;BinaryEventLogIndex_i<10;BinaryEventLogIndex_i++)
+                        for(int BinaryEventLogIndex_i = 0;BinaryEventLogIndex_i<recordsPerRequest;BinaryEventLogIndex_i++)
                         {
                             try
                             {
@@ -192,10 +196,7 @@ namespace AlveRio.Communicators
                             }
 
                         }
-                        // Records are packed only for Gasman and Tetra3 product names, compared
-                        // without regard to case. For any other product i is not advanced and the
-                        // loop does not end.
-                        if(DeviceName.ToUpper() == PortableProductType.Gasman.ToString().ToUpper() || DeviceName.ToUpper() == PortableProductType.Tetra3.ToString().ToUpper())
+                        if(tenByteRecords)
                         {
                             // Each record takes 10 bytes: a 4-byte timestamp, the event id, the
                             // event byte, and 4 bytes of event data, all big-endian. For example,
@@ -208,11 +209,8 @@ namespace AlveRio.Communicators
                                 { 
                                     if (bunchOfEventLogs[BinaryEventLogIndex_i] == null) break;
                                     var timestampbytes = BitConverter.GetBytes(bunchOfEventLogs[BinaryEventLogIndex_i].timeStamp);
-                                    // The converter's overload is chosen from the eventData
-                                    // property type. If that type is 8 bytes wide, the 8 reversed
-                                    // bytes overrun the 10-byte slot, and for the last record they
-                                    // run past a 105-byte reply.
-                                    var EventLogDatabytes = BitConverter.GetBytes(bunchOfEventLogs[BinaryEventLogIndex_i].eventData);
+                                    // eventData is a long: the slot holds its low 4 bytes.
+                                    var EventLogDatabytes = BitConverter.GetBytes((int)bunchOfEventLogs[BinaryEventLogIndex_i].eventData);
                                     timestampbytes = timestampbytes.Reverse().ToArray();
                                     EventLogDatabytes = EventLogDatabytes.Reverse().ToArray();
                                     timestampbytes.CopyTo(readBytes, BinaryEventLogIndex_i * 10 + DATA_START_INDEX);
@@ -235,9 +233,30 @@ namespace AlveRio.Communicators
                             // single pass fills the whole event log request.
                             i = (uint)i + 100;
                         }
-                        
+                        else
+                        {
+                            // Each 36-byte record starts with its id: 1 for an event (timestamp in
+                            // bytes 2-5, id 6, byte 7, data 8-11, host order), 10 after the last
+                            // event. The T4 reads its records two bytes into the data.
+                            int firstRecordIndex = DeviceName.ToUpper() == PortableProductType.T4.ToString().ToUpper() ? DATA_START_INDEX + 2 : DATA_START_INDEX;
+                            for (int k = 0; k < recordsPerRequest; k++)
+                            {
+                                int at = firstRecordIndex + k * 36;
+                                if (bunchOfEventLogs[k] == null)
+                                {
+                                    readBytes[at] = 10;
+                                    break;
+                                }
+                                readBytes[at] = 1;
+                                BitConverter.GetBytes(bunchOfEventLogs[k].timeStamp).CopyTo(readBytes, at + 2);
+                                readBytes[at + 6] = bunchOfEventLogs[k].eventId;
+                                readBytes[at + 7] = bunchOfEventLogs[k].eventByte;
+                                BitConverter.GetBytes((int)bunchOfEventLogs[k].eventData).CopyTo(readBytes, at + 8);
+                            }
+                            i = (uint)(read_response_length - 5);
+                        }
                     }
-                    else if (register == ModbusMap?[ModbusRegisters.EventLogSize])
+                    else if (ModbusMap != null && ModbusMap.TryGetValue(ModbusRegisters.EventLogSize, out ushort eventLogSizeRegister) && register == eventLogSizeRegister)
                     {
                         //Special case where the value of EventLogSize is not available in json file                          
                         byte[] returnBytes = new byte[2];
