@@ -224,10 +224,11 @@ namespace AlveRio.DataLog
                             applicationLogger.Info("Reached end of all log files for " + SerialNumber);
                             if (TotalEntriesToRead > 200)
                             {
-                                // Counts above 200 carry the leftover entries. For example, 230
-                                // gives 30 remaining, requested as 240.
+                                // Counts above 200 carry the leftover entries, two registers
+                                // (4 bytes) each. For example, 230 gives 30 remaining, requested
+                                // as 60.
                                 int TotalRemaining = TotalEntriesToRead - 200;
-                                int BytesToRead = TotalRemaining * 8;
+                                int BytesToRead = TotalRemaining * 2;
 
                                 byte[] CurrentFileDataLogRemaining;
 
@@ -240,6 +241,10 @@ namespace AlveRio.DataLog
                                 // strip first 3 bytes (addr, function and dataLength)
                                 // strip lastbytes (2 bytes CRC)
                                 CurrentFileDataLogRemaining = CurrentFileDataLogRemaining.Skip(3).SkipLast(2).ToArray();
+                                foreach (byte Byte in CurrentFileDataLogRemaining)
+                                {
+                                    datalog.Add(Byte);
+                                }
 
                                 NumberOfDataLogsRead += TotalRemaining;
 
