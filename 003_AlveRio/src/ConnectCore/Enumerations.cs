@@ -124,6 +124,8 @@ namespace ConnectCore
         Completed,
         Failed,
         NotAttempted,
+        Error,
+        NoDataToUpdate,
     }
     public enum DataLogOperationStatus
     {
