@@ -19,6 +19,8 @@ namespace PortalServer
         public List<Device> Devices { get; set; } = new List<Device>();
         /// <summary>Latest desktop application version the portal offers.</summary>
         public AppVersion AppVersion { get; set; } = new AppVersion();
+        /// <summary>The user every V2 bearer token stands for: B2C tokens are not checked here.</summary>
+        public string V2UserName { get; set; }
         /// <summary>V1.5 sessions: token issued at sign-in to the user name.</summary>
         public Dictionary<string, string> Sessions { get; set; } = new Dictionary<string, string>();
 
@@ -35,6 +37,8 @@ namespace PortalServer
         public Device FindDevice(Guid id) => Devices.FirstOrDefault(d => d.Id == id);
         public Operator FindOperator(Guid id) => Operators.FirstOrDefault(o => o.Id == id);
         public Operator FindOperator(int primaryId) => Operators.FirstOrDefault(o => o.PrimaryId == primaryId);
+        public User FindUser(string userName) =>
+            Users.FirstOrDefault(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase));
         public DeviceType FindDeviceType(Guid id) => DeviceTypes.FirstOrDefault(t => t.Id == id);
 
         public IEnumerable<BusinessUnitNode> AllBusinessUnits() => BusinessUnits.Flatten();
@@ -137,9 +141,10 @@ namespace PortalServer
 
     public class AppVersion
     {
-        public int Major { get; set; }
-        public int Minor { get; set; }
-        public int Build { get; set; }
-        public string Type { get; set; }
+        public int Id { get; set; }
+        public string Version { get; set; }
+        public string Checksum { get; set; }
+        public string Description { get; set; }
+        public string CreatedDate { get; set; }
     }
 }
