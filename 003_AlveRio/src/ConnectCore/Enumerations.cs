@@ -21,6 +21,8 @@ namespace ConnectCore
         T4,
         Gasman,
         Gaspro,
+        Multi,
+        GasProBDM,
     }
 
     /// <summary>
@@ -125,7 +127,13 @@ namespace ConnectCore
         Failed,
         NotAttempted,
         Error,
+        Unknown,
+        InProcess,
         NoDataToUpdate,
+        UnknownError,
+        NoDataAvailable,
+        Success,
+        PortalOperationFailed,
     }
     public enum DataLogOperationStatus
     {
@@ -141,13 +149,16 @@ namespace ConnectCore
     {
         Physical,
         Virtual,
-        PendingFile
+        PendingFile,
+        DataDevice,
+        MultiColl_V1
     }
     public enum UIStatus
     {
         Added,
         RemovalInProgress,
-        Removed
+        Removed,
+        Normal
     }
     public enum DeviceConnectionStatusType
     {
@@ -174,6 +185,12 @@ namespace ConnectCore
         OnboardingInProgress,
         CompletedOnboarding,
         CompletedOnboardingSuccess,
-        CompletedOnboardingFailed
+        CompletedOnboardingFailed,
+        Active,
+        AwaitingConfirmation,
+        InProcess,
+        Completed,
+        WindowClosing,
+        Failed
     }
 }
