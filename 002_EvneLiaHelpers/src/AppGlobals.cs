@@ -16,6 +16,7 @@ namespace EvneLia.Helpers
         public static bool EnableDataLogFeature { get; set; }
         public static string ClientAccessToken { get; set; }
         public static string UserAccessToken { get; set; }
+        public static string V15SessionToken { get; set; }
         public static bool IsAppUsingV2Portal { get; set; }
         public static bool IsThisFirstTimeLogin { get; set; }
         public static bool EnableDeviceOnboardingFeature { get; set; }

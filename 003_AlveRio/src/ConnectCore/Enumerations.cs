@@ -124,6 +124,14 @@ namespace ConnectCore
         Completed,
         Failed,
         NotAttempted,
+        Error,
+        Unknown,
+        InProcess,
+        NoDataToUpdate,
+        UnknownError,
+        NoDataAvailable,
+        Success,
+        PortalOperationFailed,
     }
     public enum DataLogOperationStatus
     {
