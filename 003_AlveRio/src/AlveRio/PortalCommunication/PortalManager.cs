@@ -26,6 +26,9 @@ namespace AlveRio.PortalCommunication
     {
         private static readonly HttpClient httpClient = new HttpClient();
 
+        /// <summary>
+        /// Property names go as the payload classes spell them; answers are read case-blind.
+        /// </summary>
         private static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
 
         private readonly Logger applicationLogger = LogManager.GetCurrentClassLogger();
@@ -50,7 +53,7 @@ namespace AlveRio.PortalCommunication
             }
             if (body != null)
             {
-                request.Content = JsonContent.Create(body, body.GetType());
+                request.Content = JsonContent.Create(body, body.GetType(), options: jsonOptions);
             }
             return httpClient.SendAsync(request);
         }
