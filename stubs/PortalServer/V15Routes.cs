@@ -116,14 +116,7 @@ namespace PortalServer
                 });
             }
 
-            app.MapGet("/api/v15/appversion", (HttpRequest request) =>
-            {
-                lock (state)
-                {
-                    AppVersion v = state.AppVersion;
-                    return Results.Json(new { ConnectPCAppVersionInfo = new { Version = $"{v.Major}.{v.Minor}.{v.Build}", Description = v.Type } });
-                }
-            });
+            app.MapGet("/api/v15/appversion", () => { lock (state) { return Results.Json(new { ConnectPCAppVersionInfo = state.AppVersion }); } });
         }
 
         private static object OperatorRecord(PortalState state, Operator op) => new
