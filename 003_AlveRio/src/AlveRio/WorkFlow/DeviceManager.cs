@@ -285,10 +285,10 @@ namespace AlveRio.WorkFlow
             applicationLogger.Info("Adding device " + device.SerialNumber + " to master list");
             try
             {
-                // Both pool lists are replaced with empty ones on every add, which discards any
-                // earlier healthy or removed entries.
-                RemovedDevicesInPoolFleetMode = new List<IPortableDevice>();
-                HealthyDevicesForPoolFleetMode = new List<IPortableDevice>();
+                // Both pool lists are created on the first add and kept after that, so earlier
+                // healthy or removed entries stay.
+                RemovedDevicesInPoolFleetMode ??= new List<IPortableDevice>();
+                HealthyDevicesForPoolFleetMode ??= new List<IPortableDevice>();
                 lock (LockDevicesAndCOMPortsLists)
                 {
                     DevicesInProcess.Add(device);
