@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Threading;
+using AlveRio.Devices;
+using ConnectCore;
+using ConnectCore.Interfaces;
+using EvneLia.Helpers;
+using NUnit.Framework;
+using Prism.Events;
+using Prism.Unity;
+
+namespace AlveRio.WorkFlow.Tests
+{
+    /// <summary>
+    /// A connected demo Gasman, in its own search folder, watched by its poll timer. The device
+    /// list's part (RemoveDeviceFromUiEvent leads to DeviceRemovedEvent) is played here as
+    /// ConnectMainViewModel plays it.
+    /// </summary>
+    [TestFixture]
+    public class DeviceWatchTests
+    {
+        private IEventAggregator _events;
+        private IAppSettings _settings;
+        private DeviceManager _deviceManager;
+        private IPortableDevice _device;
+        private string _file;
+
+        [SetUp]
+        public void ConnectAGasman()
+        {
+            UnityContainerExtension container = DemoApp.Build();
+            _events = container.Resolve<IEventAggregator>();
+            _settings = container.Resolve<IAppSettingsHandler>().SettingsData;
+            string shipped = Path.Combine(_settings.DemoDevicesSearchPath, "GASMAN.json");
+            _settings.DemoDevicesSearchPath = Path.Combine(TestDataHome.Folder, "watch-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_settings.DemoDevicesSearchPath);
+            _file = Path.Combine(_settings.DemoDevicesSearchPath, "WATCHED.json");
+            File.Copy(shipped, _file);
+            _deviceManager = new DeviceManager(container, _events, _settings, container.Resolve<PortableDeviceFactory>());
+            _events.GetEvent<RemoveDeviceFromUiEvent>().Subscribe(d => _events.GetEvent<DeviceRemovedEvent>().Publish(d));
+            var communicator = container.Resolve<IPortableCommunicator>();
+            communicator.DeviceHandle = "WATCHED";
+            var candidate = new PortableDeviceCandidate();
+            Assert.That(candidate.ScanPortForDevice(communicator));
+            _device = _deviceManager.CreateSingleDevice(candidate).Result;
+        }
+
+        [TearDown]
+        public void StopWatching() => _device.Dispose();
+
+        [Test]
+        public void ADeviceWhoseFileDisappearsIsReportedLostAndRemoved()
+        {
+            bool lost = false;
+            using var removed = new ManualResetEventSlim();
+            _events.GetEvent<DeviceDisconnected>().Subscribe(guid => lost = guid == _device.DeviceGuid);
+            _events.GetEvent<DeviceRemovedEvent>().Subscribe(d => removed.Set());
+            _events.GetEvent<DeviceRefreshEvent>().Publish(_device);
+            Assert.That(_device.PollTimerStarted);
+            Thread.Sleep(1500);
+            Assert.That(_device.DeviceConnectionStatus, Is.EqualTo(DeviceConnectionStatusType.Connected));
+
+            File.Delete(_file);
+
+            Assert.That(removed.Wait(TimeSpan.FromSeconds(15)));
+            Assert.That(lost);
+            Assert.That(_device.DeviceConnectionStatus, Is.EqualTo(DeviceConnectionStatusType.Lost));
+            Assert.That(_deviceManager.DevicesInProcess, Is.Empty);
+            Assert.That(_deviceManager.COMPortsInProcess, Is.Empty);
+        }
+
+        [Test]
+        public void AnotherDeviceOnTheSameHandleIsReportedChanged()
+        {
+            bool changed = false;
+            using var removed = new ManualResetEventSlim();
+            _events.GetEvent<DeviceChangedEvent>().Subscribe(guid => changed = guid == _device.DeviceGuid);
+            _events.GetEvent<DeviceRemovedEvent>().Subscribe(d => removed.Set());
+            _device.StartPollTimer(100);
+
+            File.WriteAllText(_file, File.ReadAllText(_file).Replace("20240001", "20249904"));
+
+            Assert.That(removed.Wait(TimeSpan.FromSeconds(15)));
+            Assert.That(changed);
+            Assert.That(_deviceManager.DevicesInProcess, Is.Empty);
+        }
+
+        [Test]
+        public void TurningMuteOnMutesConnectedDevicesUntilTheyAreRemoved()
+        {
+            _settings.MuteDevices = true;
+
+            _events.GetEvent<MuteDevicesSettingChanged>().Publish();
+
+            Assert.That(_device.MuteDevicesTimer, Is.Not.Null);
+            _events.GetEvent<DeviceRemovedEvent>().Publish(_device);
+            Assert.That(_deviceManager.DevicesInProcess, Is.Empty);
+        }
+    }
+}
