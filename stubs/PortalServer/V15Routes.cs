@@ -116,7 +116,13 @@ namespace PortalServer
                 });
             }
 
-            app.MapGet("/api/v15/appversion", () => { lock (state) { return Results.Json(new { ConnectPCAppVersionInfo = state.AppVersion }); } });
+            app.MapGet("/api/v15/appversion", (HttpRequest request) =>
+            {
+                lock (state)
+                {
+                    return Results.Json(new { ConnectPCAppVersionInfo = state.AppVersion });
+                }
+            });
         }
 
         private static object OperatorRecord(PortalState state, Operator op) => new
