@@ -120,8 +120,7 @@ namespace PortalServer
             {
                 lock (state)
                 {
-                    AppVersion v = state.AppVersion;
-                    return Results.Json(new { ConnectPCAppVersionInfo = new { Version = $"{v.Major}.{v.Minor}.{v.Build}", Description = v.Type } });
+                    return Results.Json(new { ConnectPCAppVersionInfo = state.AppVersion });
                 }
             });
         }
