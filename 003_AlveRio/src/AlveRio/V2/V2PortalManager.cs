@@ -104,12 +104,13 @@ namespace AlveRio.V2
         public async Task<PortalOperationStatus> UploadCalDates(IPortableDevice device)
         {
             PortalOperationStatus status = PortalOperationStatus.NoDataToUpdate;
-            if (device.LastCalibratedPortalRecord != DateTime.MinValue || device.CalibrationDuePortalRecord != DateTime.MinValue)
+            // The device's date texts stay empty until the dates are read from it.
+            if (!string.IsNullOrEmpty(device.LastCalibrated) || !string.IsNullOrEmpty(device.CalibrationDue))
             {
                 status = await UploadAsync(HttpMethod.Put, "devices/calibration", new V2CalRecordPayload
                 {
                     deviceId = device.V2DevicePortalData.id,
-                    LastCalibrated = device.LastCalibratedPortalRecord == DateTime.MinValue ? null : device.LastCalibratedPortalRecord,
+                    LastCalibrated = string.IsNullOrEmpty(device.LastCalibrated) ? null : device.LastCalibratedPortalRecord,
                     CalibrationDueDate = device.CalibrationDuePortalRecord,
                     uploadHistory = GetUploadHistory()
                 }, "calibration dates of " + device.SerialNumber);
