@@ -157,7 +157,7 @@ namespace AlveRio.V2.Tests
             // As ShellViewModel builds the payload for onboarding.
             PortalOperationStatus status = await portalManager.AddDevice(new AddDeviceDto
             {
-                deviceTypeId = (await portalManager.GetDeviceTypes()).First(t => t.name == "GasPro").id,
+                deviceTypeId = (await portalManager.GetDeviceTypes()).First(t => t.name == PortableProductType.Gaspro.ToString()).id,
                 customerId = settings.CustomerId,
                 businessUnitId = unit.id,
                 serialNumber = gasPro.SerialNumber,
@@ -167,7 +167,7 @@ namespace AlveRio.V2.Tests
 
             Assert.That(status, Is.EqualTo(PortalOperationStatus.Completed));
             Assert.That((gasPro.DevicePresentOnPortal, gasPro.DeviceRecord.IsDeviceOnPortal), Is.EqualTo((true, true)));
-            Assert.That(gasPro.V2DevicePortalData.deviceType, Is.EqualTo("GasPro"));
+            Assert.That(gasPro.V2DevicePortalData.deviceType, Is.EqualTo("Gaspro"));
             Assert.That(gasPro.DeviceRecord.BusinessUnit, Is.EqualTo("Harbour Depot"));
         }
 
