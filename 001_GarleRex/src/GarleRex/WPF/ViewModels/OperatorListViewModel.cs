@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Constants = GarleRex.WPF.Views.Constants;
 
 namespace GarleRex.WPF.ViewModels
 {

@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using ConnectCore;
-using ConnectCore.DataProvider;
 using ConnectCore.Interfaces;
 using EvneLia.Helpers;
 using Prism.Events;
@@ -18,13 +17,11 @@ using NLog;
 using System.Threading;
 using System.Transactions;
 using System.Windows.Controls.Ribbon;
-using EvneLia.V2;
 using AlveRio.Core;
-using AlveRio.Helpers;
 using AlveRio.Interfaces;
-using ConnectCore.PoolFleetMode;
 using AlveRio.V2;
 using Run = System.Windows.Documents.Run;
+using ITimer = AlveRio.Interfaces.ITimer;
 namespace GarleRex.WPF.Views
 {
     /// <summary>

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace GarleRex.WPF.Views
+{
+    /// <summary>
+    /// Interaction logic for OperatorListView.xaml
+    /// </summary>
+    public partial class OperatorListView : UserControl
+    {
+        public OperatorListView()
+        {
+            InitializeComponent();
+        }
+    }
+}
