@@ -14,6 +14,7 @@ using AlveRio.PortalCommunication;
 using AlveRio.Services;
 using AlveRio.V2;
 using AlveRio.V2.Helpers;
+using GarleRex.WPF;
 using GarleRex.WPF.Modules;
 using AlveRio.Communicators;
 using AlveRio.Interfaces;
@@ -43,6 +44,12 @@ namespace Shell
         {
             applicationLogger.Info("App starting");
         }
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            CheckForMultipleProcesses();
+            base.OnStartup(e);
+        }
+
         private void App_Exit(object sender, ExitEventArgs e)
         {
             applicationLogger.Info("App exiting. Exit code {value1}", e.ApplicationExitCode);

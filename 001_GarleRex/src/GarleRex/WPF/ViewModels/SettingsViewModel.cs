@@ -125,11 +125,12 @@ namespace GarleRex.WPF.ViewModels
             }
             // These comparisons read the live settings, so they must run before UpdateSettings.
             // Afterwards both sides are equal and no change events would fire. Only switching a
-            // mode on publishes.
+            // mode on publishes, after the live value is written so that subscribers read it.
             if (_appSettingsHandler.SettingsData.PoolFleetMode != appSettingsCopy.PoolFleetMode)
             {
                 if(appSettingsCopy.PoolFleetMode)
                 {
+                    _appSettingsHandler.SettingsData.PoolFleetMode = appSettingsCopy.PoolFleetMode;
                     _eventAggregator?.GetEvent<PoolFleetModeSettingChangedEvent>().Publish();
                 }
             }
@@ -170,6 +171,7 @@ namespace GarleRex.WPF.ViewModels
             {
                 if (appSettingsCopy.DeviceOnboarding)
                 {
+                    _appSettingsHandler.SettingsData.DeviceOnboarding = appSettingsCopy.DeviceOnboarding;
                     _eventAggregator?.GetEvent<DeviceOnboardingTurnedOnEvent>().Publish();
                 }
                 else
