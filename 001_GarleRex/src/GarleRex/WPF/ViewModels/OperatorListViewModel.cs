@@ -4,7 +4,6 @@ using AlveRio.Interfaces;
 using AlveRio.PortalCommunication;
 using AlveRio.Services;
 using AlveRio.V2;
-using AlveRio.V2.Services;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

@@ -5,7 +5,6 @@ using AlveRio.Interfaces;
 using AlveRio.PortalCommunication;
 using AlveRio.V2;
 using AlveRio.V2.Helpers;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json.Linq;
 using NLog;
