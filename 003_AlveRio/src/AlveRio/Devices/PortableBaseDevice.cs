@@ -37,6 +37,10 @@ namespace AlveRio.Devices
 
         private string _taskInProgress;
         private int _extractionProgress;
+        private bool _enableOperatorButton;
+        private bool _raiseConfirmationMessage;
+        private string _confirmationMessage;
+        private bool _enableManualDeviceOnboarding;
         private int _numberOfTasksCompleted;
         private DeviceOperationStatus _overallDeviceOperationStatus;
         private DeviceConnectionStatusType _deviceConnectionStatus;
@@ -102,7 +106,7 @@ namespace AlveRio.Devices
 
         public bool DevicePollInProgress { get; set; }
         public int UploadAttempt { get; set; }
-        public bool EnableOperatorButton { get; set; }
+        public bool EnableOperatorButton { get => _enableOperatorButton; set => SetProperty(ref _enableOperatorButton, value); }
         public bool PollTimerStarted { get; private set; }
         public bool SummaryNotificationSeen { get; set; }
         public PortableBaseDeviceConfig PortableDeviceConfig { get; set; }
@@ -216,8 +220,8 @@ namespace AlveRio.Devices
         public string AlertMessage { get; set; }
         public Timer DeviceRemovedTimer { get; set; }
         public int DeviceRemovedTimerCount { get; set; }
-        public bool RaiseConfirmationMessage { get; set; }
-        public string ConfirmationMessage { get; set; }
+        public bool RaiseConfirmationMessage { get => _raiseConfirmationMessage; set => SetProperty(ref _raiseConfirmationMessage, value); }
+        public string ConfirmationMessage { get => _confirmationMessage; set => SetProperty(ref _confirmationMessage, value); }
         public string SecondConfirmationMessage { get; set; }
         public Timer DeviceAssignmentConfirmationTimer { get; set; }
         public int DeviceAssignmentTimerCount { get; set; }
@@ -257,7 +261,7 @@ namespace AlveRio.Devices
         public bool IsDeviceInactive { get; set; }
         public bool HasEventLog { get; set; }
         public bool EnableDeviceOnboarding { get; set; }
-        public bool EnableManualDeviceOnboarding { get; set; }
+        public bool EnableManualDeviceOnboarding { get => _enableManualDeviceOnboarding; set => SetProperty(ref _enableManualDeviceOnboarding, value); }
         public bool EnableAutomaticDeviceOnboarding { get; set; }
         public DeviceOnboardingOperationStatus DeviceOnboardingOperationStatus { get; set; }
         public Guid DeviceTypeId { get; set; }
