@@ -4,7 +4,6 @@ using AlveRio.Interfaces;
 using AlveRio.PortalCommunication;
 using AlveRio.Services;
 using AlveRio.V2;
-using AlveRio.V2.Services;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -14,7 +13,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Constants = GarleRex.WPF.Views.Constants;
 
 namespace GarleRex.WPF.ViewModels
 {
