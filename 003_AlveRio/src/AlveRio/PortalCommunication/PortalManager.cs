@@ -279,20 +279,7 @@ namespace AlveRio.PortalCommunication
         /// </summary>
         public async Task<PortalOperatorRecord> V15GetOperatorsList()
         {
-            try
-            {
-                using HttpResponseMessage response = await SendAsync(HttpMethod.Get, "/api/v15/operators");
-                if (response.IsSuccessStatusCode)
-                {
-                    return await response.Content.ReadFromJsonAsync<PortalOperatorRecord>(jsonOptions);
-                }
-                applicationLogger.Warn("Portal refused the operators list: {0}", response.StatusCode);
-            }
-            catch (Exception ex)
-            {
-                applicationLogger.Error(ex, "Failed to get the operators list");
-            }
-            return new PortalOperatorRecord();
+            return await GetAsync<PortalOperatorRecord>("/api/v15/operators", "the operators list") ?? new PortalOperatorRecord();
         }
 
         public Task<bool> V15AssignDeviceToOperator(IPortableDevice device, int operatorPrimaryID)
@@ -313,20 +300,28 @@ namespace AlveRio.PortalCommunication
         /// <summary>
         /// The latest app version the portal offers; null when the portal cannot be asked.
         /// </summary>
-        public async Task<CheckAppVersionApiResponse> CheckAppVersionInCloud()
+        public Task<CheckAppVersionApiResponse> CheckAppVersionInCloud()
+        {
+            return GetAsync<CheckAppVersionApiResponse>("/api/v15/appversion", "the app version check");
+        }
+
+        /// <summary>
+        /// Reads a JSON reply; null when the portal refuses or cannot be asked.
+        /// </summary>
+        private async Task<T> GetAsync<T>(string path, string what) where T : class
         {
             try
             {
-                using HttpResponseMessage response = await SendAsync(HttpMethod.Get, "/api/v15/appversion");
+                using HttpResponseMessage response = await SendAsync(HttpMethod.Get, path);
                 if (response.IsSuccessStatusCode)
                 {
-                    return await response.Content.ReadFromJsonAsync<CheckAppVersionApiResponse>(jsonOptions);
+                    return await response.Content.ReadFromJsonAsync<T>(jsonOptions);
                 }
-                applicationLogger.Warn("Portal refused the app version check: {0}", response.StatusCode);
+                applicationLogger.Warn("Portal refused {0}: {1}", what, response.StatusCode);
             }
             catch (Exception ex)
             {
-                applicationLogger.Error(ex, "Failed to check the app version");
+                applicationLogger.Error(ex, "Failed to get " + what);
             }
             return null;
         }
