@@ -26,18 +26,13 @@ namespace Squirrel
         public static SemanticVersion Parse(string text) => new SemanticVersion(System.Version.Parse(text));
 
         public int CompareTo(SemanticVersion other) => Version.CompareTo(other?.Version);
-
-        public override string ToString() => Version.ToString();
     }
 
     [Flags]
     public enum ShortcutLocation
     {
         StartMenu = 1,
-        Desktop = 2,
-        Startup = 4,
-        AppRoot = 8,
-        StartMenuRoot = 16
+        Desktop = 2
     }
 
     public interface IAppTools
@@ -129,9 +124,6 @@ namespace Squirrel
             var folders = new List<string>();
             if (location.HasFlag(ShortcutLocation.StartMenu)) folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.Programs));
             if (location.HasFlag(ShortcutLocation.Desktop)) folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
-            if (location.HasFlag(ShortcutLocation.Startup)) folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.Startup));
-            if (location.HasFlag(ShortcutLocation.AppRoot)) folders.Add(Path.GetDirectoryName(ExePath));
-            if (location.HasFlag(ShortcutLocation.StartMenuRoot)) folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu));
             return folders.Where(f => !string.IsNullOrEmpty(f)).Select(f => Path.Combine(f, AppName + ".url"));
         }
     }

@@ -14,21 +14,15 @@ namespace Prism.Services.Dialogs
 {
     public enum ButtonResult
     {
-        Abort = 3,
         Cancel = 2,
-        Ignore = 5,
         No = 7,
         None = 0,
-        OK = 1,
-        Retry = 4,
-        Yes = 6
+        OK = 1
     }
 
     public interface IDialogParameters
     {
         void Add(string key, object value);
-
-        bool ContainsKey(string key);
 
         T GetValue<T>(string key);
     }
@@ -39,17 +33,12 @@ namespace Prism.Services.Dialogs
 
         public void Add(string key, object value) => _values[key] = value;
 
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
-
         /// <summary>A missing key or a null value gives the type's default; other values are converted to T.</summary>
         public T GetValue<T>(string key)
         {
             if (!_values.TryGetValue(key, out object value) || value == null) return default;
             if (value is T typed) return typed;
-            if (typeof(T) == typeof(string)) return (T)(object)value.ToString();
-            if (typeof(T).IsEnum) return (T)Enum.Parse(typeof(T), value.ToString());
-            Type target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            return (T)Convert.ChangeType(value, target);
+            return (T)Convert.ChangeType(value, typeof(T));
         }
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _values.GetEnumerator();
@@ -66,10 +55,6 @@ namespace Prism.Services.Dialogs
 
     public class DialogResult : IDialogResult
     {
-        public DialogResult()
-        {
-        }
-
         public DialogResult(ButtonResult result) : this(result, new DialogParameters())
         {
         }
@@ -80,9 +65,9 @@ namespace Prism.Services.Dialogs
             Parameters = parameters ?? new DialogParameters();
         }
 
-        public IDialogParameters Parameters { get; private set; } = new DialogParameters();
+        public IDialogParameters Parameters { get; }
 
-        public ButtonResult Result { get; private set; } = ButtonResult.None;
+        public ButtonResult Result { get; }
     }
 
     public interface IDialogAware

@@ -12,7 +12,6 @@ using Prism.Services.Dialogs;
 
 [assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Unity")]
 [assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Regions")]
-[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Mvvm")]
 
 namespace Prism.Unity
 {

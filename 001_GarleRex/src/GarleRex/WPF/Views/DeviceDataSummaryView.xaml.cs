@@ -8,7 +8,7 @@ namespace GarleRex.WPF.Views
     public partial class DeviceDataSummaryView : UserControl
     {
         /// <summary>
-        /// Only loads the XAML, which holds an empty grid.
+        /// Only loads the XAML, whose texts bind to DeviceDataSummaryViewModel.
         /// </summary>
         public DeviceDataSummaryView()
         {
