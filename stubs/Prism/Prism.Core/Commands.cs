@@ -7,48 +7,38 @@ namespace Prism.Commands
     public class DelegateCommand : ICommand
     {
         private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
 
-        public DelegateCommand(Action execute, Func<bool> canExecute = null)
+        public DelegateCommand(Action execute)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute() => _canExecute == null || _canExecute();
+        /// <summary>The commands of this program can always run, so this never fires.</summary>
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public void Execute() => _execute();
 
-        bool ICommand.CanExecute(object parameter) => CanExecute();
+        bool ICommand.CanExecute(object parameter) => true;
 
         void ICommand.Execute(object parameter) => Execute();
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> _execute;
-        private readonly Func<T, bool> _canExecute;
 
-        public DelegateCommand(Action<T> execute, Func<T, bool> canExecute = null)
+        public DelegateCommand(Action<T> execute)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(T parameter) => _canExecute == null || _canExecute(parameter);
+        /// <summary>The commands of this program can always run, so this never fires.</summary>
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public void Execute(T parameter) => _execute(parameter);
 
-        bool ICommand.CanExecute(object parameter) => CanExecute(parameter == null ? default : (T)parameter);
+        bool ICommand.CanExecute(object parameter) => true;
 
         void ICommand.Execute(object parameter) => Execute(parameter == null ? default : (T)parameter);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }

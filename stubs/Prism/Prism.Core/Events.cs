@@ -28,58 +28,43 @@ namespace Prism.Events
         }
     }
 
-    public class SubscriptionToken
-    {
-    }
-
     public abstract class EventBase
     {
-        private readonly List<(SubscriptionToken Token, Delegate Action)> _subscriptions = new List<(SubscriptionToken, Delegate)>();
-
-        protected SubscriptionToken InternalSubscribe(Delegate action)
-        {
-            if (action == null) throw new ArgumentNullException(nameof(action));
-            var token = new SubscriptionToken();
-            lock (_subscriptions) _subscriptions.Add((token, action));
-            return token;
-        }
-
-        protected void InternalPublish(params object[] arguments)
-        {
-            List<(SubscriptionToken Token, Delegate Action)> snapshot;
-            lock (_subscriptions) snapshot = new List<(SubscriptionToken, Delegate)>(_subscriptions);
-            foreach (var subscription in snapshot)
-            {
-                subscription.Action.DynamicInvoke(arguments);
-            }
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
-        {
-            lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
-        }
-
-        protected bool InternalContains(Delegate action)
-        {
-            lock (_subscriptions) return _subscriptions.Exists(s => s.Action.Equals(action));
-        }
     }
 
     public class PubSubEvent : EventBase
     {
-        public SubscriptionToken Subscribe(Action action) => InternalSubscribe(action);
+        private readonly List<Action> _subscribers = new List<Action>();
 
-        public void Publish() => InternalPublish();
+        public void Subscribe(Action action)
+        {
+            lock (_subscribers) _subscribers.Add(action ?? throw new ArgumentNullException(nameof(action)));
+        }
 
-        public bool Contains(Action action) => InternalContains(action);
+        /// <summary>Runs every subscriber on the publishing thread.</summary>
+        public void Publish()
+        {
+            Action[] subscribers;
+            lock (_subscribers) subscribers = _subscribers.ToArray();
+            foreach (var subscriber in subscribers) subscriber();
+        }
     }
 
     public class PubSubEvent<TPayload> : EventBase
     {
-        public SubscriptionToken Subscribe(Action<TPayload> action) => InternalSubscribe(action);
+        private readonly List<Action<TPayload>> _subscribers = new List<Action<TPayload>>();
 
-        public void Publish(TPayload payload) => InternalPublish(payload);
+        public void Subscribe(Action<TPayload> action)
+        {
+            lock (_subscribers) _subscribers.Add(action ?? throw new ArgumentNullException(nameof(action)));
+        }
 
-        public bool Contains(Action<TPayload> action) => InternalContains(action);
+        /// <summary>Runs every subscriber on the publishing thread.</summary>
+        public void Publish(TPayload payload)
+        {
+            Action<TPayload>[] subscribers;
+            lock (_subscribers) subscribers = _subscribers.ToArray();
+            foreach (var subscriber in subscribers) subscriber(payload);
+        }
     }
 }

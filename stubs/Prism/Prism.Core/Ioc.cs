@@ -22,7 +22,6 @@ namespace Prism.Ioc
         IContainerRegistry RegisterSingleton<T>();
         IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
         IContainerRegistry RegisterInstance(Type type, object instance);
-        bool IsRegistered(Type type);
     }
 
     public interface IContainerExtension : IContainerProvider, IContainerRegistry
@@ -85,7 +84,5 @@ namespace Prism.Unity
             Instance.RegisterInstance(type, instance);
             return this;
         }
-
-        public bool IsRegistered(Type type) => Instance.IsRegistered(type);
     }
 }
