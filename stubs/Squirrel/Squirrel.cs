@@ -99,7 +99,7 @@ namespace Squirrel
 
         public void SetProcessAppUserModelId()
         {
-            if (OperatingSystem.IsWindows()) SetCurrentProcessExplicitAppUserModelID("com.squirrel." + AppName);
+            if (OperatingSystem.IsWindows()) SetCurrentProcessExplicitAppUserModelID(AppName);
         }
 
         public void CreateShortcutForThisExe(ShortcutLocation location)
@@ -128,26 +128,17 @@ namespace Squirrel
         }
     }
 
-    /// <summary>One line of a RELEASES file: SHA1, package file name, size.</summary>
+    /// <summary>One line of a RELEASES file: the package file name carries the release's version.</summary>
     public class ReleaseEntry
     {
-        private static readonly Regex VersionInName = new Regex(@"-(\d+(\.\d+){1,3})-(full|delta)\.nupkg$", RegexOptions.IgnoreCase);
-
-        public string SHA1 { get; private set; }
-
-        public string Filename { get; private set; }
-
-        public long Filesize { get; private set; }
+        private static readonly Regex VersionInName = new Regex(@"-(\d+(\.\d+){1,3})-\w+\.nupkg", RegexOptions.IgnoreCase);
 
         public SemanticVersion Version { get; private set; }
 
         public static ReleaseEntry ParseReleaseEntry(string line)
         {
-            string[] parts = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length != 3) return null;
-            Match match = VersionInName.Match(parts[1]);
-            if (!match.Success || !long.TryParse(parts[2], out long size)) return null;
-            return new ReleaseEntry { SHA1 = parts[0], Filename = parts[1], Filesize = size, Version = SemanticVersion.Parse(match.Groups[1].Value) };
+            Match match = VersionInName.Match(line);
+            return match.Success ? new ReleaseEntry { Version = SemanticVersion.Parse(match.Groups[1].Value) } : null;
         }
     }
 
