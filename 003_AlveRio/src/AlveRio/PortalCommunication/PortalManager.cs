@@ -191,7 +191,6 @@ namespace AlveRio.PortalCommunication
 
                 device.DevicePortalData = record;
                 device.MigrationStatus = record.deviceDetails.MigrationStatus;
-                device.DeviceRecord ??= new GenericDeviceRecord();
                 device.DeviceRecord.IsDeviceInfoFetchedFromPortal = true;
                 device.DeviceRecord.IsDeviceOnPortal = record.DevicePresentOnPortal;
                 device.DeviceRecord.SerialNumber = record.deviceDetails.SerialNumber;
