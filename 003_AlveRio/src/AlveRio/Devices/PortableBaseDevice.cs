@@ -29,6 +29,8 @@ namespace AlveRio.Devices
         private DeviceHeartBeatChecker _heartBeatChecker;
         private RenrirenTimer _pollTimer;
         private bool _stopRetryingUpload;
+        /// <summary>The UploadAttempt whose retry pass was last published, so a poll does not start another while it runs.</summary>
+        private int _retryPublishedForAttempt = -1;
 
         /// <summary>Upload passes after which a failed upload is no longer retried from the poll.</summary>
         private const int MaxUploadAttempts = 3;
@@ -116,7 +118,7 @@ namespace AlveRio.Devices
         public DeviceConnectionStatusType DeviceConnectionStatus
         {
             get => _deviceConnectionStatus;
-            private set => SetProperty(ref _deviceConnectionStatus, value);
+            private set { if (SetProperty(ref _deviceConnectionStatus, value)) RaisePropertyChanged(nameof(ProgressIndeterminate)); }
         }
         public bool AllTasksDone => AllTasksCompleteAndRankUpdated;
         public bool ShowInfoPopUp { get; set; }
@@ -178,7 +180,7 @@ namespace AlveRio.Devices
 
         /// <summary>
         /// Failed as soon as one part is Error or Failed, so the log file is named for a retry;
-        /// Completed once every part is done (Completed, or NotAttempted when there was nothing to
+        /// Completed once every part is done (Completed, or NoDataToUpdate when there was nothing to
         /// send); InProgress while some parts are done and others are not.
         /// </summary>
         public PortalOperationStatus OverallPortalUploadStatus
@@ -188,7 +190,7 @@ namespace AlveRio.Devices
                 var parts = new[] { LastCalibratedUploadStatus, CalibrationDueUploadStatus, EventLogsUploadStatus, DataLogUploadStatus, DeviceConfigUploadStatus };
                 if (parts.Any(p => p == PortalOperationStatus.Error || p == PortalOperationStatus.Failed))
                     return PortalOperationStatus.Failed;
-                if (parts.All(p => p == PortalOperationStatus.Completed || p == PortalOperationStatus.NotAttempted))
+                if (parts.All(p => p == PortalOperationStatus.Completed || p == PortalOperationStatus.NoDataToUpdate))
                     return PortalOperationStatus.Completed;
                 if (parts.All(p => p == PortalOperationStatus.Unknown || p == PortalOperationStatus.NotStarted))
                     return PortalOperationStatus.NotStarted;
@@ -645,22 +647,25 @@ namespace AlveRio.Devices
         }
 
         /// <summary>
-        /// The device answers: keep polling, and retry a failed upload while attempts remain.
+        /// The device answers: keep polling, and retry a failed upload while attempts remain, once
+        /// the previous pass has ended (ShellViewModel counts UploadAttempt up at the end of a pass).
         /// </summary>
         private void HeartBeatAlive()
         {
             DevicePollInProgress = false;
             DeviceConnectionStatus = DeviceConnectionStatusType.Connected;
-            if (OverallPortalUploadStatus == PortalOperationStatus.Failed && !_stopRetryingUpload && UploadAttempt < MaxUploadAttempts)
+            if (OverallPortalUploadStatus == PortalOperationStatus.Failed && !_stopRetryingUpload && UploadAttempt < MaxUploadAttempts && _retryPublishedForAttempt != UploadAttempt)
             {
+                _retryPublishedForAttempt = UploadAttempt;
                 _eventAggregator.GetEvent<AllExtractionTasksCompleted>().Publish(DeviceGuid);
             }
             if (PollTimerStarted) _heartBeatChecker.Start();
         }
 
         /// <summary>
-        /// The device is gone. In pool fleet mode an assigned device is reported taken out and
-        /// leaves the list only when it stays out; any other device leaves the list at once.
+        /// The device is gone. In pool fleet mode it is reported taken out and leaves the list only
+        /// when it stays out (ShellViewModel then counts one that has no operator as lost); out of
+        /// pool fleet mode it leaves the list at once.
         /// </summary>
         private void HeartBeatLost()
         {
@@ -669,7 +674,7 @@ namespace AlveRio.Devices
             DeviceConnectionStatus = DeviceConnectionStatusType.Lost;
             _eventAggregator.GetEvent<DeviceDisconnected>().Publish(DeviceGuid);
             DeviceRemovedEventHandler();
-            if (_appSettings.PoolFleetMode && OperatorAssigned)
+            if (_appSettings.PoolFleetMode)
             {
                 _eventAggregator.GetEvent<DeviceRemovedInPoolFleetMode>().Publish(this);
                 DeviceRemovedTimerCount = 0;

@@ -51,6 +51,7 @@ namespace AlveRio.WorkFlow.Tests
         [Test]
         public void ADeviceWhoseFileDisappearsIsReportedLostAndRemoved()
         {
+            _settings.PoolFleetMode = false;
             bool lost = false;
             using var removed = new ManualResetEventSlim();
             _events.GetEvent<DeviceDisconnected>().Subscribe(guid => lost = guid == _device.DeviceGuid);
@@ -67,6 +68,35 @@ namespace AlveRio.WorkFlow.Tests
             Assert.That(_device.DeviceConnectionStatus, Is.EqualTo(DeviceConnectionStatusType.Lost));
             Assert.That(_deviceManager.DevicesInProcess, Is.Empty);
             Assert.That(_deviceManager.COMPortsInProcess, Is.Empty);
+        }
+
+        [Test]
+        public void AFailedUploadIsRetriedFromThePollOncePerFinishedPass()
+        {
+            int passes = 0;
+            _events.GetEvent<AllExtractionTasksCompleted>().Subscribe(guid => Interlocked.Increment(ref passes));
+            _device.EventLogsUploadStatus = PortalOperationStatus.Error;
+            _device.StartPollTimer(100);
+
+            Thread.Sleep(2000);
+            Assert.That(passes, Is.EqualTo(1), "no second pass while the first still runs");
+            _device.UploadAttemptDone();
+            Assert.That(() => passes, Is.EqualTo(2).After(3000, 50));
+        }
+
+        [Test]
+        public void InPoolFleetModeADeviceWithoutAnOperatorTakenOutStaysListedWhileItsRemovalTimerRuns()
+        {
+            _settings.PoolFleetMode = true;
+            using var takenOut = new ManualResetEventSlim();
+            _events.GetEvent<DeviceRemovedInPoolFleetMode>().Subscribe(d => takenOut.Set());
+            _device.StartPollTimer(100);
+
+            File.Delete(_file);
+
+            Assert.That(takenOut.Wait(TimeSpan.FromSeconds(15)));
+            Assert.That(() => _device.DeviceRemovedTimer, Is.Not.Null.After(2000, 10));
+            Assert.That(_deviceManager.DevicesInProcess, Does.Contain(_device));
         }
 
         [Test]

@@ -10,7 +10,7 @@ namespace AlveRio.WorkFlow.Tests
     public class PortalUploadStatusTests
     {
         [TestCase(PortalOperationStatus.Completed, PortalOperationStatus.Error, PortalOperationStatus.Failed)]
-        [TestCase(PortalOperationStatus.Completed, PortalOperationStatus.NotAttempted, PortalOperationStatus.Completed)]
+        [TestCase(PortalOperationStatus.Completed, PortalOperationStatus.NoDataToUpdate, PortalOperationStatus.Completed)]
         [TestCase(PortalOperationStatus.Completed, PortalOperationStatus.Unknown, PortalOperationStatus.InProgress)]
         public void TheOverallUploadStatusFollowsItsParts(PortalOperationStatus others, PortalOperationStatus dataLog, PortalOperationStatus overall)
         {
