@@ -170,6 +170,19 @@ namespace AlveRio.WorkFlow.Tests
         }
 
         [Test]
+        public void TheDevicesLogsAreClearedOnlyWhenTheSettingAsks()
+        {
+            var gasman = _devices["20240001"];
+
+            _settings.DeleteDeviceLogs = false;
+            gasman.DeleteDeviceLogs();
+            Assert.That(gasman.TaskInProgress, Does.StartWith("Event logs deletion off"));
+            _settings.DeleteDeviceLogs = true;
+            gasman.DeleteDeviceLogs();
+            Assert.That(gasman.TaskInProgress, Is.EqualTo("Deleting event logs"));
+        }
+
+        [Test]
         public void ADeviceWithoutEventsCompletesWithNoAlarmsOrFaults()
         {
             var device = _devices["20249901"];
