@@ -290,6 +290,9 @@ namespace AlveRio.Devices
             if (PortableDeviceConfig != null) PortableDeviceConfig.DeviceGuid = DeviceGuid;
             if (PortableDeviceDataLog != null) PortableDeviceDataLog.DeviceGuid = DeviceGuid;
             DeviceRecord.SerialNumber = SerialNumber;
+            // DeviceManager.UpdateAuthStatus sets it only when sign-in changes, so a device found
+            // later takes the current state.
+            EnableOperatorButton = DeviceType == PortableDeviceType.Physical && AppGlobals.IsUserLoggedIn;
             DeviceCaption = (ProductType == PortableProductType.Gaspro ? "Gas-Pro" : ProductType.ToString()) + " " + SerialNumber;
         }
 
