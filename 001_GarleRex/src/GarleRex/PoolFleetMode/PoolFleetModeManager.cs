@@ -103,8 +103,8 @@ namespace GarleRex.PoolFleetMode
             device.IsOperatorIdScanned = true;
             device.EnableSounderForPoolFleetMode = true;
             device.EnableSounderAndLed();
-            device.ConfirmationMessage = scannedOperator.OperatorName + ", please take device " + device.SerialNumber + " and confirm.";
-            device.SecondConfirmationMessage = "Confirm only when the device has been taken out.";
+            device.ConfirmationMessage = scannedOperator.OperatorName + ", please confirm device " + device.SerialNumber + ", then take it out.";
+            device.SecondConfirmationMessage = "Device " + device.SerialNumber + " was taken out before the assignment was confirmed, so it is not assigned.";
             device.RaiseConfirmationMessage = true;
             StartConfirmationTimer(device);
         }
