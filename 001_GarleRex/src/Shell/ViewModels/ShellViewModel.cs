@@ -1220,7 +1220,7 @@ namespace Shell.ViewModels
                 {
                     _eventAggregator.GetEvent<AppInfoEvent>().Publish("Upload successful for " + device.SerialNumber);
                 }
-                else if (device.OverallPortalUploadStatus == PortalOperationStatus.Error)
+                else if (device.OverallPortalUploadStatus == PortalOperationStatus.Failed)
                 {
                     _eventAggregator.GetEvent<AppInfoEvent>().Publish("Upload failed for " + device.SerialNumber);
                 }

@@ -125,8 +125,9 @@ namespace GarleRex.WPF.ViewModels
 
             DataExtractionCompleteMessage = "Data Extraction Complete";
 
-            // Every status other than PortalOperationFailed is shown as a successful upload.
-            if (status == PortalOperationStatus.PortalOperationFailed)
+            // Every status other than Failed, the device's overall status when a part failed, is
+            // shown as a successful upload.
+            if (status == PortalOperationStatus.Failed)
             {
                 PortalUploadStatusMessage = "Upload to Connect Portal Failed";
             }
