@@ -133,7 +133,10 @@ namespace PortalServer
 
         public void Store(string kind, JsonElement body)
         {
-            if (!Uploads.TryGetValue(kind, out var list)) Uploads[kind] = list = new List<JsonElement>();
+            if (!Uploads.TryGetValue(kind, out var list))
+            {
+                Uploads[kind] = list = new List<JsonElement>();
+            }
             list.Add(body.Clone());
             LastUploadDate = DateTime.UtcNow;
         }

@@ -18,9 +18,11 @@ namespace PortalServer
                 string userName = Text(body, "UserName"), password = Text(body, "Password");
                 lock (state)
                 {
-                    User user = state.Users.FirstOrDefault(u => string.Equals(u.UserName, userName, StringComparison.OrdinalIgnoreCase));
+                    User user = state.FindUser(userName);
                     if (user == null || user.Password == null || user.Password != password)
+                    {
                         return Results.Json(new { Message = "Invalid user name or password." }, statusCode: 401);
+                    }
                     string token = Guid.NewGuid().ToString("N");
                     state.Sessions[token] = user.UserName;
                     return Results.Json(new { SessionToken = token, user.FullName });
@@ -32,7 +34,10 @@ namespace PortalServer
                 lock (state)
                 {
                     string token = Session(request, state);
-                    if (token == null) return NotSignedIn();
+                    if (token == null)
+                    {
+                        return NotSignedIn();
+                    }
                     state.Sessions.Remove(token);
                     return Results.Ok();
                 }
@@ -42,9 +47,15 @@ namespace PortalServer
             {
                 lock (state)
                 {
-                    if (Session(request, state) == null) return NotSignedIn();
+                    if (Session(request, state) == null)
+                    {
+                        return NotSignedIn();
+                    }
                     Device device = state.FindDevice(serial);
-                    if (device == null) return Results.Json(new { Message = "Device not found." }, statusCode: 404);
+                    if (device == null)
+                    {
+                        return Results.Json(new { Message = "Device not found." }, statusCode: 404);
+                    }
                     BusinessUnitNode division = state.FindBusinessUnit(device.BusinessUnitId);
                     Operator op = device.AssignedOperatorId == null ? null : state.FindOperator(device.AssignedOperatorId.Value);
                     return Results.Json(new
@@ -73,9 +84,15 @@ namespace PortalServer
                 {
                     lock (state)
                     {
-                        if (Session(request, state) == null) return NotSignedIn();
+                        if (Session(request, state) == null)
+                        {
+                            return NotSignedIn();
+                        }
                         Device device = state.FindDevice(Text(body, "SerialNumber"));
-                        if (device == null) return Results.Json(new { Message = "Device not found." }, statusCode: 404);
+                        if (device == null)
+                        {
+                            return Results.Json(new { Message = "Device not found." }, statusCode: 404);
+                        }
                         device.Store(kind, body);
                         return Results.Ok();
                     }
@@ -86,7 +103,10 @@ namespace PortalServer
             {
                 lock (state)
                 {
-                    if (Session(request, state) == null) return NotSignedIn();
+                    if (Session(request, state) == null)
+                    {
+                        return NotSignedIn();
+                    }
                     return Results.Json(new { AvailableOperators = state.Operators.Select(o => OperatorRecord(state, o)).ToList() });
                 }
             });
@@ -98,9 +118,15 @@ namespace PortalServer
                 {
                     lock (state)
                     {
-                        if (Session(request, state) == null) return NotSignedIn();
+                        if (Session(request, state) == null)
+                        {
+                            return NotSignedIn();
+                        }
                         Device device = state.FindDevice(Text(body, "SerialNumber"));
-                        if (device == null) return Results.Json(new { Message = "Device not found." }, statusCode: 404);
+                        if (device == null)
+                        {
+                            return Results.Json(new { Message = "Device not found." }, statusCode: 404);
+                        }
                         if (action == "unassign")
                         {
                             device.AssignedOperatorId = null;
@@ -108,7 +134,10 @@ namespace PortalServer
                         }
                         Operator op = body.TryGetProperty("OperatorPrimaryID", out JsonElement id) && id.ValueKind == JsonValueKind.Number
                             ? state.FindOperator(id.GetInt32()) : null;
-                        if (op == null) return Results.Json(new { Message = "Operator not found." }, statusCode: 404);
+                        if (op == null)
+                        {
+                            return Results.Json(new { Message = "Operator not found." }, statusCode: 404);
+                        }
                         device.AssignedOperatorId = op.Id;
                         device.AssignedOn = DateTime.UtcNow;
                         return Results.Ok();

@@ -30,11 +30,26 @@ namespace PortalServer
             {
                 lock (state)
                 {
-                    if (string.IsNullOrEmpty(dto.SerialNumber)) return Problem(400, "A serial number is required");
-                    if (state.FindDevice(dto.SerialNumber) != null) return Problem(409, $"Device {dto.SerialNumber} is already on the portal");
-                    if (dto.CustomerId != state.Customer.Id) return Problem(403, "Unknown customer");
-                    if (state.FindDeviceType(dto.DeviceTypeId) == null) return Problem(400, "Unknown device type");
-                    if (state.FindBusinessUnit(dto.BusinessUnitId) == null) return Problem(400, "Unknown business unit");
+                    if (string.IsNullOrEmpty(dto.SerialNumber))
+                    {
+                        return Problem(400, "A serial number is required");
+                    }
+                    if (state.FindDevice(dto.SerialNumber) != null)
+                    {
+                        return Problem(409, $"Device {dto.SerialNumber} is already on the portal");
+                    }
+                    if (dto.CustomerId != state.Customer.Id)
+                    {
+                        return Problem(403, "Unknown customer");
+                    }
+                    if (state.FindDeviceType(dto.DeviceTypeId) == null)
+                    {
+                        return Problem(400, "Unknown device type");
+                    }
+                    if (state.FindBusinessUnit(dto.BusinessUnitId) == null)
+                    {
+                        return Problem(400, "Unknown business unit");
+                    }
                     var device = new Device
                     {
                         Id = Guid.NewGuid(),
@@ -57,9 +72,15 @@ namespace PortalServer
             {
                 lock (state)
                 {
-                    if (request.Status != "Active" && request.Status != "InActive") return Problem(400, $"Unknown status {request.Status}");
+                    if (request.Status != "Active" && request.Status != "InActive")
+                    {
+                        return Problem(400, $"Unknown status {request.Status}");
+                    }
                     var devices = (request.DeviceId ?? new List<Guid>()).Select(state.FindDevice).ToList();
-                    if (devices.Count == 0 || devices.Contains(null)) return Problem(404, "Unknown device");
+                    if (devices.Count == 0 || devices.Contains(null))
+                    {
+                        return Problem(404, "Unknown device");
+                    }
                     devices.ForEach(d => d.Status = request.Status);
                     return Results.NoContent();
                 }
@@ -70,8 +91,14 @@ namespace PortalServer
             api.MapPost("/devices/datalogs", (JsonElement body) => Upload(state, body, "dataLog", "dataLogFiles"));
             api.MapPut("/devices/calibration", (JsonElement body) => Upload(state, body, "calDates", null, device =>
             {
-                if (body.TryGetProperty("LastCalibrated", out var last) && last.ValueKind == JsonValueKind.String) device.LastCalibratedDate = last.GetDateTime();
-                if (body.TryGetProperty("CalibrationDueDate", out var due) && due.ValueKind == JsonValueKind.String) device.CalibrationDueDate = due.GetDateTime();
+                if (body.TryGetProperty("LastCalibrated", out var last) && last.ValueKind == JsonValueKind.String)
+                {
+                    device.LastCalibratedDate = last.GetDateTime();
+                }
+                if (body.TryGetProperty("CalibrationDueDate", out var due) && due.ValueKind == JsonValueKind.String)
+                {
+                    device.CalibrationDueDate = due.GetDateTime();
+                }
             }));
 
             api.MapGet("/operators", () =>
@@ -91,8 +118,14 @@ namespace PortalServer
                 lock (state)
                 {
                     var device = state.FindDevice(id);
-                    if (device == null) return Problem(404, "Unknown device");
-                    if (device.AssignedOperatorId == null) return Problem(409, "Device is not assigned");
+                    if (device == null)
+                    {
+                        return Problem(404, "Unknown device");
+                    }
+                    if (device.AssignedOperatorId == null)
+                    {
+                        return Problem(409, "Device is not assigned");
+                    }
                     device.AssignedOperatorId = null;
                     return Results.NoContent();
                 }
@@ -119,7 +152,10 @@ namespace PortalServer
                 lock (state)
                 {
                     var user = state.FindUser(state.V2UserName);
-                    if (user == null) return Problem(404, "Unknown user");
+                    if (user == null)
+                    {
+                        return Problem(404, "Unknown user");
+                    }
                     return Results.Json(new
                     {
                         user = new { id = user.Id, customerId = state.Customer.Id, firstName = user.FirstName, lastName = user.LastName, fullName = user.FullName, emailId = user.Email, status = user.Status, userScope = user.UserScope },
@@ -140,10 +176,18 @@ namespace PortalServer
             lock (state)
             {
                 var device = body.TryGetProperty("deviceId", out var id) && id.TryGetGuid(out var guid) ? state.FindDevice(guid) : null;
-                if (device == null) return Problem(404, "Unknown device");
-                if (device.Status != "Active") return Problem(409, $"Device {device.SerialNumber} is inactive");
+                if (device == null)
+                {
+                    return Problem(404, "Unknown device");
+                }
+                if (device.Status != "Active")
+                {
+                    return Problem(409, $"Device {device.SerialNumber} is inactive");
+                }
                 if (listName != null && (!body.TryGetProperty(listName, out var list) || list.ValueKind != JsonValueKind.Array || list.GetArrayLength() == 0))
+                {
                     return Problem(400, "Nothing to store");
+                }
                 apply?.Invoke(device);
                 device.Store(kind, body);
                 return Results.NoContent();
@@ -155,10 +199,19 @@ namespace PortalServer
             lock (state)
             {
                 var device = state.FindDevice(deviceId);
-                if (device == null) return Problem(404, "Unknown device");
-                if (state.FindOperator(operatorId) == null) return Problem(404, "Unknown operator");
+                if (device == null)
+                {
+                    return Problem(404, "Unknown device");
+                }
+                if (state.FindOperator(operatorId) == null)
+                {
+                    return Problem(404, "Unknown operator");
+                }
                 var refused = refusal(device.AssignedOperatorId != null);
-                if (refused != null) return Problem(409, refused);
+                if (refused != null)
+                {
+                    return Problem(409, refused);
+                }
                 device.AssignedOperatorId = operatorId;
                 device.AssignedOn = DateTime.UtcNow;
                 return Results.NoContent();

@@ -99,7 +99,10 @@ namespace Squirrel
 
         public void SetProcessAppUserModelId()
         {
-            if (OperatingSystem.IsWindows()) SetCurrentProcessExplicitAppUserModelID(AppName);
+            if (OperatingSystem.IsWindows())
+            {
+                SetCurrentProcessExplicitAppUserModelID(AppName);
+            }
         }
 
         public void CreateShortcutForThisExe(ShortcutLocation location)
@@ -115,15 +118,24 @@ namespace Squirrel
         {
             foreach (string file in ShortcutFiles(location))
             {
-                if (File.Exists(file)) File.Delete(file);
+                if (File.Exists(file))
+                {
+                    File.Delete(file);
+                }
             }
         }
 
         private static IEnumerable<string> ShortcutFiles(ShortcutLocation location)
         {
             var folders = new List<string>();
-            if (location.HasFlag(ShortcutLocation.StartMenu)) folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.Programs));
-            if (location.HasFlag(ShortcutLocation.Desktop)) folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+            if (location.HasFlag(ShortcutLocation.StartMenu))
+            {
+                folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.Programs));
+            }
+            if (location.HasFlag(ShortcutLocation.Desktop))
+            {
+                folders.Add(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+            }
             return folders.Where(f => !string.IsNullOrEmpty(f)).Select(f => Path.Combine(f, AppName + ".url"));
         }
     }

@@ -133,7 +133,6 @@ namespace ConnectCore
         UnknownError,
         NoDataAvailable,
         Success,
-        PortalOperationFailed,
     }
     public enum DataLogOperationStatus
     {

@@ -11,7 +11,10 @@ namespace Prism.Mvvm
 
         protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
         {
-            if (EqualityComparer<T>.Default.Equals(storage, value)) return false;
+            if (EqualityComparer<T>.Default.Equals(storage, value))
+            {
+                return false;
+            }
             storage = value;
             RaisePropertyChanged(propertyName);
             return true;

@@ -36,8 +36,14 @@ namespace Prism.Services.Dialogs
         /// <summary>A missing key or a null value gives the type's default; other values are converted to T.</summary>
         public T GetValue<T>(string key)
         {
-            if (!_values.TryGetValue(key, out object value) || value == null) return default;
-            if (value is T typed) return typed;
+            if (!_values.TryGetValue(key, out object value) || value == null)
+            {
+                return default;
+            }
+            if (value is T typed)
+            {
+                return typed;
+            }
             return (T)Convert.ChangeType(value, typeof(T));
         }
 

@@ -27,7 +27,10 @@ namespace Prism.Modularity
 
         public IModuleCatalog AddModule<T>() where T : IModule
         {
-            if (!_moduleTypes.Contains(typeof(T))) _moduleTypes.Add(typeof(T));
+            if (!_moduleTypes.Contains(typeof(T)))
+            {
+                _moduleTypes.Add(typeof(T));
+            }
             return this;
         }
     }

@@ -47,7 +47,10 @@ namespace Prism.Regions
             }
             foreach (object child in LogicalTreeHelper.GetChildren(root))
             {
-                if (child is DependencyObject element) AttachRegions(element);
+                if (child is DependencyObject element)
+                {
+                    AttachRegions(element);
+                }
             }
         }
 
@@ -59,7 +62,10 @@ namespace Prism.Regions
             }
             else
             {
-                if (!_pendingViews.TryGetValue(regionName, out var types)) _pendingViews[regionName] = types = new List<Type>();
+                if (!_pendingViews.TryGetValue(regionName, out var types))
+                {
+                    _pendingViews[regionName] = types = new List<Type>();
+                }
                 types.Add(viewType);
             }
             return this;

@@ -20,14 +20,23 @@ namespace Prism.Mvvm
         /// <summary>Sets the view model as the view's DataContext unless the view already has one.</summary>
         public static void AutoWire(object view)
         {
-            if (view is not FrameworkElement element || element.DataContext != null) return;
+            if (view is not FrameworkElement element || element.DataContext != null)
+            {
+                return;
+            }
             Type viewModelType = FindViewModelType(view.GetType());
-            if (viewModelType != null) element.DataContext = _container.Resolve(viewModelType);
+            if (viewModelType != null)
+            {
+                element.DataContext = _container.Resolve(viewModelType);
+            }
         }
 
         private static Type FindViewModelType(Type viewType)
         {
-            if (_registered.TryGetValue(viewType, out var registered)) return registered;
+            if (_registered.TryGetValue(viewType, out var registered))
+            {
+                return registered;
+            }
             string name = viewType.FullName.Replace(".Views.", ".ViewModels.") + "Model";
             return viewType.Assembly.GetType(name);
         }

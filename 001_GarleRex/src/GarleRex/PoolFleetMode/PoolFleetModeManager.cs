@@ -126,12 +126,18 @@ namespace GarleRex.PoolFleetMode
                 if (_appSettings.AppIsUsingV2Portal)
                 {
                     isSuccessful = await _operatorServices.AssignDeviceTask(device, scannedOperator.OperatorGuid.Value);
-                    if (isSuccessful) await _operatorServices.GetDeviceDataFromPortal(device);
+                    if (isSuccessful)
+                    {
+                        await _operatorServices.GetDeviceDataFromPortal(device);
+                    }
                 }
                 else
                 {
                     isSuccessful = await _operatorServices.V15AssignDeviceTask(device, scannedOperator.OperatorId.Value);
-                    if (isSuccessful) await _operatorServices.V15GetDeviceDataFromPortal(device);
+                    if (isSuccessful)
+                    {
+                        await _operatorServices.V15GetDeviceDataFromPortal(device);
+                    }
                 }
             }
             catch (Exception ex)
@@ -215,7 +221,10 @@ namespace GarleRex.PoolFleetMode
             if (_appSettings.AppIsUsingV2Portal)
             {
                 v2Operator = _v2OperatorsList?.FirstOrDefault(o => string.Equals(o.uniqueId, operatorId, StringComparison.OrdinalIgnoreCase));
-                if (v2Operator == null) return null;
+                if (v2Operator == null)
+                {
+                    return null;
+                }
                 return new GenericOperatorRecord
                 {
                     OperatorGuid = v2Operator.id,
@@ -226,7 +235,10 @@ namespace GarleRex.PoolFleetMode
             }
             OperatorModel v15Operator = _v15OperatorsList?.AvailableOperators?
                 .FirstOrDefault(o => string.Equals(o.OperatorId, operatorId, StringComparison.OrdinalIgnoreCase));
-            if (v15Operator == null) return null;
+            if (v15Operator == null)
+            {
+                return null;
+            }
             return new GenericOperatorRecord
             {
                 OperatorId = v15Operator.OperatorPrimaryId,

@@ -118,7 +118,13 @@ namespace AlveRio.Devices
         public DeviceConnectionStatusType DeviceConnectionStatus
         {
             get => _deviceConnectionStatus;
-            private set { if (SetProperty(ref _deviceConnectionStatus, value)) RaisePropertyChanged(nameof(ProgressIndeterminate)); }
+            private set
+            {
+                if (SetProperty(ref _deviceConnectionStatus, value))
+                {
+                    RaisePropertyChanged(nameof(ProgressIndeterminate));
+                }
+            }
         }
         public bool AllTasksDone => AllTasksCompleteAndRankUpdated;
         public bool ShowInfoPopUp { get; set; }
@@ -189,11 +195,17 @@ namespace AlveRio.Devices
             {
                 var parts = new[] { LastCalibratedUploadStatus, CalibrationDueUploadStatus, EventLogsUploadStatus, DataLogUploadStatus, DeviceConfigUploadStatus };
                 if (parts.Any(p => p == PortalOperationStatus.Error || p == PortalOperationStatus.Failed))
+                {
                     return PortalOperationStatus.Failed;
+                }
                 if (parts.All(p => p == PortalOperationStatus.Completed || p == PortalOperationStatus.NoDataToUpdate))
+                {
                     return PortalOperationStatus.Completed;
+                }
                 if (parts.All(p => p == PortalOperationStatus.Unknown || p == PortalOperationStatus.NotStarted))
+                {
                     return PortalOperationStatus.NotStarted;
+                }
                 return PortalOperationStatus.InProgress;
             }
         }
@@ -282,13 +294,34 @@ namespace AlveRio.Devices
         public void InitDeviceObject()
         {
             applicationLogger.Debug("Initialising device object for " + SerialNumber);
-            if (ModbusRegisterMap.Count == 0) PopulateModbusMap();
-            if (Communicator != null) Communicator.ModbusMap = ModbusRegisterMap;
-            if (EventLogDictionary.Count == 0) PopulateAlarmsFaultsMap();
-            if (PortableDeviceConfig == null) InitDeviceConfigObject();
-            if (PortableDeviceDataLog == null) InitDataLogObjects();
-            if (PortableDeviceConfig != null) PortableDeviceConfig.DeviceGuid = DeviceGuid;
-            if (PortableDeviceDataLog != null) PortableDeviceDataLog.DeviceGuid = DeviceGuid;
+            if (ModbusRegisterMap.Count == 0)
+            {
+                PopulateModbusMap();
+            }
+            if (Communicator != null)
+            {
+                Communicator.ModbusMap = ModbusRegisterMap;
+            }
+            if (EventLogDictionary.Count == 0)
+            {
+                PopulateAlarmsFaultsMap();
+            }
+            if (PortableDeviceConfig == null)
+            {
+                InitDeviceConfigObject();
+            }
+            if (PortableDeviceDataLog == null)
+            {
+                InitDataLogObjects();
+            }
+            if (PortableDeviceConfig != null)
+            {
+                PortableDeviceConfig.DeviceGuid = DeviceGuid;
+            }
+            if (PortableDeviceDataLog != null)
+            {
+                PortableDeviceDataLog.DeviceGuid = DeviceGuid;
+            }
             DeviceRecord.SerialNumber = SerialNumber;
             // DeviceManager.UpdateAuthStatus sets it only when sign-in changes, so a device found
             // later takes the current state.
@@ -324,15 +357,27 @@ namespace AlveRio.Devices
             else
             {
                 // The pending file holds only the raw records and timestamps.
-                if (EventLogSizeKnown && EventLogRawBytes != null) TotalNumberOfEvents = EventLogRawBytes.Length / 10;
-                if (LastCalTimeStamp != 0) LastCalibrated = ConvertUintToDateTimeString(LastCalTimeStamp);
-                if (CalDueTimeStamp != 0) ReadCalDueValues();
+                if (EventLogSizeKnown && EventLogRawBytes != null)
+                {
+                    TotalNumberOfEvents = EventLogRawBytes.Length / 10;
+                }
+                if (LastCalTimeStamp != 0)
+                {
+                    LastCalibrated = ConvertUintToDateTimeString(LastCalTimeStamp);
+                }
+                if (CalDueTimeStamp != 0)
+                {
+                    ReadCalDueValues();
+                }
             }
 
             bool extractionFailed = false, processFailed = false;
             try
             {
-                if (live) Communicator.OpenDeviceHandle();
+                if (live)
+                {
+                    Communicator.OpenDeviceHandle();
+                }
                 extractionFailed = !RunTasks(extraction, true);
                 processFailed = !RunTasks(processing, false);
                 if (!extractionFailed && dataLogExtraction.Count + dataLogProcessing.Count > 0)
@@ -349,16 +394,25 @@ namespace AlveRio.Devices
             }
             finally
             {
-                if (live) CloseComms();
+                if (live)
+                {
+                    CloseComms();
+                }
             }
 
             UpdateRank();
             if (extractionFailed)
+            {
                 OverallDeviceOperationStatus = DeviceOperationStatus.FailedExtraction;
+            }
             else if (processFailed)
+            {
                 OverallDeviceOperationStatus = DeviceOperationStatus.FailedProcess;
+            }
             else
+            {
                 OverallDeviceOperationStatus = NumberOfAlarms + NumberOfFaults > 0 ? DeviceOperationStatus.CompletedAlarmsFaultsPresent : DeviceOperationStatus.CompletedNoAlarmsFaults;
+            }
             DeviceTexts = extractionFailed ? "Failed to read device" : processFailed ? "Failed to process device data" : $"{NumberOfAlarms} alarms, {NumberOfFaults} faults";
             SetExtractionStatus(DeviceTexts);
             ExtractionProgress = 100;
@@ -381,14 +435,20 @@ namespace AlveRio.Devices
                 try
                 {
                     task();
-                    if (task.Method.Name == nameof(ParseEventLogs)) EventLogParsingCompleted = HasEventLog;
+                    if (task.Method.Name == nameof(ParseEventLogs))
+                    {
+                        EventLogParsingCompleted = HasEventLog;
+                    }
                 }
                 catch (Exception ex)
                 {
                     allOk = false;
                     applicationLogger.Error(ex, $"Task {task.Method.Name} failed for {SerialNumber}");
                     SetExtractionStatus($"Failed: {task.Method.Name}");
-                    if (stopOnFailure) break;
+                    if (stopOnFailure)
+                    {
+                        break;
+                    }
                 }
                 finally
                 {
@@ -447,11 +507,17 @@ namespace AlveRio.Devices
         /// </summary>
         protected void SyncDeviceTime()
         {
-            if (!_appSettings.TimeSync) return;
+            if (!_appSettings.TimeSync)
+            {
+                return;
+            }
             SetExtractionStatus("Synchronising device time");
             uint now = (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             byte[] value = BitConverter.GetBytes(now);
-            if (BitConverter.IsLittleEndian) Array.Reverse(value);
+            if (BitConverter.IsLittleEndian)
+            {
+                Array.Reverse(value);
+            }
             lock (LockDeviceComPort)
             {
                 Communicator.WriteBytesToDevice(ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.InstrumentTime], 2, value));
@@ -488,7 +554,6 @@ namespace AlveRio.Devices
             DateTime due = ConvertUintToDateTime(CalDueTimeStamp), now = DateTime.UtcNow;
             IsCalibrationOverdue = due < now;
             NumberOfMonthsToCalDue = IsCalibrationOverdue ? 0 : (due.Year - now.Year) * 12 + due.Month - now.Month;
-            CalibrationOverdueScore = IsCalibrationOverdue ? 0 : 1;
         }
 
         protected void CountAlarms()
@@ -506,7 +571,10 @@ namespace AlveRio.Devices
         /// </summary>
         private int CountEvents(EventLogType type)
         {
-            if (!EventLogDictionary.TryGetValue(type, out var entry)) return 0;
+            if (!EventLogDictionary.TryGetValue(type, out var entry))
+            {
+                return 0;
+            }
             return BinaryEventLog.Count(e => e.eventId == entry.total &&
                 (entry.EventLogTimstamp.Length == 0 || entry.EventLogTimstamp.Contains(e.eventByte)));
         }
@@ -568,7 +636,10 @@ namespace AlveRio.Devices
         /// </summary>
         protected int GetTotalEvents()
         {
-            if (!EventLogSizeKnown) return 0;
+            if (!EventLogSizeKnown)
+            {
+                return 0;
+            }
             lock (LockDeviceComPort)
             {
                 var packet = ModbusProtocol.ConstructReadPacket(ModbusRegisterMap[ModbusRegisters.EventLogSize], 1);
@@ -603,7 +674,10 @@ namespace AlveRio.Devices
 
         public void DeleteDataLogs()
         {
-            if (!_appSettings.DeleteDataLog || Communicator == null) return;
+            if (!_appSettings.DeleteDataLog || Communicator == null)
+            {
+                return;
+            }
             SetExtractionStatus("Deleting data logs");
             WriteClearRegister(ModbusRegisters.ClearDataLogs);
         }
@@ -628,7 +702,10 @@ namespace AlveRio.Devices
         /// </summary>
         public void StartPollTimer(int timePeriodms = 2000)
         {
-            if (Communicator == null) return;
+            if (Communicator == null)
+            {
+                return;
+            }
             if (_heartBeatChecker == null)
             {
                 _pollTimer = new RenrirenTimer(timePeriodms);
@@ -662,7 +739,10 @@ namespace AlveRio.Devices
                 _retryPublishedForAttempt = UploadAttempt;
                 _eventAggregator.GetEvent<AllExtractionTasksCompleted>().Publish(DeviceGuid);
             }
-            if (PollTimerStarted) _heartBeatChecker.Start();
+            if (PollTimerStarted)
+            {
+                _heartBeatChecker.Start();
+            }
         }
 
         /// <summary>
@@ -691,7 +771,10 @@ namespace AlveRio.Devices
 
         private void DeviceRemovedTimerTick()
         {
-            if (++DeviceRemovedTimerCount < DeviceRemovedTimeoutSeconds) return;
+            if (++DeviceRemovedTimerCount < DeviceRemovedTimeoutSeconds)
+            {
+                return;
+            }
             DeviceRemovedTimer?.Dispose();
             DeviceRemovedTimer = null;
             _eventAggregator.GetEvent<DeviceRemovedInPoolFleetModeTimerExpired>().Publish(this);
@@ -715,7 +798,10 @@ namespace AlveRio.Devices
         /// </summary>
         public void DeviceRemovedEventHandler()
         {
-            if (!RaiseConfirmationMessage) return;
+            if (!RaiseConfirmationMessage)
+            {
+                return;
+            }
             DeviceAssignmentConfirmationTimer?.Dispose();
             DeviceAssignmentConfirmationTimer = null;
             RaiseConfirmationMessage = false;

@@ -99,7 +99,7 @@ namespace AlveRio.PortalCommunication
             }
         }
 
-        private static string ReadMessage(string body)
+        private string ReadMessage(string body)
         {
             try
             {
@@ -109,8 +109,9 @@ namespace AlveRio.PortalCommunication
                     return message.GetString();
                 }
             }
-            catch (JsonException)
+            catch (JsonException ex)
             {
+                applicationLogger.Debug(ex, "The portal's answer is not a message");
             }
             return body;
         }

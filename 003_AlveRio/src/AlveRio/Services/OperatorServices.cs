@@ -63,21 +63,30 @@ namespace AlveRio.Services
         {
             bool result = await _portalManager.V15ChangeDeviceAssignment(selectedDevice, oprOperatorPrimaryId);
             // The local flag changes only when the portal call succeeds.
-            if (result) selectedDevice.OperatorAssigned = true;
+            if (result)
+            {
+                selectedDevice.OperatorAssigned = true;
+            }
             return result;
         }
 
         public async Task<bool> V15AssignDeviceTask(IPortableDevice selectedDevice, int oprOperatorPrimaryId)
         {
             bool result = await _portalManager.V15AssignDeviceToOperator(selectedDevice, oprOperatorPrimaryId);
-            if (result) selectedDevice.OperatorAssigned = true;
+            if (result)
+            {
+                selectedDevice.OperatorAssigned = true;
+            }
             return result;
         }
 
         public async Task<bool> V15UnAssignDeviceTask(IPortableDevice selectedDevice, int? oprOperatorPrimaryId)
         {
             bool result = await _portalManager.V15UnAssignDevice(selectedDevice, oprOperatorPrimaryId);
-            if (result) selectedDevice.OperatorAssigned = false;
+            if (result)
+            {
+                selectedDevice.OperatorAssigned = false;
+            }
             return result;
         }
     }

@@ -75,7 +75,10 @@ namespace AlveRio.V2
         public Task<PortalOperationStatus> UploadDeviceConfig(IPortableDevice device)
         {
             var config = device.PortableDeviceConfig;
-            if (config?.ChannelInfo == null || config.ChannelInfo.Count == 0) return Task.FromResult(PortalOperationStatus.NoDataToUpdate);
+            if (config?.ChannelInfo == null || config.ChannelInfo.Count == 0)
+            {
+                return Task.FromResult(PortalOperationStatus.NoDataToUpdate);
+            }
             return UploadAsync(HttpMethod.Post, "devices/config", new V2DeviceConfigPayload
             {
                 deviceId = device.V2DevicePortalData.id,
@@ -88,7 +91,10 @@ namespace AlveRio.V2
 
         public Task<PortalOperationStatus> UploadEventLog(IPortableDevice device)
         {
-            if (device.BinaryEventLog == null || device.BinaryEventLog.Count == 0) return Task.FromResult(PortalOperationStatus.NoDataToUpdate);
+            if (device.BinaryEventLog == null || device.BinaryEventLog.Count == 0)
+            {
+                return Task.FromResult(PortalOperationStatus.NoDataToUpdate);
+            }
             return UploadAsync(HttpMethod.Post, "devices/eventlogs", new V2EventLogPayload
             {
                 deviceId = device.V2DevicePortalData.id,
@@ -123,7 +129,10 @@ namespace AlveRio.V2
         public Task<PortalOperationStatus> UploadDataLog(IPortableDevice device)
         {
             var dataLogFiles = device.PortableDeviceDataLog?.DataLogFiles;
-            if (dataLogFiles == null || dataLogFiles.Count == 0) return Task.FromResult(PortalOperationStatus.NoDataToUpdate);
+            if (dataLogFiles == null || dataLogFiles.Count == 0)
+            {
+                return Task.FromResult(PortalOperationStatus.NoDataToUpdate);
+            }
             return UploadAsync(HttpMethod.Post, "devices/datalogs", new V2DataLogPayload
             {
                 deviceId = device.V2DevicePortalData.id,
@@ -169,11 +178,20 @@ namespace AlveRio.V2
             return await UploadAsync(HttpMethod.Delete, OperatorPath(device), null, "unassignment of " + device.SerialNumber) == PortalOperationStatus.Completed;
         }
 
-        public Task<List<GetDeviceTypeDto>> GetDeviceTypes() => GetAsync<List<GetDeviceTypeDto>>("device-types");
+        public Task<List<GetDeviceTypeDto>> GetDeviceTypes()
+        {
+            return GetAsync<List<GetDeviceTypeDto>>("device-types");
+        }
 
-        public Task<GetOrgStructureDto> GetOrgStructure() => GetAsync<GetOrgStructureDto>("org-structure");
+        public Task<GetOrgStructureDto> GetOrgStructure()
+        {
+            return GetAsync<GetOrgStructureDto>("org-structure");
+        }
 
-        public Task<CheckAppVersionApiResponse> V2CheckAppVersionInCloud() => GetAsync<CheckAppVersionApiResponse>("app-version");
+        public Task<CheckAppVersionApiResponse> V2CheckAppVersionInCloud()
+        {
+            return GetAsync<CheckAppVersionApiResponse>("app-version");
+        }
 
         /// <summary>
         /// Fills AzureAdB2CLogin.userInfo with the signed-in user's details and authority.
@@ -181,7 +199,10 @@ namespace AlveRio.V2
         public async Task<PortalOperationStatus> GetUserInfo()
         {
             UserInfo userInfo = await GetAsync<UserInfo>("users/me");
-            if (userInfo == null) return PortalOperationStatus.Error;
+            if (userInfo == null)
+            {
+                return PortalOperationStatus.Error;
+            }
             _adB2CLogin.userInfo = userInfo;
             return PortalOperationStatus.Completed;
         }
@@ -209,7 +230,10 @@ namespace AlveRio.V2
             }
         }
 
-        private static string OperatorPath(IPortableDevice device) => "devices/" + device.V2DevicePortalData.id + "/operator";
+        private static string OperatorPath(IPortableDevice device)
+        {
+            return "devices/" + device.V2DevicePortalData.id + "/operator";
+        }
 
         private UploadHistory GetUploadHistory()
         {
@@ -238,7 +262,10 @@ namespace AlveRio.V2
             try
             {
                 using HttpResponseMessage response = await SendAsync(method, path, body);
-                if (response.IsSuccessStatusCode) return PortalOperationStatus.Completed;
+                if (response.IsSuccessStatusCode)
+                {
+                    return PortalOperationStatus.Completed;
+                }
                 await LogRefusal(response, what);
             }
             catch (Exception ex)
@@ -253,7 +280,10 @@ namespace AlveRio.V2
             try
             {
                 using HttpResponseMessage response = await SendAsync(HttpMethod.Get, path);
-                if (response.IsSuccessStatusCode) return await ReadAsync<T>(response);
+                if (response.IsSuccessStatusCode)
+                {
+                    return await ReadAsync<T>(response);
+                }
                 await LogRefusal(response, path);
             }
             catch (Exception ex)
@@ -272,7 +302,14 @@ namespace AlveRio.V2
         {
             string body = await response.Content.ReadAsStringAsync();
             ProblemDetails problem = null;
-            try { problem = JsonSerializer.Deserialize<ProblemDetails>(body, readOptions); } catch (JsonException) { }
+            try
+            {
+                problem = JsonSerializer.Deserialize<ProblemDetails>(body, readOptions);
+            }
+            catch (JsonException ex)
+            {
+                applicationLogger.Debug(ex, "The portal's answer is not a problem description");
+            }
             applicationLogger.Error("Portal refused the {0}: {1} {2}", what, (int)response.StatusCode, problem?.detail ?? body);
         }
     }

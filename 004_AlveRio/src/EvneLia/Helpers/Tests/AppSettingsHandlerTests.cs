@@ -13,7 +13,10 @@ namespace EvneLia.Helpers.Tests
         {
             string settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 "Renriren", "Connect", "Settings", "userconfigv1.json");
-            if (File.Exists(settingsFile)) File.Delete(settingsFile);
+            if (File.Exists(settingsFile))
+            {
+                File.Delete(settingsFile);
+            }
 
             var first = new AppSettingsHandler(new AppSettings());
 

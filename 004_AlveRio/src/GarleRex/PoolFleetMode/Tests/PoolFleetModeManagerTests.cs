@@ -81,7 +81,10 @@ namespace GarleRex.PoolFleetMode.Tests
                     // The Tetra3 is looked up on the portal and finishes its tasks before the
                     // other devices are connected.
                     device.DeviceType = PortableDeviceType.Physical;
-                    if (selectedPortalUrl == 1) await _operatorServices.GetDeviceDataFromPortal(device);
+                    if (selectedPortalUrl == 1)
+                    {
+                        await _operatorServices.GetDeviceDataFromPortal(device);
+                    }
                     else await _operatorServices.V15GetDeviceDataFromPortal(device);
                     _events.GetEvent<DeviceAllTasksComplete>().Publish(device);
                 }
@@ -95,7 +98,10 @@ namespace GarleRex.PoolFleetMode.Tests
         public async Task StopPortal()
         {
             foreach (var device in _devices ?? new List<IPortableDevice>()) device.DeviceAssignmentConfirmationTimer?.Dispose();
-            if (_portal != null) await _portal.DisposeAsync();
+            if (_portal != null)
+            {
+                await _portal.DisposeAsync();
+            }
         }
 
         private AssignmentInfo NextFeedback()
