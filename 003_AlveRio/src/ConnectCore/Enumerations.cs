@@ -149,7 +149,6 @@ namespace ConnectCore
         Physical,
         Virtual,
         PendingFile,
-        DataDevice,
         MultiColl_V1
     }
     public enum UIStatus

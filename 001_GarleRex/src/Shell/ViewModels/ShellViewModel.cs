@@ -943,10 +943,10 @@ namespace Shell.ViewModels
 
                     if (_appSettings.AppIsUsingV2Portal)
                     {
-                        // Onboarding is offered only on the V2 portal, for a data device missing
+                        // Onboarding is offered only on the V2 portal, for a physical device missing
                         // from the portal, when the feature is enabled. Automatic and manual
                         // onboarding can both be set if both settings are on.
-                        if (!device.DeviceRecord.IsDeviceOnPortal && device.DeviceType == PortableDeviceType.DataDevice)
+                        if (!device.DeviceRecord.IsDeviceOnPortal && device.DeviceType == PortableDeviceType.Physical)
                         {
                             if (_appSettings.IsDeviceOnboardingEnabled)
                             {

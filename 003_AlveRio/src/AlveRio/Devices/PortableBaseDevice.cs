@@ -43,6 +43,10 @@ namespace AlveRio.Devices
         private bool _raiseConfirmationMessage;
         private string _confirmationMessage;
         private bool _enableManualDeviceOnboarding;
+        private bool _isDeviceOnboardingSuccessful;
+        private bool _raiseAlertMessage;
+        private string _alertMessage;
+        private PortalOperationStatus _devicePortalRecordUpdateStatus;
         private int _numberOfTasksCompleted;
         private DeviceOperationStatus _overallDeviceOperationStatus;
         private DeviceConnectionStatusType _deviceConnectionStatus;
@@ -177,7 +181,19 @@ namespace AlveRio.Devices
             get => _overallDeviceOperationStatus;
             private set => SetProperty(ref _overallDeviceOperationStatus, value);
         }
-        public PortalOperationStatus DevicePortalRecordUpdateStatus { get; set; }
+        /// <summary>
+        /// Set once the portal managers have filled DeviceRecord in place, so the row re-reads the
+        /// record's operator.
+        /// </summary>
+        public PortalOperationStatus DevicePortalRecordUpdateStatus
+        {
+            get => _devicePortalRecordUpdateStatus;
+            set
+            {
+                _devicePortalRecordUpdateStatus = value;
+                RaisePropertyChanged(nameof(DeviceRecord));
+            }
+        }
         public PortalOperationStatus LastCalibratedUploadStatus { get; set; }
         public PortalOperationStatus CalibrationDueUploadStatus { get; set; }
         public PortalOperationStatus EventLogsUploadStatus { get; set; }
@@ -230,8 +246,8 @@ namespace AlveRio.Devices
         public uint LastCalTimeStamp { get; set; }
         public uint CalDueTimeStamp { get; set; }
         public List<uint> ListLastCalDatesHarmony { get; set; }
-        public bool RaiseAlertMessage { get; set; }
-        public string AlertMessage { get; set; }
+        public bool RaiseAlertMessage { get => _raiseAlertMessage; set => SetProperty(ref _raiseAlertMessage, value); }
+        public string AlertMessage { get => _alertMessage; set => SetProperty(ref _alertMessage, value); }
         public Timer DeviceRemovedTimer { get; set; }
         public int DeviceRemovedTimerCount { get; set; }
         public bool RaiseConfirmationMessage { get => _raiseConfirmationMessage; set => SetProperty(ref _raiseConfirmationMessage, value); }
@@ -280,7 +296,7 @@ namespace AlveRio.Devices
         public DeviceOnboardingOperationStatus DeviceOnboardingOperationStatus { get; set; }
         public Guid DeviceTypeId { get; set; }
         public AddDeviceDto AddDeviceDtoForOnboarding { get; set; }
-        public bool IsDeviceOnboardingSuccessful { get; set; }
+        public bool IsDeviceOnboardingSuccessful { get => _isDeviceOnboardingSuccessful; set => SetProperty(ref _isDeviceOnboardingSuccessful, value); }
 
         #endregion
 

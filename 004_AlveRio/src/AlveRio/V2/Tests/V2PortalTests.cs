@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -120,6 +121,8 @@ namespace AlveRio.V2.Tests
             List<V2PortalOperatorRecord> operators = await operatorServices.GetOperatorsList();
             IPortableDevice tetra3 = await LookUp(new PortableTetra3(events, null, settingsHandler.SettingsData), "20240002");
             Device stored = portal.State.FindDevice("20240002");
+            var raised = new List<string>();
+            ((INotifyPropertyChanged)tetra3).PropertyChanged += (_, e) => raised.Add(e.PropertyName);
 
             Assert.That(operators.Select(o => o.fullName), Is.EqualTo(new[] { "Ada Okafor", "Ben Lindqvist", "Chloe Marsh" }));
             Assert.That(await operatorServices.AssignDeviceTask(tetra3, operators[1].id), Is.True);
@@ -128,6 +131,9 @@ namespace AlveRio.V2.Tests
             Assert.That(stored.AssignedOperatorId, Is.EqualTo(operators[2].id));
             Assert.That(await operatorServices.UnAssignDeviceTask(tetra3), Is.True);
             Assert.That((tetra3.OperatorAssigned, stored.AssignedOperatorId), Is.EqualTo((false, (Guid?)null)));
+            // As the operator dialog refreshes: the row's operator button re-reads the record.
+            await operatorServices.GetDeviceDataFromPortal(tetra3);
+            Assert.That((tetra3.DeviceRecord.AssignedOperatorName, raised.Contains(nameof(IPortableDevice.DeviceRecord))), Is.EqualTo(((string)null, true)));
         }
 
         [Test]
