@@ -125,9 +125,9 @@ namespace Shell.ViewModels
                 _eventAggregator.GetEvent<ReadLastCalCompleted>().Subscribe(ProcessLastCal);
 
                 // Subscribe for Data log events
-                _eventAggregator.GetEvent<DataLogsParsingCompleted>().Subscribe(ProcessDeviceConfig);
+                _eventAggregator.GetEvent<DataLogsParsingCompleted>().Subscribe(ProcessDataLogs);
 
-                _eventAggregator.GetEvent<DeviceConfigCompleted>().Subscribe(ProcessDataLogs);
+                _eventAggregator.GetEvent<DeviceConfigCompleted>().Subscribe(ProcessDeviceConfig);
 
                 // Subscribe for device lost event, only for active devices
                 _eventAggregator.GetEvent<DeviceDisconnected>()
@@ -285,8 +285,8 @@ namespace Shell.ViewModels
         }
 
         /// <summary>
-        /// For each live device with onboarding on, this also runs the all-device manual and
-        /// automatic handlers. It then sets the device to AwaitingConfirmation.
+        /// With onboarding on, every live device is set to AwaitingConfirmation, then the
+        /// all-device manual and automatic handlers run once, so each device is sent at most once.
         /// </summary>
         private void DeviceOnboardingOnHandler()
         {
@@ -296,14 +296,17 @@ namespace Shell.ViewModels
                 {
                     device.EnableDeviceOnboarding = true;
 
-                    if(_appSettings.ManualDeviceOnboarding)
-                        ManualDeviceOnboardingOnHandler();
-
-                    if (_appSettings.AutomaticDeviceOnboarding)
-                        AutomaticDeviceOnboardingOnHandler();
-
                     device.DeviceOnboardingOperationStatus = DeviceOnboardingOperationStatus.AwaitingConfirmation;
                 }
+            }
+
+            if (_appSettings.DeviceOnboarding)
+            {
+                if(_appSettings.ManualDeviceOnboarding)
+                    ManualDeviceOnboardingOnHandler();
+
+                if (_appSettings.AutomaticDeviceOnboarding)
+                    AutomaticDeviceOnboardingOnHandler();
             }
         }
 
@@ -393,9 +396,9 @@ namespace Shell.ViewModels
         /// </summary>
         private async void StartDeviceOnboardingTask(IPortableDevice device)
         {
-            var taskResult = await _genericPortalManager.AddDevice(device.AddDeviceDtoForOnboarding);
-
             device.SetExtractionStatus("Adding device to portal");
+
+            var taskResult = await _genericPortalManager.AddDevice(device.AddDeviceDtoForOnboarding);
 
             if (taskResult == PortalOperationStatus.Completed)
             {
@@ -562,7 +565,7 @@ namespace Shell.ViewModels
         /// </summary>
         /// <param name="deviceGuid">Device GUID</param>
         [Obsolete]
-        private void ProcessLastCal(Guid deviceGuid)
+        private async void ProcessLastCal(Guid deviceGuid)
         {
             var device = GetDevice(deviceGuid);
 
@@ -572,9 +575,8 @@ namespace Shell.ViewModels
             }
             else
             {
-                // The portal lookup is started without awaiting, so the presence check below uses
-                // whatever the device record holds at that moment.
-                var result = GetDeviceDataFromPortal(device);
+                // The portal lookup is awaited, so the presence check below reads its result.
+                var result = await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -585,8 +587,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                // .Result blocks this handler until the upload finishes.
-                var extractionStatus = _genericPortalManager.UploadCalDates(device).Result;
+                var extractionStatus = await _genericPortalManager.UploadCalDates(device);
                 if (extractionStatus == PortalOperationStatus.Completed)
                 {
                     device.SetExtractionStatus("Last Calibration date updated on portal");
@@ -608,7 +609,7 @@ namespace Shell.ViewModels
         /// </summary>
         /// <param name="deviceGuid">Device GUID</param>
         [Obsolete]
-        private void ProcessCalDue(Guid deviceGuid)
+        private async void ProcessCalDue(Guid deviceGuid)
         {
             var device = GetDevice(deviceGuid);
 
@@ -617,7 +618,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = GetDeviceDataFromPortal(device);
+                var result = await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -628,7 +629,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var extractionStatus = _genericPortalManager.UploadCalDates(device).Result;
+                var extractionStatus = await _genericPortalManager.UploadCalDates(device);
                 if (extractionStatus == PortalOperationStatus.Completed)
                 {
                     device.SetExtractionStatus("Calibration due date updated on portal");
@@ -652,7 +653,7 @@ namespace Shell.ViewModels
         /// </summary>
         /// <param name="deviceGuid">Device GUID</param>
         [Obsolete]
-        private void ProcessEventLogs(Guid deviceGuid)
+        private async void ProcessEventLogs(Guid deviceGuid)
         {
             var device = GetDevice(deviceGuid);
 
@@ -661,7 +662,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = GetDeviceDataFromPortal(device);
+                var result = await GetDeviceDataFromPortal(device);
             }
 
             // NoDataToUpdate counts as Completed for event logs here.
@@ -673,7 +674,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var extractionStatus = _genericPortalManager.UploadEventLog(device).Result;
+                var extractionStatus = await _genericPortalManager.UploadEventLog(device);
                 if (extractionStatus == PortalOperationStatus.Completed)
                 {
                     device.SetExtractionStatus("Event logs uploaded on portal");
@@ -700,7 +701,7 @@ namespace Shell.ViewModels
         /// </summary>
         /// <param name="deviceGuid">Device GUID</param>
         [Obsolete]
-        private void ProcessDataLogs(Guid deviceGuid)
+        private async void ProcessDataLogs(Guid deviceGuid)
         {
             var device = GetDevice(deviceGuid);
 
@@ -709,7 +710,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = GetDeviceDataFromPortal(device);
+                var result = await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -720,7 +721,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var extractionStatus = _genericPortalManager.UploadDataLog(device).Result;
+                var extractionStatus = await _genericPortalManager.UploadDataLog(device);
                 if (extractionStatus == PortalOperationStatus.Completed)
                 {
                     device.SetExtractionStatus("Data logs uploaded on portal");
@@ -745,7 +746,7 @@ namespace Shell.ViewModels
         /// </summary>
         /// <param name="deviceGuid">Device GUID</param>
         [Obsolete]
-        private void ProcessDeviceConfig(Guid deviceGuid)
+        private async void ProcessDeviceConfig(Guid deviceGuid)
         {
             var device = GetDevice(deviceGuid);
 
@@ -754,7 +755,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = GetDeviceDataFromPortal(device);
+                var result = await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -765,7 +766,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var extractionStatus = _genericPortalManager.UploadDeviceConfig(device).Result;
+                var extractionStatus = await _genericPortalManager.UploadDeviceConfig(device);
                 if (extractionStatus == PortalOperationStatus.Completed)
                 {
                     device.SetExtractionStatus("Device Configuration uploaded on portal");
@@ -968,7 +969,7 @@ namespace Shell.ViewModels
 
                     applicationLogger.Debug("Done with Extraction cyle for " + deviceCandidate.SerialNumber);
 
-                });
+                }).ContinueWith(t => applicationLogger.Error(t.Exception, "Error in processing newly found device " + deviceCandidate.SerialNumber), TaskContinuationOptions.OnlyOnFaulted);
 
                 applicationLogger.Debug("Started processing " + deviceCandidate.SerialNumber);
             }

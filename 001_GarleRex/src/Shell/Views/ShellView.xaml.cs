@@ -40,10 +40,14 @@ namespace Shell.Views
             {
                 this.Height = height;
             }
-            // Position is restored unchecked, so a value saved on a monitor that is no longer
-            // attached can place the window off screen.
-            this.Left = appSettings.WindowLeft;
-            this.Top = appSettings.WindowTop;
+            // A saved position outside the virtual screen, such as one on a monitor that is no
+            // longer attached, is ignored and the window opens where the system places it.
+            if (appSettings.WindowLeft >= SystemParameters.VirtualScreenLeft && appSettings.WindowLeft < SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth
+                && appSettings.WindowTop >= SystemParameters.VirtualScreenTop && appSettings.WindowTop < SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight)
+            {
+                this.Left = appSettings.WindowLeft;
+                this.Top = appSettings.WindowTop;
+            }
             if (appSettings.WindowMaximized)
             {
                 // Maximizing after setting Left, Top, Width and Height makes those the restore
@@ -81,8 +85,10 @@ namespace Shell.Views
                 {
                     appSettings.WindowHeight = this.ActualHeight;
                 }
-                appSettings.WindowLeft = this.Left;
-                appSettings.WindowTop = this.Top;
+                // A minimized window's Left and Top hold the system's off-screen placeholder, so
+                // its restore bounds are saved instead.
+                appSettings.WindowLeft = this.WindowState == WindowState.Minimized ? this.RestoreBounds.Left : this.Left;
+                appSettings.WindowTop = this.WindowState == WindowState.Minimized ? this.RestoreBounds.Top : this.Top;
             }
             // Writes on every close attempt, even if a handler later cancels the close.
             _appSettingsHandler.WriteSettingsToFile();
