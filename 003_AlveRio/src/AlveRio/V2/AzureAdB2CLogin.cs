@@ -106,9 +106,8 @@ namespace AlveRio.V2
                         // try to get the token from the cache w/o prompting the user
                         IEnumerable<IAccount> accounts = await PublicClientApp.GetAccountsAsync(PolicySignUpSignIn);
                         List<IAccount> accountsList = accounts.ToList();
-                        // With no cached account, no silent or interactive call is made.
-                        // authResult stays null and nothing is stored. The interactive prompt only
-                        // follows MsalUiRequiredException.
+                        // With no cached account the user signs in interactively, as when the
+                        // silent call throws MsalUiRequiredException.
                         if (accountsList.Count > 0)
                         {
                             // WithForceRefresh(true) skips any cached access token and asks the
@@ -118,21 +117,26 @@ namespace AlveRio.V2
                                .WithForceRefresh(true)
                                .ExecuteAsync();
                         }
+                        else
+                        {
+                            authResult = await PublicClientApp.AcquireTokenInteractive(ApiScopes).ExecuteAsync();
+                        }
                     }
                     catch (MsalUiRequiredException)
                     {
                         try
                         {
                             // Interactive sign-in when the silent call needs user interaction. On
-                            // error it is logged and authResult stays null.
+                            // error it is logged and authResult stays null; the reset-password
+                            // error passes on to the outer handler.
                             authResult = await PublicClientApp.AcquireTokenInteractive(ApiScopes).ExecuteAsync();
                         }
-                        catch (MsalException msalex)
+                        catch (MsalException msalex) when (!msalex.Message.Contains("AADB2C90118"))
                         {
                             applicationLogger.Error(msalex, "Error in acquiring user access token interactively");
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!ex.Message.Contains("AADB2C90118"))
                     {
                         applicationLogger.Error(ex, "Error acquiring user access token silently");
                     }
@@ -160,6 +164,7 @@ namespace AlveRio.V2
                                 .WithPrompt(Prompt.SelectAccount)
                                 .WithB2CAuthority(AuthorityResetPassword)
                                 .ExecuteAsync();
+                            EvneLia.Helpers.AppGlobals.UserAccessToken = authResult.AccessToken;
                         }
                         else
                         {

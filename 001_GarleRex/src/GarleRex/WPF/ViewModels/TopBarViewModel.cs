@@ -245,10 +245,11 @@ namespace GarleRex.WPF.ViewModels
                                     authResult = await app.AcquireTokenInteractive(_azureAdB2CLogin.ApiScopes)
                                         .ExecuteAsync();
                                 }
-                                catch (MsalException msalex)
+                                catch (MsalException msalex) when (!msalex.Message.Contains("AADB2C90118"))
                                 {
                                     // An interactive failure, including the user closing the
-                                    // sign-in window, leaves authResult null.
+                                    // sign-in window, leaves authResult null. The reset-password
+                                    // error passes on to the outer handler.
                                     applicationLogger.Error(msalex, "Error in acquiring user access token interactively");
                                 }
                             }
@@ -300,9 +301,8 @@ namespace GarleRex.WPF.ViewModels
                                     {
                                         // Only the first authority entry is checked, and the
                                         // permission match is by substring. An empty authority
-                                        // list throws here into the general catch, after the user
-                                        // is already marked signed in.
-                                        if (_azureAdB2CLogin.userInfo.authority.FirstOrDefault().permissions.Any(p => p.Contains("device.write")))
+                                        // list counts as no permission.
+                                        if (_azureAdB2CLogin.userInfo.authority.FirstOrDefault()?.permissions.Any(p => p.Contains("device.write")) == true)
                                         {
                                             applicationLogger.Debug($"Logged in user has permission to add devices");
                                             // The events fire only when IsDeviceOnboardingEnabled
@@ -341,7 +341,7 @@ namespace GarleRex.WPF.ViewModels
 
                                                 if (addDevicesConfirmation == MessageBoxResult.Yes)
                                                 {
-                                                    if (_azureAdB2CLogin.userInfo.authority.FirstOrDefault().permissions.Any(p => p.Contains("device.write")))
+                                                    if (_azureAdB2CLogin.userInfo.authority.FirstOrDefault()?.permissions.Any(p => p.Contains("device.write")) == true && businessUnitDto.Count > 0)
                                                     {
                                                         _appSettingsHandler.SettingsData.DeviceOnboarding = true;
                                                         //First BU for the user will be selected automatically
@@ -364,7 +364,7 @@ namespace GarleRex.WPF.ViewModels
                                                     }
                                                     else
                                                     {
-                                                        //Business units will be displayed but user will not have authorisation to add devices
+                                                        //Business units will be displayed but user will not have authorisation to add devices, or has no business unit to add them to
                                                         applicationLogger.Debug("Showing bu selection dialog for user not having device adding permission");
                                                         var deviceOnboardingDialogParameters = new DialogParameters
                                                         {
@@ -414,6 +414,9 @@ namespace GarleRex.WPF.ViewModels
                                     authResult = await app.AcquireTokenInteractive(_azureAdB2CLogin.ApiScopes)
                                         .WithPrompt(Prompt.SelectAccount)
                                         .WithB2CAuthority(_azureAdB2CLogin.AuthorityResetPassword).ExecuteAsync();
+                                    AppGlobals.UserAccessToken = authResult.AccessToken;
+                                    UpdateLoginButtonContent(authResult);
+                                    await GetListOfOperators();
                                 }
                                 else
                                 {
@@ -502,6 +505,10 @@ namespace GarleRex.WPF.ViewModels
                 var parsedJson = ParseIdToken(authResult.IdToken);
 
                 AppGlobals.IsUserLoggedIn = true;
+                if (_appSettingsHandler.SettingsData.PoolFleetMode)
+                {
+                    PoolFleetUserLoggedIn = true;
+                }
                 AppGlobals.LoggedInUserName = parsedJson["name"]?.ToString();
                 eventAggregator.GetEvent<SettingsChangedEvent>().Publish();
                 eventAggregator.GetEvent<AuthStatusChanged>().Publish(true);

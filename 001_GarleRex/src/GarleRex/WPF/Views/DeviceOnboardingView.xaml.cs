@@ -35,6 +35,7 @@ public partial class DeviceOnboardingView : UserControl
         if (ManualOnboardingRadioBtn.IsChecked == true)
         {
             _appSettingsHandler.SettingsData.ManualDeviceOnboarding = true;
+            _appSettingsHandler.SettingsData.AutomaticDeviceOnboarding = false;
             _eventAggregator.GetEvent<ManualDeviceOnboardingTurnedOnEvent>().Publish();
         }
 
@@ -47,10 +48,13 @@ public partial class DeviceOnboardingView : UserControl
         }
 
         // With neither radio button checked the mode is left unchanged, but the business unit is
-        // still saved as an id and name pair.
+        // still saved as an id and name pair, when the list has one selected.
         var selectedBusinessUnit = (BusinessUnitDto)BusinessUnitComboBox.SelectedItem;
-        _appSettingsHandler.SettingsData.SelectedBusinessUnitId =
-            new Tuple<Guid, string>(selectedBusinessUnit.id, selectedBusinessUnit.name);
+        if (selectedBusinessUnit != null)
+        {
+            _appSettingsHandler.SettingsData.SelectedBusinessUnitId =
+                new Tuple<Guid, string>(selectedBusinessUnit.id, selectedBusinessUnit.name);
+        }
         _appSettingsHandler.UpdateSettings(_appSettingsHandler.SettingsData);
     }
 
