@@ -26,7 +26,7 @@ namespace GarleRex.WPF.Modules
 
         private readonly string TableUri = "https://updatestorage.table.example/connectpcappinfo";
 
-        private readonly string StorageAccountKey = "STORAGE_ACCOUNT_KEY_PLACEHOLDER";
+        private readonly string StorageAccountKey = AppGlobals.AzureStorageAccountKey;
 
         private readonly string TableName = "connectpcappinfo";
 

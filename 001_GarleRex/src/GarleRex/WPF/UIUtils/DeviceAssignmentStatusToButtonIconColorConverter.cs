@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 using AlveRio.Core;
@@ -18,7 +19,7 @@ namespace GarleRex.WPF.UIUtils
             }
             else
             {
-                return "";
+                return DependencyProperty.UnsetValue;
             }
         }
 

@@ -215,8 +215,8 @@ namespace GarleRex.WPF.ViewModels
         }
 
         /// <summary>
-        /// Every step runs inside one try. If a step throws, the error is only logged and the
-        /// commands and subscriptions after that step stay unset.
+        /// Every step runs inside one try. If a step throws, the error is logged and thrown on, so
+        /// no view model is made with its commands and subscriptions unset.
         /// </summary>
         public ConnectMainViewModel(IEventAggregator eventAggregator, IRegionManager regionManager, IDialogService dialogService, IAppSettingsHandler appSettingsHandler)
         {
@@ -279,6 +279,7 @@ namespace GarleRex.WPF.ViewModels
             catch (Exception ex)
             {
                 Logger.Error(ex, "Detailed exception");
+                throw;
             }
         }
 

@@ -265,10 +265,11 @@ namespace GarleRex.WPF.ViewModels
             {
                 // The list is fetched on a worker thread and this method returns without waiting.
                 // The setter raises its change notification from that thread when the result
-                // arrives.
+                // arrives, and the busy flag is cleared only then.
                 Task.Run(async () => 
                 { 
                     OperatorsList = await _operatorServices.GetOperatorsList();
+                    OperationInProgress = false;
                 });
             }
             else
@@ -276,9 +277,9 @@ namespace GarleRex.WPF.ViewModels
                 Task.Run(async () => 
                 { 
                   V15OperatorsList  = await _operatorServices.V15GetOperatorsList();
+                  OperationInProgress = false;
                 });
             }
-            OperationInProgress = false;
         }
         #endregion
 
@@ -315,7 +316,7 @@ namespace GarleRex.WPF.ViewModels
                             operationResult = true;
                             await _operatorServices.GetDeviceDataFromPortal(selectedDevice);
                             CurrentlyAssignedOperatorPrimaryID = opr.id;
-                            CurrentlyAssignedOperatorName = opr.firstName + opr.lastName;
+                            CurrentlyAssignedOperatorName = opr.firstName + " " + opr.lastName;
                         }
                         else
                         {
@@ -333,7 +334,7 @@ namespace GarleRex.WPF.ViewModels
                         operationResult = true;
                         await _operatorServices.GetDeviceDataFromPortal(selectedDevice);
                         CurrentlyAssignedOperatorPrimaryID = opr.id;
-                        CurrentlyAssignedOperatorName = opr.firstName + opr.lastName;
+                        CurrentlyAssignedOperatorName = opr.firstName + " " + opr.lastName;
                         // Set last, so the next selection takes the change-assignment path instead
                         // of assigning again.
                         IsOperatorAssigned = true;
@@ -449,8 +450,9 @@ namespace GarleRex.WPF.ViewModels
                         StatusMessage = "Unassigned device";
                         operationResult = true;
                         await _operatorServices.V15GetDeviceDataFromPortal(selectedDevice);
-                        CurrentlyAssignedOperatorPrimaryID = null;
+                        CurrentlyAssignedIntOperatorPrimaryId = null;
                         CurrentlyAssignedOperatorName = "";
+                        CurrentlyAssignedOperatorMailID = "";
                         IsOperatorAssigned = false;
                     }
                     else

@@ -134,16 +134,6 @@ namespace GarleRex.WPF.ViewModels
                     _eventAggregator?.GetEvent<PoolFleetModeSettingChangedEvent>().Publish();
                 }
             }
-            if(_appSettingsHandler.SettingsData.MuteDevices != appSettingsCopy.MuteDevices)
-            {
-                if(appSettingsCopy.MuteDevices)
-                {
-                    // The live value is written before publishing so that subscribers reading the
-                    // settings see mute already on.
-                    _appSettingsHandler.SettingsData.MuteDevices = appSettingsCopy.MuteDevices;
-                    _eventAggregator?.GetEvent<MuteDevicesSettingChanged>().Publish();
-                }
-            }
             if (_appSettingsHandler.SettingsData.SelectedPortalURL != appSettingsCopy.SelectedPortalURL)
             {
                 if(appSettingsCopy.SelectedPortalURL == 3)
@@ -164,6 +154,17 @@ namespace GarleRex.WPF.ViewModels
                     appSettingsCopy.MuteDevices = true;
                     appSettingsCopy.ReadDataLog = true;
                     appSettingsCopy.DeleteDataLog = true;
+                }
+            }
+            // Checked after the block above, so a mute forced on there is published too.
+            if(_appSettingsHandler.SettingsData.MuteDevices != appSettingsCopy.MuteDevices)
+            {
+                if(appSettingsCopy.MuteDevices)
+                {
+                    // The live value is written before publishing so that subscribers reading the
+                    // settings see mute already on.
+                    _appSettingsHandler.SettingsData.MuteDevices = appSettingsCopy.MuteDevices;
+                    _eventAggregator?.GetEvent<MuteDevicesSettingChanged>().Publish();
                 }
             }
 

@@ -147,10 +147,14 @@ namespace GarleRex.WPF.Views
                             run.Foreground = Brushes.Black;
 
                         // One paragraph and document are shared across calls, so runs pile up
-                        // until ClearButton_OnClick empties them.
+                        // until ClearButton_OnClick empties them; the paragraph is added to the
+                        // document only when it is not already in it.
                         messageHistoryBoxPara.Inlines.Add(run);
                         messageHistoryBoxPara.Inlines.Add("\n");
-                        messageHistoryBoxFlowDoc.Blocks.Add(messageHistoryBoxPara);
+                        if (!messageHistoryBoxFlowDoc.Blocks.Contains(messageHistoryBoxPara))
+                        {
+                            messageHistoryBoxFlowDoc.Blocks.Add(messageHistoryBoxPara);
+                        }
 
                         MessageHistoryBox.Document = messageHistoryBoxFlowDoc;
                     }
