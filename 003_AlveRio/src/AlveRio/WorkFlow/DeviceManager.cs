@@ -87,8 +87,7 @@ namespace AlveRio.WorkFlow
             applicationLogger.Debug("Creating device object {@value1}", deviceCandidate);
             try
             {
-                // If a later step throws, the port stays in COMPortsInProcess, because the catch
-                // below does not release it.
+                // If a later step throws, the catch below releases the port, so it is scanned again.
                 UpdateCOMPortsInProcess(deviceCandidate.DeviceHandle);
                 IPortableDevice device = CreateDeviceFromFactory(deviceCandidate);
                 device.InitDeviceObject();
@@ -105,6 +104,10 @@ namespace AlveRio.WorkFlow
                 {
                     ex.Data.Add("DeviceCandidate", deviceCandidate);
                 }
+                lock (LockDevicesAndCOMPortsLists)
+                {
+                    COMPortsInProcess.Remove(deviceCandidate.DeviceHandle);
+                }
                 applicationLogger.Error(ex, "Failed to create device object");
                 throw;
             }
@@ -117,8 +120,19 @@ namespace AlveRio.WorkFlow
             foreach (var deviceCandidate in deviceCandidates)
             {
                 UpdateCOMPortsInProcess(deviceCandidate.DeviceHandle);
-                IPortableDevice device = CreateDeviceFromFactory(deviceCandidate);
-                AddDeviceToMasterList(device);
+                try
+                {
+                    IPortableDevice device = CreateDeviceFromFactory(deviceCandidate);
+                    AddDeviceToMasterList(device);
+                }
+                catch (Exception)
+                {
+                    lock (LockDevicesAndCOMPortsLists)
+                    {
+                        COMPortsInProcess.Remove(deviceCandidate.DeviceHandle);
+                    }
+                    throw;
+                }
             }
             applicationLogger.Debug($"Created {deviceCandidates.Count} devices");
         }
@@ -200,20 +214,28 @@ namespace AlveRio.WorkFlow
                 applicationLogger.Debug("Overall portal upload status for {value1} is {value2}", device?.SerialNumber, device?.OverallPortalUploadStatus);
                 // A fully uploaded log moves to done. A failed upload that is still in progress
                 // moves back to pending so it can be retried later; any other status leaves the
-                // file where it is.
-                if (device.OverallPortalUploadStatus == PortalOperationStatus.Completed)
+                // file where it is. A file that cannot be moved stays where it is, and the unit
+                // is still removed.
+                try
                 {
-                    if (logFileHandler.IsLogFilePendingOrInProgress(device))
+                    if (device.OverallPortalUploadStatus == PortalOperationStatus.Completed)
                     {
-                        logFileHandler.MoveDeviceLogFileToDone(device);
+                        if (logFileHandler.IsLogFilePendingOrInProgress(device))
+                        {
+                            logFileHandler.MoveDeviceLogFileToDone(device);
+                        }
+                    }
+                    else if (device.OverallPortalUploadStatus == PortalOperationStatus.Failed)
+                    {
+                        if (logFileHandler.IsLogFileInProgress(device))
+                        {
+                            logFileHandler.MoveDeviceLogFileToPending(device);
+                        }
                     }
                 }
-                else if (device.OverallPortalUploadStatus == PortalOperationStatus.Failed)
+                catch (Exception ex)
                 {
-                    if (logFileHandler.IsLogFileInProgress(device))
-                    {
-                        logFileHandler.MoveDeviceLogFileToPending(device);
-                    }
+                    applicationLogger.Error(ex, "Failed to move the log file of " + device.SerialNumber);
                 }
                 device.StopRetryingUpload();
                 lock (LockDevicesAndCOMPortsLists)
@@ -456,12 +478,15 @@ namespace AlveRio.WorkFlow
         /// </summary>
         public void UpdateAuthStatus(bool authStatus)
         {
-            foreach (var device in DevicesInProcess)
+            lock (LockDevicesAndCOMPortsLists)
             {
-                if (device.DeviceType == PortableDeviceType.Physical)
-                    device.EnableOperatorButton = authStatus;
-                else
-                    continue;
+                foreach (var device in DevicesInProcess)
+                {
+                    if (device.DeviceType == PortableDeviceType.Physical)
+                        device.EnableOperatorButton = authStatus;
+                    else
+                        continue;
+                }
             }
         }
 
@@ -494,18 +519,21 @@ namespace AlveRio.WorkFlow
             {
                 if (!portableDevice.OperatorAssigned && portableDevice.DeviceType == PortableDeviceType.Physical)
                 {
-                    if (!HealthyDevicesForPoolFleetMode.Contains(portableDevice) && !portableDevice.DeviceQueuedInPoolFleetMode)
+                    lock (LockDevicesAndCOMPortsLists)
                     {
-                        HealthyDevicesForPoolFleetMode.Add(portableDevice);
+                        if (!HealthyDevicesForPoolFleetMode.Contains(portableDevice) && !portableDevice.DeviceQueuedInPoolFleetMode)
+                        {
+                            HealthyDevicesForPoolFleetMode.Add(portableDevice);
 
-                        // Sort keys, each descending: calibration overdue score first, then
-                        // battery score, then months until calibration is due. For example, two
-                        // units with equal overdue and battery scores are ordered 5 months before
-                        // 2 months.
-                        HealthyDevicesForPoolFleetMode = HealthyDevicesForPoolFleetMode
-                            .OrderByDescending(s => s.CalibrationOverdueScore)
-                            .ThenByDescending(t => t.BatteryLevelScore)
-                            .ThenByDescending(u => u.NumberOfMonthsToCalDue).ToList();
+                            // Sort keys, each descending: calibration overdue score first, then
+                            // battery score, then months until calibration is due. For example, two
+                            // units with equal overdue and battery scores are ordered 5 months before
+                            // 2 months.
+                            HealthyDevicesForPoolFleetMode = HealthyDevicesForPoolFleetMode
+                                .OrderByDescending(s => s.CalibrationOverdueScore)
+                                .ThenByDescending(t => t.BatteryLevelScore)
+                                .ThenByDescending(u => u.NumberOfMonthsToCalDue).ToList();
+                        }
                     }
                 }
             }
@@ -522,11 +550,13 @@ namespace AlveRio.WorkFlow
         {
             try
             {
-                // Iterates the list without taking the lock, so an add or remove on another thread
-                // can end the loop with an exception, which the catch below logs.
-                foreach (var device in DevicesInProcess)
+                // Iterates the list under the lock, so an add or remove on another thread waits.
+                lock (LockDevicesAndCOMPortsLists)
                 {
-                    device.MuteConnectedDevices();
+                    foreach (var device in DevicesInProcess)
+                    {
+                        device.MuteConnectedDevices();
+                    }
                 }
             }
             catch (Exception ex)

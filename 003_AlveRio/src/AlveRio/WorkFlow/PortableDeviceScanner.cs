@@ -82,8 +82,8 @@ public class PortableDeviceScanner
     }
 
     /// <summary>
-    /// Stops the timer so that scans do not overlap. When the port list cannot be read, this
-    /// returns without calling Start, so scanning stops for good.
+    /// Stops the timer so that scans do not overlap. When the port list cannot be read, the timer
+    /// is started again, so the next scan tries again.
     /// </summary>
     private void SearchForDevices()
     {
@@ -104,6 +104,7 @@ public class PortableDeviceScanner
         {
             applicationLogger.Error("Failed to get list of COM Ports");
             PublishAppEvent("Failed to get COM Ports");
+            Start();
             return;
         }
         
