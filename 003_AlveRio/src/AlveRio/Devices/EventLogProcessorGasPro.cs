@@ -778,7 +778,7 @@ namespace AlveRio.Devices
                 { 34, new Dictionary<int, string>
                 {
                                                 { -1, "Username"},   // Response for event name
-                                                { -2,  "" },   // Response for event description
+                                                { -2,  "User name : {0}" },   // Response for event description
                 }
                 },
                 { 35, new Dictionary<int, string>

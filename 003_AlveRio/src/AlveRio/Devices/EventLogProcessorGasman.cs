@@ -247,9 +247,9 @@ namespace AlveRio.Devices
                     case 18: // Software Assert
                         {
                             string header = "";
-                            eventsDictionary[EventId].TryGetValue(0, out header);
+                            eventsDictionary[EventId].TryGetValue(-3, out header);
 
-                            eventName = string.Join(header, EventByte);
+                            eventName = string.Format(header, EventByte);
                             // The high 16 bits give the line and the low 16 bits give the reason.
                             // Data 0x00120003 gives line 18 and reason 3.
                             Int16 line = (Int16)(EventData >> 16);

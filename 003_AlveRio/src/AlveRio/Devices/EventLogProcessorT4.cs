@@ -305,15 +305,14 @@ namespace AlveRio.Devices
 
                         uint crcValue = BitConverter.ToUInt32(cache, 0);
                         ushort newCRC, oldCRC;
-                        // The low 16 bits are read as the new CRC and the high 16 bits as the old
-                        // one. For example, event data 0x1234ABCD gives new 0xABCD and old 0x1234.
-                        newCRC = (ushort)(crcValue & 0xFFFF);
-                        oldCRC = (ushort)((crcValue & 0xFFFF0000) >> 16);
+                        // The high 16 bits are read as the new CRC and the low 16 bits as the old
+                        // one, as for Gas-Pro. For example, event data 0x1234ABCD gives new 0x1234
+                        // and old 0xABCD.
+                        oldCRC = (ushort)(crcValue & 0xFFFF);
+                        newCRC = (ushort)((crcValue & 0xFFFF0000) >> 16);
 
-                        // The template puts {0} under "New CRC" and {1} under "Old CRC", but the
-                        // arguments are passed as old then new, so the labels follow the argument
-                        // order given here.
-                        logText = string.Format(eventsDictionary[eventId][-2], oldCRC, newCRC);
+                        // The template puts {0} under "New CRC" and {1} under "Old CRC".
+                        logText = string.Format(eventsDictionary[eventId][-2], newCRC, oldCRC);
                         break;
 
                     case 30://"UNUSED":

@@ -295,7 +295,7 @@ namespace AlveRio.Devices
                         // negative.
                         short lineNumber = (short)(eventData >> 16);
                         short errorCode = (short)eventData;
-                        str3 = string.Format(eventsDictionary[eventId][-2], lineNumber, errorCode);
+                        str3 = string.Format(eventsDictionary[eventId][-2], errorCode, lineNumber);
                         break;
                 }
                 // When both parts are empty the result is one space, not an empty string.

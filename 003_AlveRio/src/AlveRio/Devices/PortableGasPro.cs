@@ -569,15 +569,21 @@ namespace AlveRio.Devices
                         var deleteCommandWithFormatting = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.ClearEventLogs], 1, deleteCommand);
                         #endregion
 
-                        bool ackDelete = Communicator.WriteBytesToDevice(deleteCommandWithFormatting);
                         try
                         {
-                            applicationLogger.Trace("Closing comms with " + SerialNumber);
-                            Communicator.CloseDeviceHandle();
+                            bool ackDelete = Communicator.WriteBytesToDevice(deleteCommandWithFormatting);
                         }
-                        catch (Exception)
+                        finally
                         {
-                            applicationLogger.Error("Error in closing COM port for event log deletion for " + SerialNumber);
+                            try
+                            {
+                                applicationLogger.Trace("Closing comms with " + SerialNumber);
+                                Communicator.CloseDeviceHandle();
+                            }
+                            catch (Exception)
+                            {
+                                applicationLogger.Error("Error in closing COM port for event log deletion for " + SerialNumber);
+                            }
                         }
                     }
                 }
@@ -713,6 +719,7 @@ namespace AlveRio.Devices
 
                     // A 30000 ms timer repeats the mute every 30 s, so a unit that is unplugged
                     // and plugged back in is muted again.
+                    StopMuteDevicesTimer();
                     MuteDevicesTimer = new RenrirenTimer(30000);
                     MuteDevicesTimer.RegisterHandler(MuteDeviceTimerEventHandler);
 
@@ -728,10 +735,14 @@ namespace AlveRio.Devices
                         else
                         {
                             Communicator.OpenDeviceHandle();
-
-                            MuteDevice();
-
-                            Communicator.CloseDeviceHandle();
+                            try
+                            {
+                                MuteDevice();
+                            }
+                            finally
+                            {
+                                Communicator.CloseDeviceHandle();
+                            }
 
                         }
 
@@ -781,10 +792,14 @@ namespace AlveRio.Devices
                         else
                         {
                             Communicator.OpenDeviceHandle();
-
-                            MuteDevice();
-
-                            Communicator.CloseDeviceHandle();
+                            try
+                            {
+                                MuteDevice();
+                            }
+                            finally
+                            {
+                                Communicator.CloseDeviceHandle();
+                            }
 
                         }
 
@@ -859,17 +874,23 @@ namespace AlveRio.Devices
                     // This always opens and closes the port itself, so it must not run while
                     // another operation holds the port open.
                     Communicator.OpenDeviceHandle();
-                    byte[] bufferProt = new byte[2];
-                    byte[] unMutePacketP = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.ProtectRegister], 1, bufferProt);
-                    bool ackTryUnmuteP = Communicator.WriteBytesToDevice(unMutePacketP);
+                    try
+                    {
+                        byte[] bufferProt = new byte[2];
+                        byte[] unMutePacketP = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.ProtectRegister], 1, bufferProt);
+                        bool ackTryUnmuteP = Communicator.WriteBytesToDevice(unMutePacketP);
 
 
-                    // The mute register is cleared to 0 after the protect register, the same order
-                    // used for muting.
-                    byte[] buffer = new byte[2];
-                    byte[] unMutePacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.MuteDeviceRegister], 1, buffer);
-                    bool ackTryUnmute = Communicator.WriteBytesToDevice(unMutePacket);
-                    Communicator.CloseDeviceHandle();
+                        // The mute register is cleared to 0 after the protect register, the same order
+                        // used for muting.
+                        byte[] buffer = new byte[2];
+                        byte[] unMutePacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.MuteDeviceRegister], 1, buffer);
+                        bool ackTryUnmute = Communicator.WriteBytesToDevice(unMutePacket);
+                    }
+                    finally
+                    {
+                        Communicator.CloseDeviceHandle();
+                    }
 
                 }
             }

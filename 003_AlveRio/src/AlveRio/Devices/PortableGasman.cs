@@ -205,6 +205,7 @@ namespace AlveRio.Devices
                     iModuleType = (GasmanModuleType)Communicator.ReadUInt16FromDevice(commandToReadModuleType);
 
                 }
+                eventLogProcessor = new EventLogProcessorGasman(iModuleType);
                 applicationLogger.Info($"iModule type for {SerialNumber} is {iModuleType}");
             }
             catch (Exception ex)
@@ -597,27 +598,32 @@ namespace AlveRio.Devices
                     // The handle is opened and closed inside the lock, so no other operation can
                     // use the port between these writes.
                     Communicator.OpenDeviceHandle();
-                    // Writes 1 to the tune register and 2 to the LED register, then reads both
-                    // back. The read-back values are logged as the seconds remaining.
-                    var writeBytesToEnableSounderData = new byte[] { 0x00, 0x01 };
-                    var writeBytesToEnableSounderPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, writeBytesToEnableSounderData);
-                    bool enableTuneSounder = Communicator.WriteBytesToDevice(writeBytesToEnableSounderPayload);
+                    try
+                    {
+                        // Writes 1 to the tune register and 2 to the LED register, then reads both
+                        // back. The read-back values are logged as the seconds remaining.
+                        var writeBytesToEnableSounderData = new byte[] { 0x00, 0x01 };
+                        var writeBytesToEnableSounderPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, writeBytesToEnableSounderData);
+                        bool enableTuneSounder = Communicator.WriteBytesToDevice(writeBytesToEnableSounderPayload);
 
-                    var writeBytesToEnableLedData = new byte[] { 0x00, 0x02 };
-                    var writeBytesToEnableLedPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestLedRegister], 1, writeBytesToEnableLedData);
-                    bool enableLed = Communicator.WriteBytesToDevice(writeBytesToEnableLedPayload);
+                        var writeBytesToEnableLedData = new byte[] { 0x00, 0x02 };
+                        var writeBytesToEnableLedPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestLedRegister], 1, writeBytesToEnableLedData);
+                        bool enableLed = Communicator.WriteBytesToDevice(writeBytesToEnableLedPayload);
 
-                    var writeBytesCheckTestTuneData = ModbusProtocol.ConstructReadPacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1);
-                    var checkTestTune = Communicator.ReadUInt16FromDevice(writeBytesCheckTestTuneData);
+                        var writeBytesCheckTestTuneData = ModbusProtocol.ConstructReadPacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1);
+                        var checkTestTune = Communicator.ReadUInt16FromDevice(writeBytesCheckTestTuneData);
 
-                    applicationLogger.Debug($"The remaining seconds for activated sounder is {checkTestTune}");
+                        applicationLogger.Debug($"The remaining seconds for activated sounder is {checkTestTune}");
 
-                    var writeBytesCheckTestLedData = ModbusProtocol.ConstructReadPacket(ModbusRegisterMap[ModbusRegisters.TestLedRegister], 1);
-                    var checkTestLed = Communicator.ReadUInt16FromDevice(writeBytesCheckTestLedData);
+                        var writeBytesCheckTestLedData = ModbusProtocol.ConstructReadPacket(ModbusRegisterMap[ModbusRegisters.TestLedRegister], 1);
+                        var checkTestLed = Communicator.ReadUInt16FromDevice(writeBytesCheckTestLedData);
 
-                    applicationLogger.Debug($"The remaining seconds for activated LED is {checkTestLed}");
-
-                    Communicator.CloseDeviceHandle();
+                        applicationLogger.Debug($"The remaining seconds for activated LED is {checkTestLed}");
+                    }
+                    finally
+                    {
+                        Communicator.CloseDeviceHandle();
+                    }
 
                     EnableSounderForPoolFleetMode = false;
                 }
@@ -637,16 +643,21 @@ namespace AlveRio.Devices
                 lock (LockDeviceComPort)
                 {
                     Communicator.OpenDeviceHandle();
-                    // Writing 0 to both test registers turns the sounder and LED off.
-                    var writeBytesToDisableSounderData = new byte[] { 0x00, 0x00 };
-                    var writeBytesToDisableSounderPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, writeBytesToDisableSounderData);
-                    bool disableTestTone = Communicator.WriteBytesToDevice(writeBytesToDisableSounderPayload);
+                    try
+                    {
+                        // Writing 0 to both test registers turns the sounder and LED off.
+                        var writeBytesToDisableSounderData = new byte[] { 0x00, 0x00 };
+                        var writeBytesToDisableSounderPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, writeBytesToDisableSounderData);
+                        bool disableTestTone = Communicator.WriteBytesToDevice(writeBytesToDisableSounderPayload);
 
-                    var writeBytesToDisableLedData = new byte[] { 0x00, 0x00 };
-                    var writeBytesToDisableLedPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestLedRegister], 1, writeBytesToDisableLedData);
-                    bool disableLed = Communicator.WriteBytesToDevice(writeBytesToDisableLedPayload);
-
-                    Communicator.CloseDeviceHandle();
+                        var writeBytesToDisableLedData = new byte[] { 0x00, 0x00 };
+                        var writeBytesToDisableLedPayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestLedRegister], 1, writeBytesToDisableLedData);
+                        bool disableLed = Communicator.WriteBytesToDevice(writeBytesToDisableLedPayload);
+                    }
+                    finally
+                    {
+                        Communicator.CloseDeviceHandle();
+                    }
                 }
             }
             catch (Exception ex)
@@ -668,6 +679,7 @@ namespace AlveRio.Devices
 
                     // Muting is written again every 30 seconds, for as long as the MuteDevices
                     // setting stays on.
+                    StopMuteDevicesTimer();
                     MuteDevicesTimer = new RenrirenTimer(30 * 1000);
                     MuteDevicesTimer.RegisterHandler(MuteDeviceTimerEventHandler);
 
@@ -683,10 +695,14 @@ namespace AlveRio.Devices
                         else
                         {
                             Communicator.OpenDeviceHandle();
-
-                            MuteDevice();
-
-                            Communicator.CloseDeviceHandle();
+                            try
+                            {
+                                MuteDevice();
+                            }
+                            finally
+                            {
+                                Communicator.CloseDeviceHandle();
+                            }
                         }
 
                     }
@@ -720,10 +736,14 @@ namespace AlveRio.Devices
                         else
                         {
                             Communicator.OpenDeviceHandle();
-
-                            MuteDevice();
-
-                            Communicator.CloseDeviceHandle();
+                            try
+                            {
+                                MuteDevice();
+                            }
+                            finally
+                            {
+                                Communicator.CloseDeviceHandle();
+                            }
                         }
                     }
 
@@ -771,14 +791,18 @@ namespace AlveRio.Devices
                 lock (LockDeviceComPort)
                 {
                     Communicator.OpenDeviceHandle();
-
-                    // Writing 0 to the mute register unmutes; the timer is not stopped here, so
-                    // the next tick can mute again if MuteDevices is still on.
-                    var writeBytesToUnmuteData = new byte[] { 0x00, 0x00 };
-                    var writeBytesToUnmutePayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.MuteDeviceRegister], 1, writeBytesToUnmuteData);
-                    bool tryUnmute = Communicator.WriteBytesToDevice(writeBytesToUnmutePayload);
-
-                    Communicator.CloseDeviceHandle();
+                    try
+                    {
+                        // Writing 0 to the mute register unmutes; the timer is not stopped here, so
+                        // the next tick can mute again if MuteDevices is still on.
+                        var writeBytesToUnmuteData = new byte[] { 0x00, 0x00 };
+                        var writeBytesToUnmutePayload = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.MuteDeviceRegister], 1, writeBytesToUnmuteData);
+                        bool tryUnmute = Communicator.WriteBytesToDevice(writeBytesToUnmutePayload);
+                    }
+                    finally
+                    {
+                        Communicator.CloseDeviceHandle();
+                    }
                 }
             }
             catch (Exception ex)

@@ -466,17 +466,23 @@ namespace AlveRio.Devices
                         // Writing 2 to the shared control register clears the event logs.
                         byte[] packet = new byte[2] { 0, 2 };
                         var opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.ClearEventLogs], 1, packet);
-                        var result = Communicator.WriteBytesToDevice(opacket);
-                            applicationLogger.Info("Deleted event logs for " + SerialNumber);
                         try
                         {
-                            applicationLogger.Trace("Closing comms with " + SerialNumber);
-                            Communicator.CloseDeviceHandle();
+                            var result = Communicator.WriteBytesToDevice(opacket);
+                            applicationLogger.Info("Deleted event logs for " + SerialNumber);
                         }
-                        catch (Exception)
+                        finally
                         {
-                            applicationLogger.Error("Error in closing COM port for event log deletion for " + SerialNumber);
+                            try
+                            {
+                                applicationLogger.Trace("Closing comms with " + SerialNumber);
+                                Communicator.CloseDeviceHandle();
+                            }
+                            catch (Exception)
+                            {
+                                applicationLogger.Error("Error in closing COM port for event log deletion for " + SerialNumber);
 
+                            }
                         }
                     }
                     
@@ -535,20 +541,24 @@ namespace AlveRio.Devices
                 lock (LockDeviceComPort)
                 {
                     Communicator.OpenDeviceHandle();
-
-                    // Writing 1 to the test-tune register starts the tune. The same packet is sent
-                    // seven times in a row.
-                    byte[] packet = new byte[2] { 0, 1 };
-                    var opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, packet);
-                    bool result = Communicator.WriteBytesToDevice(opacket);
-                    result = Communicator.WriteBytesToDevice(opacket);
-                    result = Communicator.WriteBytesToDevice(opacket);
-                    result = Communicator.WriteBytesToDevice(opacket);
-                    result = Communicator.WriteBytesToDevice(opacket);
-                    result = Communicator.WriteBytesToDevice(opacket);
-                    result = Communicator.WriteBytesToDevice(opacket);
-
-                    Communicator.CloseDeviceHandle();
+                    try
+                    {
+                        // Writing 1 to the test-tune register starts the tune. The same packet is sent
+                        // seven times in a row.
+                        byte[] packet = new byte[2] { 0, 1 };
+                        var opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, packet);
+                        bool result = Communicator.WriteBytesToDevice(opacket);
+                        result = Communicator.WriteBytesToDevice(opacket);
+                        result = Communicator.WriteBytesToDevice(opacket);
+                        result = Communicator.WriteBytesToDevice(opacket);
+                        result = Communicator.WriteBytesToDevice(opacket);
+                        result = Communicator.WriteBytesToDevice(opacket);
+                        result = Communicator.WriteBytesToDevice(opacket);
+                    }
+                    finally
+                    {
+                        Communicator.CloseDeviceHandle();
+                    }
 
                     // This flag is cleared only after every write has been sent. If a write
                     // throws, the flag stays set, and the error is only logged.
@@ -573,14 +583,17 @@ namespace AlveRio.Devices
                 lock (LockDeviceComPort)
                 {
                     Communicator.OpenDeviceHandle();
-
-                    // An all-zero register value stops the test tune.
-                    byte[] packet = new byte[2];
-                    var opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, packet);
-                    bool result = Communicator.WriteBytesToDevice(opacket);
-
-
-                    Communicator.CloseDeviceHandle();
+                    try
+                    {
+                        // An all-zero register value stops the test tune.
+                        byte[] packet = new byte[2];
+                        var opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.TestTuneRegister], 1, packet);
+                        bool result = Communicator.WriteBytesToDevice(opacket);
+                    }
+                    finally
+                    {
+                        Communicator.CloseDeviceHandle();
+                    }
                 }
             }
             catch (Exception ex)
@@ -602,6 +615,7 @@ namespace AlveRio.Devices
 
                     // A fresh 30-second timer is created on every call. Its handler mutes the
                     // device again and restarts the timer as long as the mute setting stays on.
+                    StopMuteDevicesTimer();
                     MuteDevicesTimer = new RenrirenTimer(30000);
                     MuteDevicesTimer.RegisterHandler(MuteDeviceTimerEventHandler);
 
@@ -616,8 +630,14 @@ namespace AlveRio.Devices
                         else
                         {
                             Communicator.OpenDeviceHandle();
-                            this.MuteDevice();
-                            Communicator.CloseDeviceHandle();
+                            try
+                            {
+                                this.MuteDevice();
+                            }
+                            finally
+                            {
+                                Communicator.CloseDeviceHandle();
+                            }
                         }
                     }
                     // The timer starts after the lock has been released, so its handler can take
@@ -653,8 +673,14 @@ namespace AlveRio.Devices
                         else
                         {
                             Communicator.OpenDeviceHandle();
-                            this.MuteDevice();
-                            Communicator.CloseDeviceHandle();
+                            try
+                            {
+                                this.MuteDevice();
+                            }
+                            finally
+                            {
+                                Communicator.CloseDeviceHandle();
+                            }
                         }
                     }
                     // Restarting the timer after each mute keeps the unit muted every 30 seconds.
@@ -708,15 +734,21 @@ namespace AlveRio.Devices
                 lock (LockDeviceComPort)
                 {
                     Communicator.OpenDeviceHandle();
-                    byte[] packet = new byte[2];
-                    var opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.ProtectRegister], 1, packet);
-                    bool result = Communicator.WriteBytesToDevice(opacket);
+                    try
+                    {
+                        byte[] packet = new byte[2];
+                        var opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.ProtectRegister], 1, packet);
+                        bool result = Communicator.WriteBytesToDevice(opacket);
 
-                    // Writing zero to the mute register unmutes the unit.
-                    packet = new byte[2];
-                    opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.MuteDeviceRegister], 1, packet);
-                    result = Communicator.WriteBytesToDevice(opacket);
-                    Communicator.CloseDeviceHandle();
+                        // Writing zero to the mute register unmutes the unit.
+                        packet = new byte[2];
+                        opacket = ModbusProtocol.ConstructWritePacket(ModbusRegisterMap[ModbusRegisters.MuteDeviceRegister], 1, packet);
+                        result = Communicator.WriteBytesToDevice(opacket);
+                    }
+                    finally
+                    {
+                        Communicator.CloseDeviceHandle();
+                    }
                 }
             }
             catch (Exception ex)
