@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
@@ -78,7 +79,7 @@ namespace AlveRio.Communicators
 
         /// <summary>
         /// This is the port meant for communication with device.
-        /// e.g ttyUSB0
+        /// e.g COM3, or /dev/ttyUSB0 on Linux
         /// </summary>
         public string DeviceHandle
         {
@@ -131,7 +132,7 @@ namespace AlveRio.Communicators
                     }
                     else
                     {
-                        throw new ArgumentOutOfRangeException($"Invalid Baud rate {BaudRate}");
+                        throw new ArgumentOutOfRangeException(nameof(BaudRate), value, "Invalid Baud rate");
                     }
                 }
             }
@@ -154,7 +155,6 @@ namespace AlveRio.Communicators
             try
             {
                 IsVirtual = false;
-                BaudRate = 115200;
                 // Frames are 8 data bits, no parity and two stop bits. Reads and writes block for
                 // at most 1.5 s before throwing TimeoutException.
                 serialPort = new SerialPort()
@@ -165,6 +165,7 @@ namespace AlveRio.Communicators
                     ReadTimeout = 1500,
                     WriteTimeout = 1500
                 };
+                BaudRate = 115200;
                 CommunicationFailureFromDeviceFlag = false;
                 CrcCheckFailureFlag = false;
                 ModbusExceptionFlag = false;
@@ -289,8 +290,8 @@ namespace AlveRio.Communicators
         {
             applicationLogger.Trace($"Trying to open device handle for usb ser port :{DeviceHandle}, Baud:{BaudRate}");
             // Checks the handle the DeviceHandle setter stored; a refused handle leaves none.
-            // Only names beginning with COM pass.
-            if (string.IsNullOrEmpty(DeviceHandle) || !DeviceHandle.StartsWith("COM"))
+            // Only names beginning with COM, or /dev/ as Linux lists its ports, pass.
+            if (string.IsNullOrEmpty(DeviceHandle) || !(DeviceHandle.StartsWith("COM") || DeviceHandle.StartsWith("/dev/")))
             {
                 ArgumentException invalidComPortException = new ArgumentException("Invalid COMPort name.");
                 if (!invalidComPortException.Data.Contains("COMPortName"))
@@ -462,8 +463,8 @@ namespace AlveRio.Communicators
                                 // filled exactly.
                                 serialPort.Read(responseBytes, 0, serialPort.BytesToRead);
                                 applicationLogger.Trace("Response bytes from {value1} are {value2}", serialPort.PortName, responseBytes);
-                                // This may set the failure flags but never throws, so the loop
-                                // ends and the buffer is returned either way.
+                                // A reply that stays zero or fails the CRC sets its flag and
+                                // throws; otherwise the loop ends and the buffer is returned.
                                 CheckReceivedResponseFromDevice(responseBytes);
                                 break;
                             }
@@ -519,11 +520,14 @@ namespace AlveRio.Communicators
                             }
                         }
 
-                        if (responseBytes[1] == 1)
+                        // A short reply, such as the five-byte Modbus exception (function byte
+                        // with the high bit set, then the code), is read here so it can be checked.
+                        serialPort.Read(responseBytes, 0, Math.Min(serialPort.BytesToRead, responseBytes.Length));
+                        if ((responseBytes[1] & 0x80) != 0)
                         {
                             applicationLogger.Error("Modbus exception received");
                             ModbusExceptionFlag = true;
-                            byte[] errorBytes = new byte[2] { responseBytes[2], responseBytes[3] };
+                            byte[] errorBytes = new byte[2] { responseBytes[2], 0 };
                             short errorShort = BitConverter.ToInt16(errorBytes);
                             applicationLogger.Error($"The error code is {errorShort}");
 
@@ -610,8 +614,7 @@ namespace AlveRio.Communicators
 
                     else
                     {                        
-                        // May hold a reply that stayed zero or failed CRC. Only the flags show
-                        // that.
+                        // Holds a reply that passed the zero and CRC checks.
                         return responseBytes;
                     }
                 }
@@ -647,18 +650,23 @@ namespace AlveRio.Communicators
             applicationLogger.Trace("Checking response bytes for 0s and CRC");
 
             bool isCrcSuccess;
+            int interReadDelayTime = 250;//ms
             // Only the first byte is tested, so any reply starting with zero takes this path.
             if (responseBytes[0] == 0)
             {
-                // The loop runs for 5 down to 0, giving six re-reads with no pause between them.
+                // The loop runs for 5 down to 0, giving six re-reads a poll interval apart.
                 int retryCount = 5;
 
                 applicationLogger.Trace("Received all zeros, retrying now.");
                 while (retryCount >= 0)
                 {
-                    // Overwrites the buffer from index 0 with whatever is pending. With nothing
+                    // Only a whole reply replaces the buffer, so frames are not mixed. With less
                     // pending, the buffer stays unchanged.
-                    serialPort.Read(responseBytes, 0, serialPort.BytesToRead);
+                    Thread.Sleep(interReadDelayTime);
+                    if (serialPort.BytesToRead >= responseBytes.Length)
+                    {
+                        serialPort.Read(responseBytes, 0, responseBytes.Length);
+                    }
                     if (responseBytes[0] == 0)
                     {
                         retryCount--;
@@ -673,12 +681,12 @@ namespace AlveRio.Communicators
                 if (retryCount < 0 && responseBytes[0] == 0)
                 {
                     applicationLogger.Debug("Received 0s in response bytes after retrying 5 times.");
-                    // Reported only through the flag; no exception is raised.
+                    // Recorded in the flag, and the read fails rather than return the zeros.
                     this.CommunicationFailureFromDeviceFlag = true;
+                    throw new InvalidDataException("Received 0s in response bytes from device");
                 }
             }
 
-            // The CRC test runs even when the zero re-reads failed.
             isCrcSuccess = ModbusProtocol.CheckResponse(responseBytes);
 
             //Compare calculated CRC with CRC from the device 
@@ -690,13 +698,17 @@ namespace AlveRio.Communicators
             }
             else
             {
-                // Same six back-to-back re-reads as above, testing the CRC after each one.
+                // Same six re-reads as above, testing the CRC after each one.
                 int retryCount = 5;
 
                 applicationLogger.Trace("CRC error, retrying now.");
                 while (retryCount >= 0)
                 {                    
-                    serialPort.Read(responseBytes, 0, serialPort.BytesToRead);
+                    Thread.Sleep(interReadDelayTime);
+                    if (serialPort.BytesToRead >= responseBytes.Length)
+                    {
+                        serialPort.Read(responseBytes, 0, responseBytes.Length);
+                    }
                     isCrcSuccess = ModbusProtocol.CheckResponse(responseBytes);
                     if (!isCrcSuccess)
                     {
@@ -712,8 +724,9 @@ namespace AlveRio.Communicators
                 if (retryCount < 0 && isCrcSuccess == false)
                 {
                     applicationLogger.Debug("Failed crc check after retrying 5 times.");
-                    // Again, only the flag records the failure.
+                    // Again recorded in the flag, and the corrupt reply is not returned.
                     this.CrcCheckFailureFlag = true;
+                    throw new InvalidDataException("Failed crc check on response bytes from device");
                 }
             }
         }
@@ -780,9 +793,9 @@ namespace AlveRio.Communicators
 
                 Thread.Sleep(interCommandDelayTime);
     
-                // Drains everything pending 250 ms after the write into a scratch buffer that is
-                // not used further.
-                serialPort.Read(x, 0, serialPort.BytesToRead);
+                // Drains up to 100 bytes pending 250 ms after the write into a scratch buffer that
+                // is not used further; the checks below discard what is left.
+                serialPort.Read(x, 0, Math.Min(x.Length, serialPort.BytesToRead));
 
                 // Up to three more checks, 250 ms apart. Once eight or more bytes are waiting, the
                 // input is discarded and the loop stops; eight bytes is the size of a Modbus

@@ -139,7 +139,7 @@ namespace AlveRio.Communicators
                 applicationLogger.Debug("Virtual device {value1} read register is {value2}", DeviceHandle,register);
                 string JSONString = File.ReadAllText(Path.Combine(VirtualDeviceSearchPath, DeviceHandle + ".json"));
                 applicationLogger.Trace("Read file contents for Virtual device {value1} ", DeviceHandle);
-                var document = JsonDocument.Parse(JSONString);
+                using var document = JsonDocument.Parse(JSONString);
                 applicationLogger.Trace("Parsed JSON content of virtual device file for {value1} ", DeviceHandle);
                 JsonElement root = document.RootElement;
                 
@@ -150,7 +150,7 @@ namespace AlveRio.Communicators
                 // read throws, including reads of plain registers.
                 EventLogMemory = root.GetProperty("EventLogMemory");
                 applicationLogger.Debug("virtual device file {value1}, Device name is {value2} ", DeviceHandle, DeviceName);
-                applicationLogger.Debug("virtual device file {value1}, Event log length is ", DeviceHandle,EventLogMemory.GetArrayLength());
+                applicationLogger.Debug("virtual device file {value1}, Event log length is {value2}", DeviceHandle,EventLogMemory.GetArrayLength());
 
 
                 // Fills the data area register by register until the requested byte count is
@@ -417,6 +417,7 @@ namespace AlveRio.Communicators
             catch (Exception ex)
             {
                 applicationLogger.Warn(ex, "Failed to write to virtual device {value1}", DeviceHandle);
+                throw;
             }
             return true;
         }

@@ -33,9 +33,15 @@ namespace AlveRio.Core
         private async Task  TimerTrigerred(object sender, ElapsedEventArgs e)
         {
             applicationLogger.Debug($"Timer triggered at {e.SignalTime}. Running method {nameof(_timeElapsedHandler)}");
-            // If no handler is registered this throws a NullReferenceException on the timer
-            // thread.
-            _timeElapsedHandler();
+            // A failing handler, or none registered, is logged: nothing awaits the returned task.
+            try
+            {
+                _timeElapsedHandler();
+            }
+            catch (Exception ex)
+            {
+                applicationLogger.Error(ex, "Timer handler failed");
+            }
         }
 
         public void Start()

@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using AlveRio.Devices;
 using ConnectCore.Interfaces;
 using NUnit.Framework;
 using static NUnit.Framework.Assert;
@@ -56,9 +60,130 @@ namespace AlveRio.Communicators.Tests
             // Rates run from 1 to 115200; 0 and 115201 sit just past each end, so both bounds are
             // checked.
             Throws<ArgumentOutOfRangeException>(() => c.BaudRate = 115201);
-            // A rejected rate must not change the port setup, so opening still fails on the COM100
-            // handle set above.
-            Throws<ArgumentOutOfRangeException>(() => c.OpenDeviceHandle());
+            // A rejected rate must not change the port setup: opening still fails on the COM100
+            // handle set above, with the default rate on the port.
+            var e = Catch(() => c.OpenDeviceHandle());
+            That(e.Data["BaudRate"], Is.EqualTo(115200));
+        }
+
+        [Test]
+        public void OpenDeviceHandleOpensLinuxPortName()
+        {
+            using var device = new PseudoTerminalDevice();
+            var c = new CommunicatorUSBSerPort { DeviceHandle = device.PortName };
+
+            That(c.OpenDeviceHandle());
+            c.CloseDeviceHandle();
+        }
+
+        [Test]
+        public void ReadUInt16FromDeviceThrowsOnReplyFailingCrc()
+        {
+            using var device = new PseudoTerminalDevice();
+            device.Answer = command => device.Send(new byte[] { 0x01, 0x03, 0x02, 0x00, 0x2A, 0x39, 0x9C });
+            var c = Open(device);
+
+            Throws<InvalidDataException>(() => c.ReadUInt16FromDevice(ModbusProtocol.ConstructReadPacket(100, 1)));
+            c.CloseDeviceHandle();
+        }
+
+        /// <summary>
+        /// Zeros of the reply's length come first; the real reply follows after a poll interval.
+        /// </summary>
+        [Test]
+        public void ReadUInt16FromDeviceTakesTheReplyThatFollowsZeros()
+        {
+            using var device = new PseudoTerminalDevice();
+            device.Answer = command =>
+            {
+                device.Send(new byte[7]);
+                Thread.Sleep(600);
+                device.Send(new byte[] { 0x01, 0x03, 0x02, 0x00, 0x2A, 0x39, 0x9B });
+            };
+            var c = Open(device);
+
+            That(c.ReadUInt16FromDevice(ModbusProtocol.ConstructReadPacket(100, 1)), Is.EqualTo(42));
+            c.CloseDeviceHandle();
+        }
+
+        [Test]
+        public void ReadFromDeviceFlagsModbusExceptionReply()
+        {
+            using var device = new PseudoTerminalDevice();
+            device.Answer = command => device.Send(new byte[] { 0x01, 0x83, 0x02, 0xC0, 0xF1 });
+            var c = Open(device);
+
+            Catch(() => c.ReadFromDevice(ModbusProtocol.ConstructReadPacket(100, 1)));
+            That(c.ModbusExceptionFlag);
+            c.CloseDeviceHandle();
+        }
+
+        [Test]
+        public void WriteBytesToDeviceDrainsMoreThanHundredPendingBytes()
+        {
+            using var device = new PseudoTerminalDevice();
+            var c = Open(device);
+            device.Send(new byte[120]);
+            Thread.Sleep(100);
+
+            That(c.WriteBytesToDevice(ModbusProtocol.ConstructWritePacket(100, 1, new byte[] { 0x00, 0x01 })));
+            c.CloseDeviceHandle();
+        }
+
+        private static CommunicatorUSBSerPort Open(PseudoTerminalDevice device)
+        {
+            var c = new CommunicatorUSBSerPort { DeviceHandle = device.PortName };
+            c.OpenDeviceHandle();
+            return c;
+        }
+
+        /// <summary>
+        /// The device end of a Linux pseudo-terminal: the communicator opens the other end by its
+        /// /dev/pts name, and Answer runs for every command it writes.
+        /// </summary>
+        private sealed class PseudoTerminalDevice : IDisposable
+        {
+            private readonly int _master;
+
+            public string PortName { get; }
+
+            public Action<byte[]> Answer { get; set; }
+
+            public PseudoTerminalDevice()
+            {
+                // O_RDWR | O_NOCTTY
+                _master = posix_openpt(0x102);
+                grantpt(_master);
+                unlockpt(_master);
+                PortName = Marshal.PtrToStringAnsi(ptsname(_master));
+                new Thread(() =>
+                {
+                    var buffer = new byte[256];
+                    int count;
+                    while ((count = read(_master, buffer, (IntPtr)buffer.Length)) > 0)
+                    {
+                        Answer?.Invoke(buffer.AsSpan(0, count).ToArray());
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Send(byte[] bytes)
+            {
+                write(_master, bytes, (IntPtr)bytes.Length);
+            }
+
+            public void Dispose()
+            {
+                close(_master);
+            }
+
+            [DllImport("libc")] private static extern int posix_openpt(int flags);
+            [DllImport("libc")] private static extern int grantpt(int fd);
+            [DllImport("libc")] private static extern int unlockpt(int fd);
+            [DllImport("libc")] private static extern IntPtr ptsname(int fd);
+            [DllImport("libc")] private static extern int read(int fd, byte[] buffer, IntPtr count);
+            [DllImport("libc")] private static extern int write(int fd, byte[] buffer, IntPtr count);
+            [DllImport("libc")] private static extern int close(int fd);
         }
     }
 }
