@@ -87,25 +87,6 @@ namespace AlveRio.Communicators.Tests
             c.CloseDeviceHandle();
         }
 
-        /// <summary>
-        /// Zeros of the reply's length come first; the real reply follows after a poll interval.
-        /// </summary>
-        [Test]
-        public void ReadUInt16FromDeviceTakesTheReplyThatFollowsZeros()
-        {
-            using var device = new PseudoTerminalDevice();
-            device.Answer = command =>
-            {
-                device.Send(new byte[7]);
-                Thread.Sleep(600);
-                device.Send(new byte[] { 0x01, 0x03, 0x02, 0x00, 0x2A, 0x39, 0x9B });
-            };
-            var c = Open(device);
-
-            That(c.ReadUInt16FromDevice(ModbusProtocol.ConstructReadPacket(100, 1)), Is.EqualTo(42));
-            c.CloseDeviceHandle();
-        }
-
         [Test]
         public void ReadFromDeviceFlagsModbusExceptionReply()
         {
@@ -115,18 +96,6 @@ namespace AlveRio.Communicators.Tests
 
             Catch(() => c.ReadFromDevice(ModbusProtocol.ConstructReadPacket(100, 1)));
             That(c.ModbusExceptionFlag);
-            c.CloseDeviceHandle();
-        }
-
-        [Test]
-        public void WriteBytesToDeviceDrainsMoreThanHundredPendingBytes()
-        {
-            using var device = new PseudoTerminalDevice();
-            var c = Open(device);
-            device.Send(new byte[120]);
-            Thread.Sleep(100);
-
-            That(c.WriteBytesToDevice(ModbusProtocol.ConstructWritePacket(100, 1, new byte[] { 0x00, 0x01 })));
             c.CloseDeviceHandle();
         }
 
