@@ -221,6 +221,7 @@ public class PortableTetra3 : PortableBaseDevice
                 // define is kept as is and simply matches neither branch in ReadLastCalDate.
                 iModuleType = (Tetra3ModuleType)Communicator.ReadUInt16FromDevice(readPacket);
             }
+            eventLogProcessor = new EventLogProcessorTetra3(iModuleType);
             applicationLogger.Info($"iModule type for T3:{SerialNumber} is {iModuleType}");
 
         }
