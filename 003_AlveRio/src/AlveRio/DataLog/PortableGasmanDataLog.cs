@@ -55,8 +55,9 @@ namespace AlveRio.DataLog
             applicationLogger.Debug("Trying to read data logs for " + SerialNumber);
 
             // A fresh list for every read, so bytes from an earlier run never reach this run's
-            // records.
+            // records, and no earlier run's logs stay published.
             DataLogRawBytesList = new List<byte>();
+            DataLogRawBytes = null;
 
             /*
              * Do the datalog read out initialization
@@ -89,8 +90,8 @@ namespace AlveRio.DataLog
                 throw;
             }
 
-            // A zero or negative total leaves DataLogRawBytes as it was, so ProcessDataLogs may
-            // find it null.
+            // A zero or negative total leaves DataLogRawBytes null, so ProcessDataLogs finds no
+            // logs.
             if (TotalNumberOfDataLogs <= 0)
             {
                 applicationLogger.Info($"No data logs to read for {SerialNumber}.");
@@ -370,7 +371,7 @@ namespace AlveRio.DataLog
             {
                 // DataLogRawBytes is only set once ReadDataLogs reaches the end-of-all-files
                 // branch.
-                if (DataLogRawBytes != null)
+                if (DataLogRawBytes != null && DataLogRawBytes.Length > 0)
                 {
                     /*
                      * FIRST BREAK DOWN RAW DATALOGS INTO INDIVIDUAL LOG FILES
@@ -435,7 +436,7 @@ namespace AlveRio.DataLog
                 }
                 else
                 {
-                    applicationLogger.Error("The DataLogRawBytes is null, no data logs to process");
+                    applicationLogger.Error("The DataLogRawBytes is null or empty, no data logs to process");
                 }
             }
             catch (Exception ex)
@@ -459,9 +460,7 @@ namespace AlveRio.DataLog
 
                     Pdatalog.ChannelInfo = V15GetChannelInfoForCurrentFile(RawDataLogFiles[pCount]); // Retrieve and store Channel Configuration
                     Pdatalog.CountOfLogsInCurrentFile = (uint)RawDataLogFiles[pCount].NumberOfLogs;  // Store no of logs in current datalog file
-                    // Every file takes its interval from the first raw file, not from the file at
-                    // pCount.
-                    Pdatalog.DataLoggingInterval = RawDataLogFiles[0].LoggingInterval;
+                    Pdatalog.DataLoggingInterval = RawDataLogFiles[pCount].LoggingInterval;
                     Pdatalog.GasLog = V15ComputeGasLogsFromRawData(RawDataLogFiles[pCount]);
 
                      V15DataLogFiles.Add(Pdatalog);

@@ -188,7 +188,7 @@ namespace AlveRio.DataLog
             }
             catch (Exception ex)
             {
-                applicationLogger.Error(ex, MethodBase.GetCurrentMethod().Name, "Failed to process data logs for " + SerialNumber + ". Aborting..");
+                applicationLogger.Error(ex, "Failed to process data logs for " + SerialNumber + ". Aborting..");
                 throw;
             }
         }
@@ -374,7 +374,7 @@ namespace AlveRio.DataLog
             }
             catch (Exception ex)
             {
-                applicationLogger.Error(ex, MethodBase.GetCurrentMethod().Name, "Failed to interpret data logs for " + SerialNumber + ".");
+                applicationLogger.Error(ex, "Failed to interpret data logs for " + SerialNumber + ".");
                 throw;
             }
         }
@@ -543,7 +543,7 @@ namespace AlveRio.DataLog
             }
             catch (Exception ex)
             {
-                applicationLogger.Error(ex, MethodBase.GetCurrentMethod().Name, "Failed to interpret data logs for " + SerialNumber + ".");
+                applicationLogger.Error(ex, "Failed to interpret data logs for " + SerialNumber + ".");
                 throw;
             }
         }

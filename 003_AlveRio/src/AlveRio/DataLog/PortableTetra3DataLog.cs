@@ -41,8 +41,9 @@ namespace AlveRio.DataLog
         {
             applicationLogger.Debug("Trying to read data logs for " + SerialNumber);
             // Raw bytes are rebuilt from scratch on each readout, so a second call never appends
-            // to an earlier run's buffer.
+            // to an earlier run's buffer nor finds its logs still published.
             DataLogRawBytesList = new List<byte>();
+            DataLogRawBytes = null;
 
             try
             {
@@ -203,7 +204,7 @@ namespace AlveRio.DataLog
                             updateDataLogCount(NumberOfDataLogsRead);
 
                             // The raw bytes are published only on this branch, so if the loop ends
-                            // any other way DataLogRawBytes keeps its earlier value.
+                            // any other way DataLogRawBytes stays null.
                             DataLogRawBytes = new byte[DataLogRawBytesList.Count];
                             DataLogRawBytes = DataLogRawBytesList.ToArray();
 
@@ -329,7 +330,7 @@ namespace AlveRio.DataLog
             int i = 0;
 
             try{
-                if (DataLogRawBytes != null)
+                if (DataLogRawBytes != null && DataLogRawBytes.Length > 0)
                 {
                     reportBackStatus.Invoke("Processing Data logs");
 
@@ -413,7 +414,7 @@ namespace AlveRio.DataLog
                 else
                 {
                     reportBackStatus.Invoke("No Data logs to process");
-                    applicationLogger.Error("The DataLogRawBytes is null, no data logs to process");
+                    applicationLogger.Error("The DataLogRawBytes is null or empty, no data logs to process");
                 }
             }
             catch(Exception ex)
@@ -433,8 +434,7 @@ namespace AlveRio.DataLog
 
                     tempDataLogFile.ChannelInfo = V15GetChannelInfoForCurrentFile(RawDataLogFiles[i]);
                     tempDataLogFile.CountOfLogsInCurrentFile = (uint)RawDataLogFiles[i].NumberOfLogs;
-                    // Every file uses the interval from the first file, not its own.
-                    tempDataLogFile.DataLoggingInterval = RawDataLogFiles[0].LoggingInterval;
+                    tempDataLogFile.DataLoggingInterval = RawDataLogFiles[i].LoggingInterval;
                     tempDataLogFile.GasLog = V15ComputeGasLogsFromRawData(RawDataLogFiles[i]);
 
                     V15DataLogFiles.Add(tempDataLogFile);
@@ -566,7 +566,7 @@ namespace AlveRio.DataLog
                     CountOfLogsInCurrentFile = RawDataLogFiles[i].NumberOfLogs;
                     // Both fields are instance state, overwritten for each file and left holding
                     // the last file's values.
-                    DataLoggingIntervalOfCurrentFile = (int) RawDataLogFiles[0].LoggingInterval;
+                    DataLoggingIntervalOfCurrentFile = (int) RawDataLogFiles[i].LoggingInterval;
 
                     tempDataLogFile.gasLogs = ComputeGasLogsFromRawData(RawDataLogFiles[i]);
 

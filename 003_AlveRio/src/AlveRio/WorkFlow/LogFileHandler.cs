@@ -672,8 +672,7 @@ namespace AlveRio.WorkFlow
                 applicationLogger.Debug($"Cal due is {CalDue} for v2 pending log file");
                 LastCal = BitConverter.ToUInt32(pendingFileBytes, LastCalDateIdx);
                 applicationLogger.Debug($"Lastcal is {LastCal} for v2 pending log file");
-                // Only the low two bytes of the four-byte event log length field are read.
-                int eventLogLength = BitConverter.ToUInt16(pendingFileBytes, EventLogLengthIdx);
+                int eventLogLength = BitConverter.ToInt32(pendingFileBytes, EventLogLengthIdx);
                 applicationLogger.Debug($"Event log length is {eventLogLength} for v2 pending log file");
                 // v2 has no event log flag, so an event log section is always assumed, even when
                 // its stored length is 0.
@@ -750,7 +749,7 @@ namespace AlveRio.WorkFlow
                 // instance held before.
                 if (IsEventLogStoredIndicator)
                 {
-                    int eventLogLength = BitConverter.ToUInt16(pendingFileBytes, EventLogLengthIdx);
+                    int eventLogLength = BitConverter.ToInt32(pendingFileBytes, EventLogLengthIdx);
                     applicationLogger.Debug($"Event log length is {eventLogLength} for v3 pending log file");
                     EventLogRawBytes = new byte[eventLogLength];
                     EventLogSize = eventLogLength;
@@ -981,15 +980,21 @@ namespace AlveRio.WorkFlow
             {
                 List<string> retryingFiles = Directory.GetFiles(LogFilesPathFull, UploadRetryingFilePrefix+"*"+LogFileExt).ToList();
                 applicationLogger.Debug("Found {0} in-progress files", retryingFiles.Count);
-                // One failing move ends the loop. Files renamed before it stay renamed, and the
-                // rest keep "ut".
+                // A file that cannot be moved keeps "ut"; the others are still renamed.
                 foreach (string file in retryingFiles)
                 {
                     string fileToMove = Path.GetFileName(file);
                     string newLogFileName = fileToMove.Substring(2, fileToMove.Length - 2);
                     newLogFileName = PendingLogFilePrefix + newLogFileName;
                     string newLogFileWithPath = Path.Combine(LogFilesPathFull, newLogFileName);
-                    File.Move(file,newLogFileWithPath);
+                    try
+                    {
+                        File.Move(file,newLogFileWithPath);
+                    }
+                    catch (Exception e)
+                    {
+                        applicationLogger.Error(e, "Failed to rename in-progress file {value1} to pending", file);
+                    }
                 }
                 applicationLogger.Debug("Moved {value1} in-progress files to Pending",retryingFiles.Count);
             }
