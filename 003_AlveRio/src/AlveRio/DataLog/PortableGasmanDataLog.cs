@@ -101,6 +101,7 @@ namespace AlveRio.DataLog
             {
                 reportBackStatus("Reading Data logs");
                 NumberOfDataLogsRead = 0;
+                NumberOfDataLogsReadInPrevFile = 0;
 
                 applicationLogger.Debug("Starting loop to read data logs for " + SerialNumber);
                 try

@@ -80,6 +80,7 @@ namespace AlveRio.DataLog
                 reportBackStatus.Invoke("Reading Data logs");
 
                 NumberOfDataLogsRead = 0;
+                NumberOfDataLogsReadInPrevFile = 0;
                 applicationLogger.Debug("Starting loop to read data logs for "+ SerialNumber);
 
                 try

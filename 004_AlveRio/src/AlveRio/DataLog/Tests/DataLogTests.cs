@@ -86,6 +86,20 @@ namespace AlveRio.DataLog.Tests
             Assert.That(device.PortableDeviceDataLog.DataLogRawBytes, Is.Null);
         }
 
+        [Test]
+        public void ASecondReadCountsItsFirstFileFromItsOwnStart()
+        {
+            WriteVariant("GASMAN", "REREAD", "20249816", file => { file["701"] = 101; file["729"] = 1; });
+            var device = Connect("REREAD");
+            ReadDataLogs(device);
+
+            WriteVariant("GASMAN", "REREAD", "20249816", file => { });
+            ReadDataLogs(device);
+            device.PortableDeviceDataLog.ProcessDataLogs(status => { }, device.PortableDeviceConfig);
+
+            Assert.That(device.PortableDeviceDataLog.RawDataLogFiles.Single().NumberOfLogs, Is.EqualTo(2));
+        }
+
         [TestCase("GASMAN", "701", "20249813")]
         [TestCase("TETRA3", "501", "20249814")]
         public void AReadEndingBeforeAnyFileIsStoredProcessesToNoFiles(string source, string countRegister, string serial)
