@@ -59,11 +59,7 @@ namespace AlveRio.DataLog.Tests
 
         private IPortableDevice Connect(string handle)
         {
-            var candidate = new PortableDeviceCandidate();
-            var communicator = _container.Resolve<IPortableCommunicator>();
-            communicator.DeviceHandle = handle;
-            Assert.That(candidate.ScanPortForDevice(communicator));
-            return _deviceManager.CreateSingleDevice(candidate).Result;
+            return DemoApp.Connect(_container, _deviceManager, handle);
         }
 
         private static void ReadDataLogs(IPortableDevice device)

@@ -23,5 +23,18 @@ namespace AlveRio.WorkFlow.Tests
             container.Register<IPortableCommunicator, CommunicatorVirtual>();
             return container;
         }
+
+        /// <summary>
+        /// Scans the demo device file named by the handle, as the scanner does, and lets the
+        /// device manager create the device.
+        /// </summary>
+        public static IPortableDevice Connect(UnityContainerExtension container, DeviceManager deviceManager, string handle)
+        {
+            var communicator = container.Resolve<IPortableCommunicator>();
+            communicator.DeviceHandle = handle;
+            var candidate = new PortableDeviceCandidate();
+            NUnit.Framework.Assert.That(candidate.ScanPortForDevice(communicator));
+            return deviceManager.CreateSingleDevice(candidate).Result;
+        }
     }
 }

@@ -38,11 +38,7 @@ namespace AlveRio.WorkFlow.Tests
             File.Copy(shipped, _file);
             _deviceManager = new DeviceManager(container, _events, _settings, container.Resolve<PortableDeviceFactory>());
             _events.GetEvent<RemoveDeviceFromUiEvent>().Subscribe(d => _events.GetEvent<DeviceRemovedEvent>().Publish(d));
-            var communicator = container.Resolve<IPortableCommunicator>();
-            communicator.DeviceHandle = "WATCHED";
-            var candidate = new PortableDeviceCandidate();
-            Assert.That(candidate.ScanPortForDevice(communicator));
-            _device = _deviceManager.CreateSingleDevice(candidate).Result;
+            _device = DemoApp.Connect(container, _deviceManager, "WATCHED");
         }
 
         [TearDown]

@@ -40,11 +40,7 @@ namespace AlveRio.WorkFlow.Tests
             _logsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renriren", "Connect", "DeviceLogs");
             foreach (var old in Directory.Exists(_logsFolder) ? Directory.GetFiles(_logsFolder, "up*") : new string[0]) File.Delete(old);
             var deviceManager = new DeviceManager(container, _events, _settings, _factory);
-            var candidate = new PortableDeviceCandidate();
-            var communicator = container.Resolve<IPortableCommunicator>();
-            communicator.DeviceHandle = "TETRA3";
-            Assert.That(candidate.ScanPortForDevice(communicator));
-            _readDevice = deviceManager.CreateSingleDevice(candidate).Result;
+            _readDevice = DemoApp.Connect(container, deviceManager, "TETRA3");
             _readDevice.StartExtractionLifeCycle();
             _readDevice.EventLogsUploadStatus = PortalOperationStatus.Error;
             new LogFileHandler().CreateBinaryLogFile(_readDevice);
