@@ -21,7 +21,7 @@ namespace AlveRio.Core
             _renrirenTimer = new System.Timers.Timer();
             _renrirenTimer.Interval = timePeriodMS;
             // The handler runs on a thread-pool thread, not on the caller's thread.
-            _renrirenTimer.Elapsed += async (object sender, ElapsedEventArgs e) => TimerTrigerred(sender, e);
+            _renrirenTimer.Elapsed += async (object sender, ElapsedEventArgs e) => TimerTriggered(sender, e);
             _renrirenTimer.AutoReset = false;
         }
 
@@ -30,7 +30,7 @@ namespace AlveRio.Core
             _timeElapsedHandler = timeElapsedHandler;
         }
 
-        private async Task  TimerTrigerred(object sender, ElapsedEventArgs e)
+        private async Task  TimerTriggered(object sender, ElapsedEventArgs e)
         {
             applicationLogger.Debug($"Timer triggered at {e.SignalTime}. Running method {nameof(_timeElapsedHandler)}");
             // A failing handler, or none registered, is logged: nothing awaits the returned task.

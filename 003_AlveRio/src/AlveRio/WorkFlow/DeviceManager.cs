@@ -72,7 +72,7 @@ namespace AlveRio.WorkFlow
             // Subscriptions are made here, so removal, refresh, health check and mute all run as
             // event handlers.
             eventAggregator.GetEvent<DeviceRemovedEvent>().Subscribe(RemoveDevice);
-            eventAggregator.GetEvent<DeviceRefreshEvent>().Subscribe(RefreshDevieConnection);
+            eventAggregator.GetEvent<DeviceRefreshEvent>().Subscribe(RefreshDeviceConnection);
             eventAggregator.GetEvent<DeviceAllTasksComplete>().Subscribe(DeviceHealthChecker);
             eventAggregator.GetEvent<MuteDevicesSettingChanged>().Subscribe(MuteDevices);
             applicationLogger.Debug("Created device manager object");
@@ -283,7 +283,7 @@ namespace AlveRio.WorkFlow
             applicationLogger.Debug("Removed device " + device.SerialNumber + " from master list");
         }
 
-        public void RefreshDevieConnection(IPortableDevice device)
+        public void RefreshDeviceConnection(IPortableDevice device)
         {
             // Restarts polling with a 100 ms interval.
             device.StartPollTimer(100);
