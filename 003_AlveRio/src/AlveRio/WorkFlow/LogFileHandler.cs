@@ -225,7 +225,7 @@ namespace AlveRio.WorkFlow
             {
                 // LogFilesPathFull is null here, and appending to null yields just the combined
                 // path.
-                LogFilesPathFull += Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Renriren", "Connect", LogsFolder);
+                LogFilesPathFull += Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ConnectCore.Constants.MfrFolder, ConnectCore.Constants.AppFolder, LogsFolder);
             }
             catch(Exception e)
             {
@@ -661,7 +661,7 @@ namespace AlveRio.WorkFlow
             try
             {
                 //note : 16 - deviceName length hardcoded for now
-                DeviceName = Encoding.ASCII.GetString(pendingFileBytes, DeviceTypeIdx, 16);
+                DeviceName = Encoding.ASCII.GetString(pendingFileBytes, DeviceTypeIdx, DeviceTypeBytesLength);
                 //Replacing nulls with spaces - this is important because we need to report back the correct device name to provide the UI with right info
                 DeviceName = DeviceName.Replace((char)0, (char)32).Trim();
                 applicationLogger.Debug("Device name is " + DeviceName + " for v2 pending log file");
