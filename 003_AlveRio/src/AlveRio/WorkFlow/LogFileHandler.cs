@@ -691,7 +691,7 @@ namespace AlveRio.WorkFlow
                 // The data log flag is a single byte and is only acted on when it equals exactly
                 // 1.
                 IsDataLogStoredIndicator = pendingFileBytes[IsDataLogToBeStoredIdx];
-                DeviceConfigLengthBytesIdx = (int) (DisplayUnitsEnumForHarmonyIdx + DisplayUnitsEnumForHarmonyLength);
+                DeviceConfigLengthBytesIdx = DisplayUnitsEnumForHarmonyIdx + DisplayUnitsEnumForHarmonyLength;
                 uint deviceConfigLength = BitConverter.ToUInt32(pendingFileBytes, DeviceConfigLengthBytesIdx);
                 DeviceConfigRawBytes = new byte[deviceConfigLength];
                 DeviceConfigBytesIdx = DeviceConfigLengthBytesIdx + CountBytesLength;
@@ -769,7 +769,7 @@ namespace AlveRio.WorkFlow
                 IsDataLogStoredIndicator = pendingFileBytes[IsDataLogToBeStoredIdx];
                 // The config length sits right after the 8 display unit bytes. Every later offset
                 // depends on the event log length read above.
-                DeviceConfigLengthBytesIdx = (int) (DisplayUnitsEnumForHarmonyIdx + DisplayUnitsEnumForHarmonyLength);
+                DeviceConfigLengthBytesIdx = DisplayUnitsEnumForHarmonyIdx + DisplayUnitsEnumForHarmonyLength;
                 uint deviceConfigLength = BitConverter.ToUInt32(pendingFileBytes, DeviceConfigLengthBytesIdx);
                 DeviceConfigRawBytes = new byte[deviceConfigLength];
                 DeviceConfigBytesIdx = DeviceConfigLengthBytesIdx + CountBytesLength;

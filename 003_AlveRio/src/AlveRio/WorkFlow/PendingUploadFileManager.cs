@@ -282,14 +282,14 @@ public class PendingUploadFileManager : Interfaces.IPendingUploadFileManager
                     #endregion
 
 
-                    // The stored status goes through int first, so the numbering in the file has
+                    // The stored number is cast as it is, so the numbering in the file has
                     // to match PortalOperationStatus. Values with no matching member are kept as
                     // they are, without an error.
-                    portableDevice.DeviceConfigUploadStatus = (PortalOperationStatus)(int)pendingLogFile.DeviceConfigUploadStatus;
-                    portableDevice.EventLogsUploadStatus = (PortalOperationStatus)(int)pendingLogFile.EventLogUploadStatus;
-                    portableDevice.CalibrationDueUploadStatus = (PortalOperationStatus)(int)pendingLogFile.CalDueUploadStatus;
-                    portableDevice.LastCalibratedUploadStatus = (PortalOperationStatus)(int)pendingLogFile.LastCalUploadStatus;
-                    portableDevice.DataLogUploadStatus = (PortalOperationStatus)(int)pendingLogFile.DataLogUploadStatus;
+                    portableDevice.DeviceConfigUploadStatus = (PortalOperationStatus)pendingLogFile.DeviceConfigUploadStatus;
+                    portableDevice.EventLogsUploadStatus = (PortalOperationStatus)pendingLogFile.EventLogUploadStatus;
+                    portableDevice.CalibrationDueUploadStatus = (PortalOperationStatus)pendingLogFile.CalDueUploadStatus;
+                    portableDevice.LastCalibratedUploadStatus = (PortalOperationStatus)pendingLogFile.LastCalUploadStatus;
+                    portableDevice.DataLogUploadStatus = (PortalOperationStatus)pendingLogFile.DataLogUploadStatus;
 
                     applicationLogger.Debug("Updated data for pending device {value1}", pendingLogFile?.SerialNumber);
                 }
