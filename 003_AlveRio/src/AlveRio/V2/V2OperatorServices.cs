@@ -85,8 +85,7 @@ namespace AlveRio.V2
 
         public async Task<List<V2PortalOperatorRecord>> GetOperatorsList()
         {
-            List<V2PortalOperatorRecord> operatorList = await _portalManager.GetOperatorsList();
-            return operatorList;
+            return await _portalManager.GetOperatorsList();
         }
 
         public async Task<bool> ChangeAssignmentTask (IPortableDevice selectedDevice, Guid oprOperatorId)

@@ -565,8 +565,7 @@ namespace AlveRio.WorkFlow
             {
                 // The pattern "up*cdd" matches names starting with the pending prefix and ending
                 // in the extension, so the JSON tracking files are not returned.
-                List<string> pendingFiles = Directory.GetFiles(LogFilesPathFull, PendingLogFilePrefix+"*"+LogFileExt).ToList();
-                return pendingFiles;
+                return Directory.GetFiles(LogFilesPathFull, PendingLogFilePrefix+"*"+LogFileExt).ToList();
             }
             catch (Exception e)
             {
