@@ -19,7 +19,7 @@ public class PortableDeviceCandidate
     public string DeviceHandle { get; set; }
     public int BaudRate { get; set; }
 
-    public IPortableCommunicator _portableCommunicator { get; set; }
+    public IPortableCommunicator PortableCommunicator { get; set; }
 
     /// <summary>
     /// The port is always closed in finally, even when the probe throws. An exception from closing
@@ -30,7 +30,7 @@ public class PortableDeviceCandidate
         applicationLogger.Trace("Scanning port using {@value1}", communicator);
         // The communicator is shared and reconfigured by the scanner, so it is only valid for the
         // duration of this call.
-        _portableCommunicator = communicator;
+        PortableCommunicator = communicator;
 
         bool validDevice = false;
 
@@ -60,20 +60,20 @@ public class PortableDeviceCandidate
 
     private void CloseDeviceComms()
     {
-        applicationLogger.Debug("Closing COMMS for {@value1}", _portableCommunicator);
+        applicationLogger.Debug("Closing COMMS for {@value1}", PortableCommunicator);
 
         try
         {
-            _portableCommunicator.CloseDeviceHandle();
+            PortableCommunicator.CloseDeviceHandle();
 
         }
         catch (Exception e)
         {
             if (!e.Data.Contains("COMPortName"))
-                e.Data.Add("COMPortName", _portableCommunicator.DeviceHandle);
+                e.Data.Add("COMPortName", PortableCommunicator.DeviceHandle);
 
             if (!e.Data.Contains("BaudRate"))
-                e.Data.Add("BaudRate", _portableCommunicator.BaudRate);
+                e.Data.Add("BaudRate", PortableCommunicator.BaudRate);
 
             applicationLogger.Error(e, "Failed to Close communicator port.");
             throw;
@@ -87,14 +87,14 @@ public class PortableDeviceCandidate
         try
         {
 
-            applicationLogger.Debug($"Sending scan command to {_portableCommunicator.DeviceHandle}" +
-                $"at {_portableCommunicator.BaudRate}. Command: {BitConverter.ToString(Constants.scanCommand)}");
+            applicationLogger.Debug($"Sending scan command to {PortableCommunicator.DeviceHandle}" +
+                $"at {PortableCommunicator.BaudRate}. Command: {BitConverter.ToString(Constants.scanCommand)}");
 
             //if this returns empty bytes, then that means com port is present in list, but it doesn't hold a device
-            responseFromDevice = _portableCommunicator.ReadFromDevice(Constants.scanCommand);
+            responseFromDevice = PortableCommunicator.ReadFromDevice(Constants.scanCommand);
 
-            applicationLogger.Debug($"Received response from {_portableCommunicator.DeviceHandle} " +
-                $"at {_portableCommunicator.BaudRate}. Response: {BitConverter.ToString(responseFromDevice)}");
+            applicationLogger.Debug($"Received response from {PortableCommunicator.DeviceHandle} " +
+                $"at {PortableCommunicator.BaudRate}. Response: {BitConverter.ToString(responseFromDevice)}");
 
             applicationLogger.Debug($"Length of response bytes {responseFromDevice.Length} ");
 
@@ -103,10 +103,10 @@ public class PortableDeviceCandidate
         {
 
             if (!e.Data.Contains("COMPortName"))
-                e.Data.Add("COMPortName", _portableCommunicator.DeviceHandle);
+                e.Data.Add("COMPortName", PortableCommunicator.DeviceHandle);
 
             if (!e.Data.Contains("BaudRate"))
-                e.Data.Add("BaudRate", _portableCommunicator.BaudRate);
+                e.Data.Add("BaudRate", PortableCommunicator.BaudRate);
 
             applicationLogger.Error(e, "Failed to send/read scan command/response.");
             throw;
@@ -119,13 +119,13 @@ public class PortableDeviceCandidate
 
     private void OpenDeviceComms()
     {
-        applicationLogger.Debug("Opening Comms Port {@value1}", _portableCommunicator);
+        applicationLogger.Debug("Opening Comms Port {@value1}", PortableCommunicator);
 
         try
         {
 
 
-            _portableCommunicator.OpenDeviceHandle();
+            PortableCommunicator.OpenDeviceHandle();
 
         }
 
@@ -133,24 +133,24 @@ public class PortableDeviceCandidate
         {
 
             if (!e.Data.Contains("COMPortName"))
-                e.Data.Add("COMPortName", _portableCommunicator.DeviceHandle);
+                e.Data.Add("COMPortName", PortableCommunicator.DeviceHandle);
 
             if (!e.Data.Contains("BaudRate"))
-                e.Data.Add("BaudRate", _portableCommunicator.BaudRate);
+                e.Data.Add("BaudRate", PortableCommunicator.BaudRate);
 
-            applicationLogger.Error("Failed to open Comms for {@value1}", _portableCommunicator);
+            applicationLogger.Error("Failed to open Comms for {@value1}", PortableCommunicator);
             throw;
 
         }
 
-        applicationLogger.Trace("Done Opening Device Port {@value1}", _portableCommunicator);
+        applicationLogger.Trace("Done Opening Device Port {@value1}", PortableCommunicator);
     }
 
 
 
     private bool InterpretScanResponse(byte[] responseFromDevice)
     {
-        applicationLogger.Trace("Interpreting scan response, {@value1}", _portableCommunicator);
+        applicationLogger.Trace("Interpreting scan response, {@value1}", PortableCommunicator);
 
         try
         {
@@ -182,12 +182,12 @@ public class PortableDeviceCandidate
                 // to 16 bytes becomes the bare name.
                 string tempDeviceName = System.Text.Encoding.ASCII.GetString(deviceName).Replace('\0', ' ').Trim();
 
-                applicationLogger.Info("Device name from parsed reponse from {@value1} is {value2}", _portableCommunicator, tempDeviceName);
+                applicationLogger.Info("Device name from parsed reponse from {@value1} is {value2}", PortableCommunicator, tempDeviceName);
 
                 // The name must match an entry exactly, including case, after trimming.
                 if (Constants.ProductTypesList.Contains(tempDeviceName))
                 {
-                    applicationLogger.Info("Found a valid device " + tempDeviceName +" on " + _portableCommunicator.DeviceHandle);
+                    applicationLogger.Info("Found a valid device " + tempDeviceName +" on " + PortableCommunicator.DeviceHandle);
                    
 
                     SerialNumber = Encoding.ASCII.GetString(deviceSerialNumber).Replace('\0', ' ').Trim();
@@ -197,18 +197,18 @@ public class PortableDeviceCandidate
                     //changing / to - so that hash file name can be created successfully.
                     SerialNumber = SerialNumber.Replace('/', '-');
 
-                    applicationLogger.Info("Serial Number from parsed reponse from {@value1} is {value2}", _portableCommunicator, SerialNumber);
+                    applicationLogger.Info("Serial Number from parsed reponse from {@value1} is {value2}", PortableCommunicator, SerialNumber);
 
                     DeviceName = tempDeviceName;
-                    DeviceHandle = _portableCommunicator.DeviceHandle;
-                    BaudRate = _portableCommunicator.BaudRate;
+                    DeviceHandle = PortableCommunicator.DeviceHandle;
+                    BaudRate = PortableCommunicator.BaudRate;
 
                     validDeviceCandidate = true;
 
                 }
 
             }
-            applicationLogger.Trace("Done Interpreting scan response, {@value1}. Valid device found: {value2}", _portableCommunicator, validDeviceCandidate);
+            applicationLogger.Trace("Done Interpreting scan response, {@value1}. Valid device found: {value2}", PortableCommunicator, validDeviceCandidate);
 
             return validDeviceCandidate;
 
