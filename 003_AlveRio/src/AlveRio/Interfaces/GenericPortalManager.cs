@@ -83,7 +83,7 @@ namespace AlveRio.Interfaces
         private EvneLia.Helpers.IAppSettings _appSettings;
 
         /// <summary>
-        /// The azure b 2 c login routies.
+        /// The Azure AD B2C sign-in.
         /// </summary>
         private V2.AzureAdB2CLogin _adB2CLogin;
 
@@ -165,8 +165,7 @@ namespace AlveRio.Interfaces
         }
 
         /// <summary>
-        /// Checks if the application has any updates
-        /// Also checks if in portal mode.
+        /// Gets the device's record from the portal.
         /// </summary>
         Task<PortalOperationStatus> V2.IV2PortalManager.UpdatePortalRecord(IPortableDevice deviceToCheckPortalRecord)
         {
@@ -336,7 +335,7 @@ namespace AlveRio.Interfaces
         }
 
         /// <summary>
-        /// Checks if the appplication has any updates from Cloud from Portal.
+        /// Gets the device's record from the portal.
         /// Already present date in the device is replaced
         /// </summary>
         Task<PortalOperationStatus> PortalCommunication.IPortalManager.V15UpdatePortalRecord(IPortableDevice deviceToCheckPortalRecord)
