@@ -596,12 +596,12 @@ namespace AlveRio.WorkFlow
                 if (fileVersion == "v2")
                 {
                     SetV2FileStructure();
-                    v2LogFileDataHandler(pendingFileBytes);
+                    V2LogFileDataHandler(pendingFileBytes);
                 }
                 else if (fileVersion == "v3")
                 {
                     SetV3FileStructure();
-                    v3LogFileDataHandler(pendingFileBytes);
+                    V3LogFileDataHandler(pendingFileBytes);
                 }
             }
             catch (Exception e)
@@ -654,7 +654,7 @@ namespace AlveRio.WorkFlow
         /// Method to parse the pending log file and assins required fields from the file into device variables to enable transmission to the portal
         /// </summary>
         /// <param name="pendingFileBytes">Bytes read from the file - need to make sure we deserialise appropriately</param>
-        private void v2LogFileDataHandler(byte[] pendingFileBytes)
+        private void V2LogFileDataHandler(byte[] pendingFileBytes)
         {
             applicationLogger.Debug("In v2 pending log file handler method");
             try
@@ -721,7 +721,7 @@ namespace AlveRio.WorkFlow
         /// Method to parse the pending log file and assins required fields from the file into device variables to enable transmission to the portal
         /// </summary>
         /// <param name="pendingFileBytes">Bytes read from the file - need to make sure we deserialise appropriately</param>
-        private void v3LogFileDataHandler(byte[] pendingFileBytes)
+        private void V3LogFileDataHandler(byte[] pendingFileBytes)
         {
             applicationLogger.Debug("In v3 pending log file handler method");
             try
