@@ -853,7 +853,7 @@ namespace AlveRio.WorkFlow
                 fileVersion = Encoding.ASCII.GetString(pendingFileBytes, fileVersionIdx, LogFileVersionLength);
                 if (fileVersion == "v2")
                 {
-                    string productType = Encoding.ASCII.GetString(pendingFileBytes, productTypeIdx, SerialNumberBytesLength);
+                    string productType = Encoding.ASCII.GetString(pendingFileBytes, productTypeIdx, DeviceTypeBytesLength);
                     productType = productType.Replace((char)0, (char)32).Trim();
                     // When the text parses but is not one of the four listed types, fileVersion
                     // keeps "v2". The else branch only covers text that does not parse at all.
