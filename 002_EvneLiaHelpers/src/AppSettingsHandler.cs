@@ -51,7 +51,7 @@ namespace EvneLia.Helpers
                     // Gives "userconfigv1.json" under
                     // LocalApplicationData\Renriren\Connect\Settings.
                     _settingsFileName = string.Join(".", SettingsFileVer, SettingsFileNameExt);
-                    _settingsFilePathFull = _settingsFilePathFull + Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), MfrFolder, AppFolder, SettingsFolder);
+                    _settingsFilePathFull = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), MfrFolder, AppFolder, SettingsFolder);
                     _settingsFileNameFull = Path.Combine(_settingsFilePathFull, _settingsFileName);
                 }
                 else
