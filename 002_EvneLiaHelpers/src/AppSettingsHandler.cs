@@ -268,8 +268,8 @@ namespace EvneLia.Helpers
             //Copy only the virtual files that are missing from the search path
             foreach (var newFile in virtualDeviceReferenceFiles)
             {
-                var sourceFile = Path.GetFileName(newFile);
-                var destinationFile = Path.Combine(SettingsData.DemoDevicesSearchPath, sourceFile);
+                var fileName = Path.GetFileName(newFile);
+                var destinationFile = Path.Combine(SettingsData.DemoDevicesSearchPath, fileName);
                 // Copies only missing files; a File.Copy failure here goes up to the caller's
                 // catch.
                 if (!File.Exists(destinationFile))
