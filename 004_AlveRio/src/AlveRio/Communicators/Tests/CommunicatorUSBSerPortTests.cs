@@ -15,9 +15,7 @@ namespace AlveRio.Communicators.Tests
         [Test]
         public void OpenDeviceHandleTestThrowsExceptionWithEmptyDeviceHandle()
         {
-            IPortableCommunicator c = new CommunicatorUSBSerPort
-            {
-            };
+            IPortableCommunicator c = new CommunicatorUSBSerPort();
 
             Throws<ArgumentException>(() => c.DeviceHandle = "");
         }
@@ -25,9 +23,7 @@ namespace AlveRio.Communicators.Tests
         [Test]
         public void OpenDeviceHandleTestThrowsExceptionWithNullDeviceHandle()
         {
-            IPortableCommunicator c = new CommunicatorUSBSerPort
-            {
-            };
+            IPortableCommunicator c = new CommunicatorUSBSerPort();
 
             Throws<ArgumentException>(() => c.DeviceHandle = null);
             // After a null handle is refused, no usable handle is stored, so opening must fail
