@@ -85,7 +85,10 @@ namespace GarleRex.PoolFleetMode.Tests
                     {
                         await _operatorServices.GetDeviceDataFromPortal(device);
                     }
-                    else await _operatorServices.V15GetDeviceDataFromPortal(device);
+                    else
+                    {
+                        await _operatorServices.V15GetDeviceDataFromPortal(device);
+                    }
                     _events.GetEvent<DeviceAllTasksComplete>().Publish(device);
                 }
             }
