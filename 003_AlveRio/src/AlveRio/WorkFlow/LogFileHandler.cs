@@ -223,9 +223,7 @@ namespace AlveRio.WorkFlow
             applicationLogger.Debug("Instantiating LogFileHandler");
             try
             {
-                // LogFilesPathFull is null here, and appending to null yields just the combined
-                // path.
-                LogFilesPathFull += Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ConnectCore.Constants.MfrFolder, ConnectCore.Constants.AppFolder, LogsFolder);
+                LogFilesPathFull = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), ConnectCore.Constants.MfrFolder, ConnectCore.Constants.AppFolder, LogsFolder);
             }
             catch(Exception e)
             {
