@@ -104,7 +104,7 @@ namespace Shell.ViewModels
                 var appVersion = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version;
 
                 // Logging
-                GlobalDiagnosticsContext.Set("Application sensorDisplayName", "GarleRex App");
+                GlobalDiagnosticsContext.Set("Application Name", "GarleRex App");
                 GlobalDiagnosticsContext.Set("Version", appVersion);
                 applicationLogger.Info("Instantiating ShellVM");
 
