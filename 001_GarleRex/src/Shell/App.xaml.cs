@@ -63,9 +63,7 @@ namespace Shell
 
         protected override Window CreateShell()
         {
-            var window = Container.Resolve<Views.ShellView>();
-
-            return window;
+            return Container.Resolve<Views.ShellView>();
         }
 
         private void CheckForMultipleProcesses()
@@ -92,8 +90,7 @@ namespace Shell
      .SetBasePath(Directory.GetCurrentDirectory()) // Set the base path to the current directory
      .AddJsonFile($"appsettings.json", optional: true, reloadOnChange: true) // Choose the appropriate settings file
     .AddEnvironmentVariables(); // Add environment variables as well
-            var config = builder.Build();
-            return config;
+            return builder.Build();
         }
 
         private void ConfigureAppSettingsForEnvironment(IConfigurationRoot config, IAppSettings appSettings)

@@ -576,7 +576,7 @@ namespace Shell.ViewModels
             else
             {
                 // The portal lookup is awaited, so the presence check below reads its result.
-                var result = await GetDeviceDataFromPortal(device);
+                await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -618,7 +618,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = await GetDeviceDataFromPortal(device);
+                await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -662,7 +662,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = await GetDeviceDataFromPortal(device);
+                await GetDeviceDataFromPortal(device);
             }
 
             // NoDataToUpdate counts as Completed for event logs here.
@@ -710,7 +710,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = await GetDeviceDataFromPortal(device);
+                await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -755,7 +755,7 @@ namespace Shell.ViewModels
             }
             else
             {
-                var result = await GetDeviceDataFromPortal(device);
+                await GetDeviceDataFromPortal(device);
             }
 
             if (device.DevicePresentOnPortal == false)
@@ -1563,7 +1563,7 @@ namespace Shell.ViewModels
                                     device.IsDeviceInactive = false;
                                     // The portal refresh is started without awaiting, so the
                                     // status texts below are set before it finishes.
-                                    var isSuccessful = GetDeviceDataFromPortal(device);
+                                    _ = GetDeviceDataFromPortal(device);
                                     device.SetExtractionStatus("Device activated on portal");
                                     if (device.UploadAttempt > 0)
                                         device.SetExtractionStatus("Trying to upload logs");
