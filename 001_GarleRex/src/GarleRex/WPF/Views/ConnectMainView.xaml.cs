@@ -177,10 +177,10 @@ namespace GarleRex.WPF.Views
         {
             // The return is announced through the feedback event, which this view also handles, so
             // it shows as a dark green line.
-            AssignmentInfo assgninf = new AssignmentInfo();
-            assgninf.Message = $"Device {device.SerialNumber} returned";
-            assgninf.MessageType = "Info";
-            _eventAggregator?.GetEvent<AssignmentFeedbackReceived>().Publish(assgninf);
+            AssignmentInfo assignmentInfo = new AssignmentInfo();
+            assignmentInfo.Message = $"Device {device.SerialNumber} returned";
+            assignmentInfo.MessageType = "Info";
+            _eventAggregator?.GetEvent<AssignmentFeedbackReceived>().Publish(assignmentInfo);
 
             // Remove uses string equality, so caption and serial must read as when added; with
             // duplicates only one entry goes.
