@@ -71,7 +71,7 @@ namespace GarleRex.WPF.ViewModels
             }
         }
 
-        private PortalOperatorRecord _v15OperatorsListOperatorRecord;
+        private PortalOperatorRecord _v15OperatorsList;
         private bool _poolFleetUserLoggedIn;
         private IRegionManager regionManager;
         private IEventAggregator eventAggregator;
@@ -89,10 +89,10 @@ namespace GarleRex.WPF.ViewModels
         /// </summary>
         public PortalOperatorRecord V15OperatorsList
         {
-            get => _v15OperatorsListOperatorRecord;
+            get => _v15OperatorsList;
             set
             {
-                _v15OperatorsListOperatorRecord = value;
+                _v15OperatorsList = value;
                 OnPropertyChanged("V15OperatorsList");
             }
         }
