@@ -101,7 +101,7 @@ namespace GarleRex.WPF.Modules
             {
                 using (UpdateManager mgr = new(@"https://updatestorage.blob.example/connectpcappsetupfiles"))
                 {
-                    ReleaseEntry newVersion = await mgr.UpdateApp();
+                    await mgr.UpdateApp();
 
                     return true;
                 }    

@@ -366,12 +366,11 @@ namespace GarleRex.WPF.ViewModels
             // "SelectedDevice" in every case.
             var device = (IPortableDevice)obj;
 
-            var parameters = new DialogParameters
+            IDialogParameters operatorListDialogParameters = new DialogParameters
             {
                 { "Title", "Operator List" }
             };
 
-            IDialogParameters operatorListDialogParameters = parameters;
             operatorListDialogParameters.Add("SelectedDevice", device);
 
             if (appSettingsCopy.AppIsUsingV2Portal)

@@ -182,8 +182,7 @@ namespace GarleRex.WPF.ViewModels
             // so the chosen unit is available only through SelectedBusinessUnit.
             if (obj != null)
             {
-                var send = (BusinessUnitDto)obj;
-                SelectedBusinessUnit = send;
+                SelectedBusinessUnit = (BusinessUnitDto)obj;
             }
             RequestClose?.Invoke(new DialogResult(ButtonResult.OK));
         }

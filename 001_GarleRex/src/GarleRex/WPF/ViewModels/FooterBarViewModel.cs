@@ -115,8 +115,7 @@ namespace GarleRex.WPF.ViewModels
         {
             // Doubled braces are literal. For example, 2.5.130 with "Beta" gives
             // "{maj:2,min:5,bld:130,typ:Beta}".
-            var version = $"{{maj:{appVersion.Major},min:{appVersion.Minor},bld:{appVersion.Build},typ:{appVersionType}}}";
-            return version;
+            return $"{{maj:{appVersion.Major},min:{appVersion.Minor},bld:{appVersion.Build},typ:{appVersionType}}}";
         }
 
     }

@@ -543,8 +543,7 @@ namespace GarleRex.WPF.ViewModels
             s = s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=');
             var byteArray = Convert.FromBase64String(s);
             // The claims are JSON text in UTF-8.
-            var decoded = System.Text.Encoding.UTF8.GetString(byteArray, 0, byteArray.Count());
-            return decoded;
+            return System.Text.Encoding.UTF8.GetString(byteArray, 0, byteArray.Count());
         }
 
         /// <summary>
@@ -584,7 +583,7 @@ namespace GarleRex.WPF.ViewModels
             //Gettig user info after login
             try
             {
-                var userInfoStatus = await _portalManager.GetUserInfo();
+                await _portalManager.GetUserInfo();
             }
             catch (Exception ex)
             {

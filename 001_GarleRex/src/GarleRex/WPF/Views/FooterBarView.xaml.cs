@@ -12,7 +12,7 @@ namespace GarleRex.WPF.Views
     {
         public FooterBarView()
         {
-            InitializeComponent();;
+            InitializeComponent();
 
         }
 
