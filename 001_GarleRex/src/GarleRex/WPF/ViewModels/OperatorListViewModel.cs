@@ -201,11 +201,11 @@ namespace GarleRex.WPF.ViewModels
         #endregion
         public event Action<IDialogResult> RequestClose;
         #region Constructors
-        public OperatorListViewModel(IEventAggregator EventAggregator, IGenericPortalManager portalManager, IGenericOperatorServices operatorServices, IAppSettingsHandler appSettings)
+        public OperatorListViewModel(IEventAggregator EventAggregator, IGenericPortalManager portalManager, IGenericOperatorServices operatorServices, IAppSettingsHandler appSettingsHandler)
         {
             _portalManager = portalManager;
             _operatorServices = operatorServices;
-            _appSettings = appSettings.SettingsData;
+            _appSettings = appSettingsHandler.SettingsData;
             AssignOrChangeAssignmentCommand = new DelegateCommand<object>(AssignOrChangeAssignment);
             UnAssignCommand = new DelegateCommand(UnAssignDevice);
             CloseDialogCommand = new DelegateCommand(CloseDialog);
