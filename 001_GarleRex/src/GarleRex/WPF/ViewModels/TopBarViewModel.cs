@@ -71,7 +71,7 @@ namespace GarleRex.WPF.ViewModels
             }
         }
 
-        private PortalOperatorRecord _v15OperatorsListOperatorRecord;
+        private PortalOperatorRecord _v15OperatorsList;
         private bool _poolFleetUserLoggedIn;
         private IRegionManager regionManager;
         private IEventAggregator eventAggregator;
@@ -89,10 +89,10 @@ namespace GarleRex.WPF.ViewModels
         /// </summary>
         public PortalOperatorRecord V15OperatorsList
         {
-            get => _v15OperatorsListOperatorRecord;
+            get => _v15OperatorsList;
             set
             {
-                _v15OperatorsListOperatorRecord = value;
+                _v15OperatorsList = value;
                 OnPropertyChanged("V15OperatorsList");
             }
         }
@@ -543,8 +543,7 @@ namespace GarleRex.WPF.ViewModels
             s = s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=');
             var byteArray = Convert.FromBase64String(s);
             // The claims are JSON text in UTF-8.
-            var decoded = System.Text.Encoding.UTF8.GetString(byteArray, 0, byteArray.Count());
-            return decoded;
+            return System.Text.Encoding.UTF8.GetString(byteArray, 0, byteArray.Count());
         }
 
         /// <summary>
@@ -584,7 +583,7 @@ namespace GarleRex.WPF.ViewModels
             //Gettig user info after login
             try
             {
-                var userInfoStatus = await _portalManager.GetUserInfo();
+                await _portalManager.GetUserInfo();
             }
             catch (Exception ex)
             {
