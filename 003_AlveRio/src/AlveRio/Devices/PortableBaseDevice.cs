@@ -58,7 +58,7 @@ namespace AlveRio.Devices
             _appSettings = appSettings;
             Communicator = communicator;
             ModbusRegisterMap = new Dictionary<ModbusRegisters, ushort>();
-            EventLogDictionary = new Dictionary<EventLogType, (int total, int?[] EventLogTimstamp)>();
+            EventLogDictionary = new Dictionary<EventLogType, (int eventId, int?[] eventBytes)>();
             LockDeviceComPort = new object();
             DeviceGuid = Guid.NewGuid();
             DevicePortalData = new DevicePortalRecord();
@@ -118,7 +118,7 @@ namespace AlveRio.Devices
         public PortableBaseDeviceConfig PortableDeviceConfig { get; set; }
         public PortableBaseDeviceDataLogHandler PortableDeviceDataLog { get; set; }
         public byte[] DisplayUnitsArrayForHarmony { get; set; }
-        public Dictionary<EventLogType, (int total, int?[] EventLogTimstamp)> EventLogDictionary { get; set; }
+        public Dictionary<EventLogType, (int eventId, int?[] eventBytes)> EventLogDictionary { get; set; }
         public DeviceConnectionStatusType DeviceConnectionStatus
         {
             get => _deviceConnectionStatus;
@@ -591,8 +591,8 @@ namespace AlveRio.Devices
             {
                 return 0;
             }
-            return BinaryEventLog.Count(e => e.eventId == entry.total &&
-                (entry.EventLogTimstamp.Length == 0 || entry.EventLogTimstamp.Contains(e.eventByte)));
+            return BinaryEventLog.Count(e => e.eventId == entry.eventId &&
+                (entry.eventBytes.Length == 0 || entry.eventBytes.Contains(e.eventByte)));
         }
 
         /// <summary>

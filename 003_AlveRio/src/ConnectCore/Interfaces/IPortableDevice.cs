@@ -107,7 +107,7 @@ namespace ConnectCore.Interfaces
 
         #region DeviceInterface
         [JsonIgnore]
-        public Dictionary<EventLogType, (int total, int?[] EventLogTimstamp)> EventLogDictionary { get; set; }
+        public Dictionary<EventLogType, (int eventId, int?[] eventBytes)> EventLogDictionary { get; set; }
 
         /// <summary>
         /// Gets a value indicating the connection status of the device
