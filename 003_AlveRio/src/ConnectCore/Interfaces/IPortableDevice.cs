@@ -823,7 +823,7 @@ namespace ConnectCore.Interfaces
         /// on Circuit is turned off as per protect screen
         /// </summary>
         public bool IsDeviceInactive { get; set; }
-        #endregion Conne-ctDevice_interface
+        #endregion DeviceInterface
 
 
         /// <summary>
