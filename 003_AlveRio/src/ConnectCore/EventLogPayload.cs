@@ -7,7 +7,7 @@ namespace ConnectCore
     /// <summary>
     /// Body sent to the portal with a unit's event logs; location is attached only when known.
     /// </summary>
-    public class EventLogPayLoad
+    public class EventLogPayload
     {
         /// <summary>
         /// [Mandatory]

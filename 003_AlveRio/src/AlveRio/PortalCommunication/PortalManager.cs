@@ -241,7 +241,7 @@ namespace AlveRio.PortalCommunication
             {
                 return Task.FromResult(PortalOperationStatus.NoDataToUpdate);
             }
-            var payload = new EventLogPayLoad { SerialNumber = device.SerialNumber, DeviceLogs = device.TextEventLog };
+            var payload = new EventLogPayload { SerialNumber = device.SerialNumber, DeviceLogs = device.TextEventLog };
             return UploadAsync("event logs", device, "/api/v15/eventlogs", payload);
         }
 
