@@ -130,13 +130,13 @@ namespace AlveRio.Devices
         {
             try
             {
-                // str1 is a prefix (channel text or sub-code text) and str3 is the filled-in
-                // template from key -2. str2 is only the value inserted into that template. Only
-                // str1 and str3 reach the result.
+                // detailText is a prefix (channel text or sub-code text) and valueDescription is
+                // the filled-in template from key -2. valueText is only the value inserted into that
+                // template. Only detailText and valueDescription reach the result.
                 string description = "";
-                string str1 = "";
-                string str2 = "";
-                string str3 = "";
+                string detailText = "";
+                string valueText = "";
+                string valueDescription = "";
                 int eventId = eventLogBinary.eventId;
                 int eventByte = eventLogBinary.eventByte;
                 // Widened to long so that the fault-state switch below compares the full signed
@@ -146,9 +146,9 @@ namespace AlveRio.Devices
                 // BitConverter.ToInt32 on a little-endian host gives the original value. For
                 // example 0x01020304 becomes {04, 03, 02, 01}.
                 byte b1 = (byte)eventLogBinary.eventData;
-                byte b2 = (byte)((uint)eventLogBinary.eventData >> 8);
-                byte b3 = (byte)((uint)eventLogBinary.eventData >> 16);
-                byte b4 = (byte)((uint)eventLogBinary.eventData >> 24);
+                byte b2 = (byte)(eventLogBinary.eventData >> 8);
+                byte b3 = (byte)(eventLogBinary.eventData >> 16);
+                byte b4 = (byte)(eventLogBinary.eventData >> 24);
                 byte[] eventBytes = new byte[] { b1, b2, b3, b4 };
                 // Event ids without a case here (for example 21, 26, 27, 30 to 33, 36, 47, 48, 50,
                 // 254 and 255) keep both parts empty, so their description is a single space.
@@ -156,15 +156,15 @@ namespace AlveRio.Devices
                 {
                     case 0:
                     case 23:
-                        // The event byte picks the sub-reason text. When TryGetValue misses, str1
-                        // becomes null, and string.Join below renders that as empty.
-                        eventsDictionary[eventId].TryGetValue(eventByte, out str1);
+                        // The event byte picks the sub-reason text. When TryGetValue misses,
+                        // detailText becomes null, and string.Join below renders that as empty.
+                        eventsDictionary[eventId].TryGetValue(eventByte, out detailText);
                         break;
                     case 1:
                         // The cast to uint makes a negative eventData a large positive duration
                         // instead of a negative one.
-                        str2 = Utilities.ConvertTimeStampToTimeDuration((uint)eventData);
-                        str3 = string.Format(eventsDictionary[eventId][-2], str2);
+                        valueText = Utilities.ConvertTimeStampToTimeDuration((uint)eventData);
+                        valueDescription = string.Format(eventsDictionary[eventId][-2], valueText);
                         break;
                     case 2:
                     case 3:
@@ -186,30 +186,30 @@ namespace AlveRio.Devices
                     case 45:
                     case 46:
                         // Channels are shown 1-based: event byte 0 reads "On channel: 1".
-                        str1 = "On channel: " + (eventByte + 1).ToString();
-                        str2 = Utilities.ConvertEventDataToFloatStr(eventBytes);
-                        str3 = string.Format(eventsDictionary[eventId][-2], str2);
+                        detailText = "On channel: " + (eventByte + 1).ToString();
+                        valueText = Utilities.ConvertEventDataToFloatStr(eventBytes);
+                        valueDescription = string.Format(eventsDictionary[eventId][-2], valueText);
                         break;
                     case 8:
                     case 9:
                     case 10:
                         // The event byte indexes the shared fault table (0 to 45). The switch on
                         // eventData then gives the fault state.
-                        eventsDictionary[eventId].TryGetValue(eventByte, out str1);
-                        // Values outside 0 to 3 match no case and leave str3 empty.
+                        eventsDictionary[eventId].TryGetValue(eventByte, out detailText);
+                        // Values outside 0 to 3 match no case and leave valueDescription empty.
                         switch (eventData)
                         {
                             case 0:
-                                str3 = "Fault clear";
+                                valueDescription = "Fault clear";
                                 break;
                             case 1:
-                                str3 = "Fault pending";
+                                valueDescription = "Fault pending";
                                 break;
                             case 2:
-                                str3 = "Fault set";
+                                valueDescription = "Fault set";
                                 break;
                             case 3:
-                                str3 = "Fault latched";
+                                valueDescription = "Fault latched";
                                 break;
                         }
                         break;
@@ -222,71 +222,71 @@ namespace AlveRio.Devices
                     case 20:
                     case 37:
                     case 51:
-                        str1 = "On channel: " + (eventByte + 1).ToString();
+                        detailText = "On channel: " + (eventByte + 1).ToString();
                         break;
                     case 22:
-                        str2 = Utilities.ConvertTimeStampToDateTimeForEventDescriptions((uint)eventData);
-                        str3 = string.Format(eventsDictionary[eventId][-2], str2);
+                        valueText = Utilities.ConvertTimeStampToDateTimeForEventDescriptions((uint)eventData);
+                        valueDescription = string.Format(eventsDictionary[eventId][-2], valueText);
                         break;
                     case 24:
                     case 49:
                         // For these two events the sub-code comes from eventData, not from the
                         // event byte. The cast to int keeps only the low 32 bits of the long.
-                        eventsDictionary[eventId].TryGetValue((int)eventData, out str1);
+                        eventsDictionary[eventId].TryGetValue((int)eventData, out detailText);
                         break;
                     case 25:
                         // The bits are tested in the order 4, 2, 1, so only the first set flag in
                         // that order is reported. A non-zero byte with none of these three bits
-                        // set, such as 8, leaves str1 empty.
+                        // set, such as 8, leaves detailText empty.
                         if (eventByte == 0)
                         {
-                            str1 = "Successful";
+                            detailText = "Successful";
                         }
                         else if ((eventByte & 4) == 4)
                         {
-                            str1 = "Pump not running or not present";
+                            detailText = "Pump not running or not present";
                         }
                         else if ((eventByte & 2) == 2)
                         {
-                            str1 = "Pump open circuit";
+                            detailText = "Pump open circuit";
                         }
                         else if ((eventByte & 1) == 1)
                         {
-                            str1 = "Pump current exceeds upper limit";
+                            detailText = "Pump current exceeds upper limit";
                         }
-                        str2 = Utilities.ConvertEventDataToFloatStr(eventBytes);
-                        str3 = string.Format(eventsDictionary[eventId][-2], str2);
+                        valueText = Utilities.ConvertEventDataToFloatStr(eventBytes);
+                        valueDescription = string.Format(eventsDictionary[eventId][-2], valueText);
                         break;
                     case 28:
-                        eventsDictionary[eventId].TryGetValue(eventByte, out str1);
+                        eventsDictionary[eventId].TryGetValue(eventByte, out detailText);
                         // The raw integer is divided by 1365 and rounded to two places. For
                         // example 2730 gives 2, and 4096 gives 3.00073, which rounds to 3.
-                        float f1 = (float)BitConverter.ToInt32(eventBytes, 0);
+                        float f1 = BitConverter.ToInt32(eventBytes, 0);
                         float num1 = f1 / 1365f;
-                        float f2 = (float)Math.Round((double)num1, 2);
-                        str2 = f2.ToString(Thread.CurrentThread.CurrentCulture);
-                        str3 = string.Format(eventsDictionary[eventId][-2], str2);
+                        float f2 = (float)Math.Round(num1, 2);
+                        valueText = f2.ToString(Thread.CurrentThread.CurrentCulture);
+                        valueDescription = string.Format(eventsDictionary[eventId][-2], valueText);
                         break;
                     case 29:
-                        eventsDictionary[eventId].TryGetValue(eventByte, out str1);
+                        eventsDictionary[eventId].TryGetValue(eventByte, out detailText);
                         // Only sub-code 0 carries a scaled value. Any other sub-code, such as 1,
-                        // gets just its label, and str3 stays empty.
+                        // gets just its label, and valueDescription stays empty.
                         if (eventByte == 0)
                         {
-                            float f3 = (float)BitConverter.ToInt32(eventBytes, 0);
+                            float f3 = BitConverter.ToInt32(eventBytes, 0);
                             float num2 = f3 / 1365f;
-                            float f4 = (float)Math.Round((double)num2, 2);
-                            str2 = f4.ToString(Thread.CurrentThread.CurrentCulture);
-                            str3 = string.Format(eventsDictionary[eventId][-2], str2);
+                            float f4 = (float)Math.Round(num2, 2);
+                            valueText = f4.ToString(Thread.CurrentThread.CurrentCulture);
+                            valueDescription = string.Format(eventsDictionary[eventId][-2], valueText);
                             break;
                         }
                         break;
                     case 38:
                         string data = "";
                         eventsDictionary[eventId].TryGetValue(0, out data);
-                        // With a single element the separator is never used, so str1 is just the
-                        // event byte as decimal text whatever data holds.
-                        str1 = string.Join(data, new object[]
+                        // With a single element the separator is never used, so detailText is just
+                        // the event byte as decimal text whatever data holds.
+                        detailText = string.Join(data, new object[]
                         {
                             eventByte
                         });
@@ -295,14 +295,14 @@ namespace AlveRio.Devices
                         // negative.
                         short lineNumber = (short)(eventData >> 16);
                         short errorCode = (short)eventData;
-                        str3 = string.Format(eventsDictionary[eventId][-2], errorCode, lineNumber);
+                        valueDescription = string.Format(eventsDictionary[eventId][-2], errorCode, lineNumber);
                         break;
                 }
                 // When both parts are empty the result is one space, not an empty string.
                 description = string.Join(" ", new string[]
                 {
-                    str1,
-                    str3
+                    detailText,
+                    valueDescription
                 });
                 return description;
             }
