@@ -146,7 +146,7 @@ namespace AlveRio.Devices
                 string eventDesc = "";
                 string eventName = "";
                 string time = "";
-                string test = "";
+                string valueDescription = "";
 
                 // The detail byte selects an entry in the inner table for this event. Negative
                 // keys hold the name (-1) and the description template (-2), so they never clash
@@ -193,7 +193,7 @@ namespace AlveRio.Devices
                             time = Utilities.ConvertTimeStampToTimeDuration((uint)EventData);
                             // Key -2 is a format template with one slot. A template without a slot
                             // formats to its own fixed text.
-                            test = string.Format(eventsDictionary[EventId][-2], time);
+                            valueDescription = string.Format(eventsDictionary[EventId][-2], time);
                             break;
                         }
                     case 2:  // Event Log Upload
@@ -224,7 +224,7 @@ namespace AlveRio.Devices
                             // For these events the data value holds a float, such as a gas level,
                             // gain or time-weighted average.
                             time = Utilities.ConvertEventDataToFloatStr(pollDataByte);
-                            test = string.Format(eventsDictionary[EventId][-2], time);
+                            valueDescription = string.Format(eventsDictionary[EventId][-2], time);
                             break;
                         }
                     case 26: // Battery Charge Level
@@ -233,7 +233,7 @@ namespace AlveRio.Devices
                             // Shown as the plain signed integer, with no float conversion. A data
                             // value of 5000 gives "Charge level: 5000 uA seconds".
                             time = EventData.ToString();
-                            test = string.Format(eventsDictionary[EventId][-2], time);
+                            valueDescription = string.Format(eventsDictionary[EventId][-2], time);
                             break;
                         }
                     case 12: // Time Set
@@ -241,7 +241,7 @@ namespace AlveRio.Devices
                             // The data value here is the new instrument time, shown as a date
                             // instead of as a duration.
                             time = Utilities.ConvertTimeStampToDateTimeForEventDescriptions((uint)EventData);
-                            test = string.Format(eventsDictionary[EventId][-2], time);
+                            valueDescription = string.Format(eventsDictionary[EventId][-2], time);
                             break;
                         }
                     case 18: // Software Assert
@@ -256,7 +256,7 @@ namespace AlveRio.Devices
                             Int16 reason = (Int16)(EventData);
                             // The template for this event has two slots, line and reason, unlike
                             // the one-slot templates used by other events.
-                            test = string.Format(eventsDictionary[EventId][-2], line, reason);
+                            valueDescription = string.Format(eventsDictionary[EventId][-2], line, reason);
                             break;
                         }
                     case 21: // Battery Log
@@ -270,7 +270,7 @@ namespace AlveRio.Devices
                             // The battery voltage is stored as a float in the data value, in the
                             // same way as the gas readings.
                             time = Utilities.ConvertEventDataToFloatStr(pollDataByte);
-                            test = string.Format(eventsDictionary[EventId][-2], time);
+                            valueDescription = string.Format(eventsDictionary[EventId][-2], time);
                             break;
                         }
                     case 29: // Calibration Due
@@ -298,7 +298,7 @@ namespace AlveRio.Devices
 
                 // Name and value text are joined with a single space. When both are empty the
                 // result is one space, not an empty string.
-                eventDesc = string.Join(" ", eventName, test);
+                eventDesc = string.Join(" ", eventName, valueDescription);
                 return eventDesc;
             }
             catch (Exception ex)
