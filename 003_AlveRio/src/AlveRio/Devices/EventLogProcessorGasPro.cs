@@ -102,11 +102,6 @@ namespace AlveRio.Devices
                 eventLogText.EventName = eventsDictionary[eventLogBinary.eventId][-1];
                 eventLogText.EventDescription = GetEventDescription(eventLogBinary);
 
-                // This local DateTime is computed but not used; EventTime comes from the Utilities
-                // conversion below.
-                DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
-                dt = dt.AddSeconds((double)eventLogBinary.timeStamp);
-
                 eventLogText.EventTime = Utilities.ConvertTimeStampToDateTimeForPortal(eventLogBinary.timeStamp);
 
                 return eventLogText;
@@ -127,7 +122,6 @@ namespace AlveRio.Devices
         {
             try
             {
-                string EventMessage = "";
                 string senderInfo = "";
                 string eventDescription = "";
                 string eventMessage = "";
@@ -259,14 +253,14 @@ namespace AlveRio.Devices
 
                     // Config Changed
                     case 29:
-                        // On a little-endian host the low word (temp1) comes from record bytes 8-9
-                        // and the high word (temp2) from bytes 10-11; the format string prints the
+                        // On a little-endian host the low word (oldCRC) comes from record bytes 8-9
+                        // and the high word (newCRC) from bytes 10-11; the format string prints the
                         // high word as the new CRC and the low word as the old one.
-                        var tempData = ToUInt32(d, 0);
-                        var temp1 = (UInt16)(tempData & 0xffff);
-                        var temp2 = (UInt16)((tempData & 0xffff0000) >> 16);
+                        var crcValue = ToUInt32(d, 0);
+                        var oldCRC = (UInt16)(crcValue & 0xffff);
+                        var newCRC = (UInt16)((crcValue & 0xffff0000) >> 16);
 
-                        eventMessage = String.Format(eventsDictionary[evtId][-2],temp2, temp1);
+                        eventMessage = String.Format(eventsDictionary[evtId][-2],newCRC, oldCRC);
 
                         break;
 
@@ -301,8 +295,8 @@ namespace AlveRio.Devices
 
                 // The description is always sender text and message joined by one space, so events
                 // that set neither yield a single space rather than an empty string.
-                EventMessage = string.Join(" ", senderInfo, eventMessage);
-                return EventMessage;
+                eventDescription = string.Join(" ", senderInfo, eventMessage);
+                return eventDescription;
             }
             catch (Exception ex)
             {
