@@ -231,7 +231,7 @@ namespace AlveRio.Communicators
 
                             // Counts as 100 bytes no matter how many records were found, so a
                             // single pass fills the whole event log request.
-                            i = (uint)i + 100;
+                            i = i + 100;
                         }
                         else
                         {
@@ -270,7 +270,7 @@ namespace AlveRio.Communicators
                             returnBytes = returnBytes.Reverse().ToArray();
                         }
                         Array.Copy(returnBytes, 0, readBytes, (i + DATA_START_INDEX), returnBytes.Length);
-                        i = (uint)i + (uint)2;
+                        i = i + 2;
                     }
                     else
                     {
@@ -305,7 +305,7 @@ namespace AlveRio.Communicators
                             }
                             else if (regType == "uint16")
                             {
-                                returnBytes = BitConverter.GetBytes((ushort)regcontent.GetUInt16());
+                                returnBytes = BitConverter.GetBytes(regcontent.GetUInt16());
                                 if (BitConverter.IsLittleEndian)
                                 {
                                     returnBytes = returnBytes.Reverse().ToArray();
@@ -316,7 +316,7 @@ namespace AlveRio.Communicators
                                 // Unlike the other number types, uint32 is not reversed, so it
                                 // goes out in host byte order. ReadUInt32FromDevice reads it back
                                 // without swapping to match this.
-                                returnBytes = BitConverter.GetBytes((UInt32)regcontent.GetUInt32());
+                                returnBytes = BitConverter.GetBytes(regcontent.GetUInt32());
                             }
                         }
                         catch(Exception ex)
@@ -329,7 +329,7 @@ namespace AlveRio.Communicators
                         // Advances by the declared RegSize and moves to the next register number,
                         // so one multi-register request can span consecutive entries in the JSON
                         // file.
-                        i = (uint)i + numOfBytes;
+                        i = i + numOfBytes;
                         register++;
                     }
                 }
