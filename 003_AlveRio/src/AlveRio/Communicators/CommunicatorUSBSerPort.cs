@@ -789,13 +789,13 @@ namespace AlveRio.Communicators
                 serialPort.Write(command, 0, command.Length);
             
                
-                byte[] x = new byte[100];
+                byte[] drainBuffer = new byte[100];
 
                 Thread.Sleep(interCommandDelayTime);
     
                 // Drains up to 100 bytes pending 250 ms after the write into a scratch buffer that
                 // is not used further; the checks below discard what is left.
-                serialPort.Read(x, 0, Math.Min(x.Length, serialPort.BytesToRead));
+                serialPort.Read(drainBuffer, 0, Math.Min(drainBuffer.Length, serialPort.BytesToRead));
 
                 // Up to three more checks, 250 ms apart. Once eight or more bytes are waiting, the
                 // input is discarded and the loop stops; eight bytes is the size of a Modbus
