@@ -20,7 +20,7 @@ namespace AlveRio.Devices
         private readonly Logger applicationLogger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// Le event aggregator.
+        /// The event aggregator.
         /// </summary>
         private IEventAggregator _eventAggregator;
 
@@ -118,7 +118,7 @@ namespace AlveRio.Devices
             applicationLogger.Debug("Checking heartbeat for device on " + _heartBeatCommunicator.DeviceHandle);
 
             // Scan for a device
-            PortableDeviceCandidate candidator = new PortableDeviceCandidate();
+            PortableDeviceCandidate candidate = new PortableDeviceCandidate();
 
 
             const int DISCONNECTED = 0;
@@ -145,14 +145,14 @@ namespace AlveRio.Devices
                         applicationLogger.Trace("Acquired lock in poll");
 
 
-                        deviceOnComPort= candidator.ScanPortForDevice(_heartBeatCommunicator);
+                        deviceOnComPort= candidate.ScanPortForDevice(_heartBeatCommunicator);
                     }
 
-                    if ((deviceOnComPort) && (!string.IsNullOrEmpty(candidator.SerialNumber)))
+                    if ((deviceOnComPort) && (!string.IsNullOrEmpty(candidate.SerialNumber)))
                     {
                         // Both serial number and handle must match for ALIVE. The same serial on
                         // another handle counts as CHANGED.
-                        if ((candidator.SerialNumber == _deviceSerialNumber) && (candidator.DeviceHandle == _deviceHandle))
+                        if ((candidate.SerialNumber == _deviceSerialNumber) && (candidate.DeviceHandle == _deviceHandle))
                         {
                             state = ALIVE;
                             break;
@@ -173,7 +173,7 @@ namespace AlveRio.Devices
                     // Exceptions are logged and swallowed. If both attempts throw, the state stays
                     // DISCONNECTED and the lost handler runs. The logged attempt count is what
                     // remains after the decrement: 1 on the first try, 0 on the second.
-                    applicationLogger.Error($"Failed to check heartbeat for device {candidator?.SerialNumber}:{_heartBeatCommunicator.DeviceHandle} - Attempt {retries}");
+                    applicationLogger.Error($"Failed to check heartbeat for device {candidate?.SerialNumber}:{_heartBeatCommunicator.DeviceHandle} - Attempt {retries}");
                   
                 }
             }
@@ -181,7 +181,7 @@ namespace AlveRio.Devices
             // poll still marked as in progress.
             HeartBeatCheckStatus = false;
 
-            applicationLogger.Debug("Done checking heartbeat for device " + candidator?.SerialNumber + ":" + _heartBeatCommunicator.DeviceHandle);
+            applicationLogger.Debug("Done checking heartbeat for device " + candidate?.SerialNumber + ":" + _heartBeatCommunicator.DeviceHandle);
 
             if (state == DISCONNECTED)
             {
