@@ -30,7 +30,6 @@ namespace AlveRio.Devices
         protected GasmanModuleType iModuleType { get; set; }
         private readonly NLog.Logger applicationLogger = LogManager.GetCurrentClassLogger();
         private IAppSettings _appSettings;
-        private IPortableCommunicator _communicator { get; set; }
 
         public PortableGasman(IEventAggregator eventAggregator, IPortableCommunicator communicator, IAppSettings appSettings) : base(eventAggregator, communicator, appSettings)
         {
@@ -41,7 +40,6 @@ namespace AlveRio.Devices
             // ReadDeviceBasicInfo runs.
             eventLogProcessor = new EventLogProcessorGasman(GasmanModuleType.NoModule);
 
-            _communicator = communicator;
             _appSettings = appSettings;
             // Timestamps below this value count as invalid; it is in the same unsigned seconds
             // form that ConvertUintToDateTimeString takes.

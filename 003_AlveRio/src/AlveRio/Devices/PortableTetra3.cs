@@ -10,7 +10,6 @@ using Prism.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Enum = System.Enum;
 
 #endregion
 
@@ -40,7 +39,6 @@ public class PortableTetra3 : PortableBaseDevice
     protected override List<Action> DeviceDataExtractionTasks { get; set; }
     protected override List<Action> DeviceDataProcessTasks { get; set; }
 
-    private IPortableCommunicator _communicator { get; set; }
   
 
     #endregion
@@ -55,7 +53,6 @@ public class PortableTetra3 : PortableBaseDevice
         // The processor is built with NoModule, because the real module type is not known until
         // ReadDeviceBasicInfo has talked to the device.
         eventLogProcessor = new EventLogProcessorTetra3(Tetra3ModuleType.NoModule);
-        _communicator = communicator;
         _appSettings = appSettings;
         MinValidTimeStamp = 1009843200; // 1st Jan, 2002
         
@@ -260,7 +257,7 @@ public class PortableTetra3 : PortableBaseDevice
             try
             {
                 TotalNumberOfEvents = GetTotalEvents();
-                applicationLogger.Info((string)$"Total event logs for {SerialNumber} is {TotalNumberOfEvents}");
+                applicationLogger.Info($"Total event logs for {SerialNumber} is {TotalNumberOfEvents}");
             }
             catch (Exception ex)
             {
