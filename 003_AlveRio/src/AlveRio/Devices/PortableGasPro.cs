@@ -85,7 +85,7 @@ namespace AlveRio.Devices
         #region Overridden functions
 
         /// <summary>
-        /// Creates the map of the event log type to the buffer addresses and the buffer sizes
+        /// Creates the map of the event log type to its event id and event bytes
         /// </summary>
         protected override void PopulateAlarmsFaultsMap()
 
@@ -304,10 +304,10 @@ namespace AlveRio.Devices
                         readLogBuffer = readLogBuffer.SkipLast(2).ToArray();
                         readLogBuffer = readLogBuffer.Skip(3).ToArray();
 
-                        int totalevents = 4;
+                        int lastRecordIndex = 4;
                         // j runs from 0 to 4, so five records of 36 bytes are read per block. The
                         // last one starts at offset 144.
-                        for (var j = 0; j <= totalevents; j++)
+                        for (var j = 0; j <= lastRecordIndex; j++)
                         {
                             var oneEventLog = new byte[36];
                             Array.Copy(readLogBuffer, j * 36, oneEventLog, 0, 36);
