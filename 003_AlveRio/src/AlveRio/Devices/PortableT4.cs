@@ -395,7 +395,7 @@ namespace AlveRio.Devices
                     }
                     // The most recent calibration across all eight slots is used as the device's
                     // last calibration date.
-                    LastCalTimeStamp = (ListLastCalDatesHarmony).Max<uint>();
+                    LastCalTimeStamp = ListLastCalDatesHarmony.Max();
                 }
 
                 applicationLogger.Info($" Last Cal for {SerialNumber} is {LastCalTimeStamp}");
