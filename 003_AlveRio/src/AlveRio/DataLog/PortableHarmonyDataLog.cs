@@ -137,19 +137,19 @@ namespace AlveRio.DataLog
             applicationLogger.Info("Starting to process data logs for " + SerialNumber);
             DataLogFiles = new List<PortableBaseDeviceDataLogFile>();
             V15DataLogFiles = new List<V15PortableBaseDeviceDataLogFile>();
-            int logId = 0;
+            int recordOffset = 0;
             var dataLog = new byte[36];
             try
             {
                 PortableBaseDeviceDataLogFile dataLogFile = new PortableBaseDeviceDataLogFile();
                 V15PortableBaseDeviceDataLogFile V15DataLogFile = new V15PortableBaseDeviceDataLogFile();
                 List<DataLogRecord> dataLogRecords = new List<DataLogRecord>();
-                // logId is used here as a byte offset that steps by 36, not as a record type.
+                // recordOffset steps through the buffer by 36 bytes, one record at a time.
                 // DataLogRawBytes is always a whole multiple of 36, because ReadDataLogs only
                 // appends complete records.
-                for (logId = 0; logId < DataLogRawBytes.Length; logId += 36)
+                for (recordOffset = 0; recordOffset < DataLogRawBytes.Length; recordOffset += 36)
                 {
-                    Array.Copy(DataLogRawBytes, logId, dataLog, 0, 36);
+                    Array.Copy(DataLogRawBytes, recordOffset, dataLog, 0, 36);
                     int type = dataLog[0];
                     // Both branches interpret the record the same way. The only difference is that
                     // a footer (type 3) closes the current session: after it is processed, a fresh
@@ -219,15 +219,15 @@ namespace AlveRio.DataLog
                         // Channel blocks are 5 bytes each. For channel i the unit byte is at 8+5i
                         // and the 4-byte name is at 9+5i. For example, channel 0 uses bytes 8..12
                         // and channel 4 uses bytes 28..32.
-                        int offset1 = 3;
-                        int offset2 = 4;
+                        int unitOffset = 3;
+                        int nameOffset = 4;
                         for (int i = 0; i < 5; i++)
                         {
                             var channelInfo = new V15GasLogChannelConfig();
-                            offset1 += 5;
-                            offset2 += 5;
-                            short unit = dataLogBytes[offset1];
-                            channelInfo.Name = System.Text.Encoding.UTF8.GetString(dataLogBytes, offset2, 4).Replace("\0", string.Empty);
+                            unitOffset += 5;
+                            nameOffset += 5;
+                            short unit = dataLogBytes[unitOffset];
+                            channelInfo.Name = System.Text.Encoding.UTF8.GetString(dataLogBytes, nameOffset, 4).Replace("\0", string.Empty);
                             // A channel with a blank name gets a null unit. That null is later
                             // used to zero out the channel's readings.
                             channelInfo.Unit = string.IsNullOrEmpty(channelInfo.Name) ? null : FindUnitOfMeasurement(unit);
@@ -398,17 +398,17 @@ namespace AlveRio.DataLog
                         var gasLogChannelConfig = new List<GasLogChannelConfig>();
                         FirstLogTimestampOfCurrentFileFromHeaderLog = BitConverter.ToUInt32(dataLogBytes, 2);
                         DataLoggingIntervalOfCurrentFile = BitConverter.ToUInt16(dataLogBytes, 6);
-                        int offset1 = 3;
-                        int offset2 = 4;
+                        int unitOffset = 3;
+                        int nameOffset = 4;
                         for (int i = 0; i < 5; i++)
                         {
                             var channelInfo = new GasLogChannelConfig();
                             // Uses the same 5-byte channel layout as V15: the unit is at 8+5i and
                             // the name is at 9+5i.
-                            offset1 += 5;
-                            offset2 += 5;
-                            short unit = dataLogBytes[offset1];
-                            channelInfo.sensorDisplayName = System.Text.Encoding.UTF8.GetString(dataLogBytes, offset2, 4).Replace("\0", string.Empty);
+                            unitOffset += 5;
+                            nameOffset += 5;
+                            short unit = dataLogBytes[unitOffset];
+                            channelInfo.sensorDisplayName = System.Text.Encoding.UTF8.GetString(dataLogBytes, nameOffset, 4).Replace("\0", string.Empty);
                             channelInfo.sensorUoM = string.IsNullOrEmpty(channelInfo.sensorDisplayName) ? null : FindUnitOfMeasurement(unit);
                             gasLogChannelConfig.Add(channelInfo);                            
                             if (i == 0)
