@@ -498,7 +498,7 @@ namespace AlveRio.DataLog
             {
                 int j = 0;
 
-                LastLogTimestampOfCurrentFile = (uint)rawDataLog.Timestamp;
+                LastLogTimestampOfCurrentFile = rawDataLog.Timestamp;
                 uint period = rawDataLog.LoggingInterval;
                 int countOfLogs = rawDataLog.NumberOfLogs;
 
@@ -638,7 +638,7 @@ namespace AlveRio.DataLog
             try {
                 int j = 0;
 
-                LastLogTimestampOfCurrentFile = (uint)rawDataLog.Timestamp;
+                LastLogTimestampOfCurrentFile = rawDataLog.Timestamp;
                 uint period = rawDataLog.LoggingInterval;
                 int countOfLogs = rawDataLog.NumberOfLogs;
 
