@@ -12,7 +12,7 @@ namespace ConnectCore.Interfaces
         public string EventDescription { get; set; }
 
         #endregion interface-to-UI
-        #region UIto-interface
+        #region UI-to-interface
         /// <summary>
         /// This explains the level or type of event
         /// For tetra3 and Gasman, this can be 0-4
