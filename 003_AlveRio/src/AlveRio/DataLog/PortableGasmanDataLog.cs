@@ -163,7 +163,7 @@ namespace AlveRio.DataLog
                             applicationLogger.Info("Reached end of current log file for " + SerialNumber);
                             // This is the number of logs read since the previous file ended, which
                             // is used as this file's record count.
-                            int cuurentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
+                            int currentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
 
                             if (TotalEntriesToRead > 100)
                             {
@@ -187,7 +187,7 @@ namespace AlveRio.DataLog
 
                                 // This is recomputed so the leftover entries also count toward
                                 // this file's record.
-                                cuurentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
+                                currentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
 
                                 foreach (byte Byte in CurrentFileDataLogRemaining)
                                 {
@@ -207,7 +207,7 @@ namespace AlveRio.DataLog
                             updateDataLogCount(NumberOfDataLogsRead); // no of logs beased on bytes = 400*DATALOGSINBUFFER
 
                             // Store Datalog metadata for current log file
-                            StoreDataLogMetadata(datalog, cuurentFileLogCount, lockDeviceComPort);
+                            StoreDataLogMetadata(datalog, currentFileLogCount, lockDeviceComPort);
 
                             // This marks where the next file's count starts from.
                             NumberOfDataLogsReadInPrevFile = NumberOfDataLogsRead;
@@ -221,7 +221,7 @@ namespace AlveRio.DataLog
                             // 200 is the total number of datalog entries in one buffer
                             // update log uploading spinner
                             // read remaining datalogs and mark end of datalog read
-                            int cuurentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
+                            int currentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
 
                             applicationLogger.Info("Reached end of all log files for " + SerialNumber);
                             if (TotalEntriesToRead > 200)
@@ -250,7 +250,7 @@ namespace AlveRio.DataLog
 
                                 NumberOfDataLogsRead += TotalRemaining;
 
-                                cuurentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
+                                currentFileLogCount = NumberOfDataLogsRead - NumberOfDataLogsReadInPrevFile;
                             }
 
                             // For FW versions upto 1.4, the order of data logs storage is as follows:
@@ -262,7 +262,7 @@ namespace AlveRio.DataLog
                             // 2. Collect logs from all the sensors and store them in data log files in IR buffer
 
                             // Hence only send back the datalogs read in read current log file call and not in the store metadata call
-                            StoreDataLogMetadata(datalog, cuurentFileLogCount, lockDeviceComPort);
+                            StoreDataLogMetadata(datalog, currentFileLogCount, lockDeviceComPort);
                             updateDataLogCount(NumberOfDataLogsRead); // no of logs beased on bytes = 800 * DATALOGSINBUFFER
 
                             // Copy all the datalog into RawDataLog byte array
@@ -328,9 +328,9 @@ namespace AlveRio.DataLog
                         byte[] channelOneThreshold = new byte[] { thresholdLevel[6], thresholdLevel[5], thresholdLevel[4], thresholdLevel[3] };
                         AddBytesToDataLogList(channelOneThreshold);
 
-                        byte[] datalogIntevalRead = ModbusProtocol.ConstructReadPacket(_modbusRegisterMap[ModbusRegisters.DataLogPeriodInMetadata], 2);
-                        byte[] datalogInteval = Communicator.ReadFromDevice(datalogIntevalRead);
-                        byte[] channelOneDatalogInterval = new byte[] { datalogInteval[6], datalogInteval[5], datalogInteval[4], datalogInteval[3] };
+                        byte[] datalogIntervalRead = ModbusProtocol.ConstructReadPacket(_modbusRegisterMap[ModbusRegisters.DataLogPeriodInMetadata], 2);
+                        byte[] datalogInterval = Communicator.ReadFromDevice(datalogIntervalRead);
+                        byte[] channelOneDatalogInterval = new byte[] { datalogInterval[6], datalogInterval[5], datalogInterval[4], datalogInterval[3] };
                         AddBytesToDataLogList(channelOneDatalogInterval);
 
                         // The time of the last log becomes the file's Timestamp. Readings are

@@ -59,8 +59,8 @@ namespace AlveRio.DeviceConfig
                 lock (lockDeviceComPort)
                 {
                     reportBackStatus("Reading data logging threshold");
-                    var logginThresholdPacket = ModbusProtocol.ConstructReadPacket(_modbusRegisterMap[ModbusRegisters.LoggingThresholdValue], 2);
-                    ushort loggingThresholdStatus = Communicator.ReadUInt16FromDevice(logginThresholdPacket);
+                    var loggingThresholdPacket = ModbusProtocol.ConstructReadPacket(_modbusRegisterMap[ModbusRegisters.LoggingThresholdValue], 2);
+                    ushort loggingThresholdStatus = Communicator.ReadUInt16FromDevice(loggingThresholdPacket);
                     IsThresholdLoggingEnabled = loggingThresholdStatus != 0;
                 }
 

@@ -122,7 +122,7 @@ namespace AlveRio.Devices
         {
             try
             {
-                string eventDescription = "", strLowLimitAlarm = "", expandedText = "", logText = "";
+                string eventDescription = "", peakReading = "", expandedText = "", logText = "";
 
                 int eventId = eventLogBinary.eventId, eventByte = eventLogBinary.eventByte;
                 long eventData = eventLogBinary.eventData;
@@ -202,7 +202,7 @@ namespace AlveRio.Devices
                     case 16://"Instantaneous Alarm 1 cleared":
                         expandedText = "On channel: " + (eventByte + 1).ToString();
                         //Display Units of a gas channel
-                        byte fagasPropertiesUnit = DisplayUnitsEnum[eventByte];
+                        byte displayUnits = DisplayUnitsEnum[eventByte];
                         string displayText = "";
                         // The alarm peak is stored with its two 16-bit words swapped, so the array
                         // is rebuilt as bytes 2,3,0,1 before float conversion. For example, event
@@ -211,11 +211,11 @@ namespace AlveRio.Devices
                         // Unit codes 0 to 2 map to ppm, %vol and %lel. Any other code leaves
                         // displayText null, which string.Format prints as empty, so the peak
                         // reading appears without a unit.
-                        eventsDictionary[eventId].TryGetValue(fagasPropertiesUnit, out displayText);
-                        strLowLimitAlarm = Utilities.ConvertEventDataToFloatStr(flArray);
+                        eventsDictionary[eventId].TryGetValue(displayUnits, out displayText);
+                        peakReading = Utilities.ConvertEventDataToFloatStr(flArray);
                         // The -2 entry of this event's table is the format string, taking the peak
                         // reading as {0} and the unit as {1}.
-                        logText = string.Format(eventsDictionary[eventId][-2], strLowLimitAlarm, displayText);
+                        logText = string.Format(eventsDictionary[eventId][-2], peakReading, displayText);
 
                         break;
 
@@ -227,14 +227,14 @@ namespace AlveRio.Devices
                         expandedText = "On channel: " + (eventByte + 1).ToString();
 
                         //Display Units of a gas channel
-                        byte fagasPropertiesUnit18 = DisplayUnitsEnum[eventByte];
+                        byte displayUnits18 = DisplayUnitsEnum[eventByte];
                         string displayText18 = "";
                         // The word order here must stay the same as for Alarm 1 cleared, because
                         // both events store the peak reading in the same layout.
                         byte[] flArray1 = { fl_data[2], fl_data[3], fl_data[0], fl_data[1] };
-                        eventsDictionary[eventId].TryGetValue(fagasPropertiesUnit18, out displayText18);
-                        strLowLimitAlarm = Utilities.ConvertEventDataToFloatStr(flArray1);
-                        logText = string.Format(eventsDictionary[eventId][-2], strLowLimitAlarm, displayText18);
+                        eventsDictionary[eventId].TryGetValue(displayUnits18, out displayText18);
+                        peakReading = Utilities.ConvertEventDataToFloatStr(flArray1);
+                        logText = string.Format(eventsDictionary[eventId][-2], peakReading, displayText18);
                         break;
 
                     case 19://"STWA Alarm activated":
