@@ -178,8 +178,7 @@ namespace AlveRio.Devices
 
         private static void GetCRC(byte[] message, ref byte[] CRC)
         {
-            ushort CRCFull = (ushort)0xFFFF;
-            byte CRCHigh = (byte)0xFF, CRCLow = (byte)0xFF;
+            ushort CRCFull = 0xFFFF;
             char CRCLSB;
             int i = 0;
             // The last two bytes are excluded because they hold the received CRC.
@@ -195,8 +194,8 @@ namespace AlveRio.Devices
                         CRCFull = (ushort)(CRCFull ^ 0xA001);
                 }
             }
-            CRC[1] = CRCHigh = (byte)((CRCFull >> 8) & 0xFF);
-            CRC[0] = CRCLow = (byte)(CRCFull & 0xFF);
+            CRC[1] = (byte)((CRCFull >> 8) & 0xFF);
+            CRC[0] = (byte)(CRCFull & 0xFF);
         }
     }
 }
