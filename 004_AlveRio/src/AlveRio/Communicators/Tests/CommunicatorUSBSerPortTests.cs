@@ -125,7 +125,7 @@ namespace AlveRio.Communicators.Tests
                 {
                     var buffer = new byte[256];
                     int count;
-                    while ((count = read(_master, buffer, (IntPtr)buffer.Length)) > 0)
+                    while ((count = read(_master, buffer, buffer.Length)) > 0)
                     {
                         Answer?.Invoke(buffer.AsSpan(0, count).ToArray());
                     }
@@ -134,7 +134,7 @@ namespace AlveRio.Communicators.Tests
 
             public void Send(byte[] bytes)
             {
-                write(_master, bytes, (IntPtr)bytes.Length);
+                write(_master, bytes, bytes.Length);
             }
 
             public void Dispose()
